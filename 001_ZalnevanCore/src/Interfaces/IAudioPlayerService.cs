@@ -1,0 +1,10 @@
+namespace Zalnevan.Core.Interfaces
+{
+    /// <summary>
+    /// Platform audio playback.
+    /// </summary>
+    public interface IAudioPlayerService
+    {
+        void PlayAudio();
+    }
+}

@@ -1,0 +1,11 @@
+namespace Zalnevan.Core.Interfaces
+{
+    /// <summary>
+    /// Store rating prompts.
+    /// </summary>
+    public interface IStoreReviewService
+    {
+        void RequestReview();
+        void Review();
+    }
+}

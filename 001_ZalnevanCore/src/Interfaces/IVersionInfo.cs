@@ -1,0 +1,12 @@
+namespace Zalnevan.Core.Interfaces
+{
+    /// <summary>
+    /// App version and build number as strings.
+    /// </summary>
+    public interface IVersionInfo
+    {
+        string GetAppVersion();
+
+        string GetAppBuildNumber();
+    }
+}

@@ -7,12 +7,20 @@ namespace Zalnevan.Core
     public static class Enums
     {
 
-        public enum ChannelType
+        /// <summary>
+        /// Int constants, because the channel's stored type is an int compared with these.
+        /// </summary>
+        public static class ChannelType
         {
-            STORY = 0,
-            INDIVIDUAL = 1,
-            GROUPAL = 2,
-            BROADCAST = 3
+            public const int STORY = 0;
+            public const int INDIVIDUAL = 1;
+            public const int GROUPAL = 2;
+            public const int BROADCAST = 3;
+
+            public const int FTYPE_ANNOUNCEMENT = STORY;
+            public const int FTYPE_INDIVIDUAL = INDIVIDUAL;
+            public const int FTYPE_GROUP = GROUPAL;
+            public const int FTYPE_BROADCAST = BROADCAST;
         }
 
         public enum CollectionSort
@@ -41,14 +49,21 @@ namespace Zalnevan.Core
             Event,
             Audio,
             Quizz,
-            Payment
+            Payment,
+            Image = Picture,
+            File = Audio,
+            SurveyQuestion = Event
         }
 
         public enum MessageMediaValues
         {
             Group = 0,
             LeftChat = 1,
-            RightChat = 2
+            RightChat = 2,
+            Single = 3,
+            Title = Group,
+            LeftMessageBubble = LeftChat,
+            RightMessageBubble = RightChat
         }
 
         public enum MessageTypeValues
@@ -57,7 +72,10 @@ namespace Zalnevan.Core
             Date = 1,
             Group = 2,
             LeftChat = 3,
-            RightChat = 4
+            RightChat = 4,
+            WallChannel = Group,
+            MessageBubble = LeftChat,
+            Mario = RightChat
         }
 
         public enum MultimediaTabValues
@@ -80,7 +98,9 @@ namespace Zalnevan.Core
         {
             CameraCanceled = 0,
             LibraryCanceled = 1,
-            StreamException = 2
+            StreamException = 2,
+            Cancelled = CameraCanceled,
+            Error = StreamException
         }
 
         public enum PictureSelectorValues
@@ -153,5 +173,184 @@ namespace Zalnevan.Core
             CREDENTIALS_NO_ZALNEVAN_ACTIVE = 17,
             ERROR_CODE_INVALID_USER_TYPE = 20
         }
+
+        /// <summary>
+        /// Side-menu entries; the numbers are those of MenuItemType, which UrlHelper's options
+        /// share.
+        /// </summary>
+        public static class MenuEnum
+        {
+            public const int Schedule = (int)Models.MenuItemType.Schedule;
+            public const int Help = (int)Models.MenuItemType.Help;
+            public const int Close = (int)Models.MenuItemType.Logout;
+            public const int Settings = (int)Models.MenuItemType.Settings;
+            public const int RateUs = (int)Models.MenuItemType.Rating;
+            public const int ChangeUser = (int)Models.MenuItemType.ChooseUser;
+            public const int Marks = (int)Models.MenuItemType.Marks;
+            public const int Attendance = (int)Models.MenuItemType.Attendance;
+            public const int Payments = (int)Models.MenuItemType.Payments;
+            public const int MyMedios = 12;
+        }
+
+        /// <summary>
+        /// Settings rows; the numbers are those of Models.SettingsItemType.
+        /// </summary>
+        public enum enumSettingsItemType
+        {
+            Notifications = (int)Models.SettingsItemType.Switch,
+            ChooseLanguage = (int)Models.SettingsItemType.LanguageSelector,
+            PushTester = (int)Models.SettingsItemType.PushTester,
+            PushReceived = (int)Models.SettingsItemType.PushReceived,
+            PushID = (int)Models.SettingsItemType.OneSignalPlayerId,
+            Profile = (int)Models.SettingsItemType.Profile,
+            DeleteUser = (int)Models.SettingsItemType.DeleteUser
+        }
+
+        /// <summary>
+        /// Stored message type. 13 is the payment type, which teachers cannot delete from a wall.
+        /// </summary>
+        public enum ChatMessageTypeEnum
+        {
+            Text = 0,
+            Media = 1,
+            Image = 2,
+            Audio = 3,
+            Event = 4,
+            Submission = 5,
+            Rubric = 6,
+            Quizz = 7,
+            Mark = 8,
+            Authorization = 9,
+            Payment = 13
+        }
+
+        /// <summary>
+        /// Stored attachment type. Document, Image and Audio are the numbers Document writes;
+        /// Quizz equals the message type Quizz, since both are compared with the same field.
+        /// </summary>
+        public enum AttachmentType
+        {
+            Document = 4,
+            Image = 5,
+            Event = 6,
+            Quizz = (int)ChatMessageTypeEnum.Quizz,
+            Payment = 8,
+            Audio = 9
+        }
+
+        public enum AttachmentSourceType
+        {
+            UserS3 = 1,
+            UserFirebaseStorage = 2,
+            Payment = 3
+        }
+
+        /// <summary>
+        /// Attachment sources as int constants, for code that passes them as ints.
+        /// </summary>
+        public static class Source
+        {
+            public const int Payment = (int)AttachmentSourceType.Payment;
+        }
+
+        /// <summary>
+        /// File types that are links rather than files.
+        /// </summary>
+        public enum DocumentType
+        {
+            U = 1,
+            L = 2,
+            P = 3
+        }
+
+        /// <summary>
+        /// Values at or below Unknowed still wait for an answer. Confirmed and Rejected are the
+        /// answers 1 and 2 sent for an event.
+        /// </summary>
+        public enum EventNotificationAnswered
+        {
+            UnknowedVeryOld = -1,
+            Unknowed = 0,
+            Confirmed = 1,
+            Rejected = 2
+        }
+
+        public enum PaymentStatusType
+        {
+            Pending = 0,
+            Paid = 1
+        }
+
+        /// <summary>
+        /// Message audience; the numbers are ModelConstants' targets.
+        /// </summary>
+        public static class RecipientTypeEnum
+        {
+            public const int STUDENTS = Models.ModelConstants.TARGET_STUDENT;
+            public const int PARENTS = Models.ModelConstants.TARGET_PARENT;
+            public const int EVERYONE = Models.ModelConstants.TARGET_ALL;
+        }
+
+        /// <summary>
+        /// Message list row layouts; the numbers are SpecificMessageType's.
+        /// </summary>
+        public static class ChatMessageTypeOut
+        {
+            public const int WallWelcomeMessageOut = (int)SpecificMessageType.Welcome;
+            public const int WallTextOut = (int)SpecificMessageType.StoryText;
+            public const int WallDocumentOut = (int)SpecificMessageType.StoryDocument;
+            public const int WallAudioOut = (int)SpecificMessageType.StoryAudio;
+            public const int WallEventOut = (int)SpecificMessageType.StoryEvent;
+            public const int WallSubmissionOut = (int)SpecificMessageType.StorySubmit;
+            public const int WallPaymentOut = (int)SpecificMessageType.StoryPayment;
+            public const int WallMediaOut = (int)SpecificMessageType.StoryImage;
+            public const int MessageInTextIn = (int)SpecificMessageType.ChatLeftText;
+            public const int MessageTextOut = (int)SpecificMessageType.ChatRightText;
+            public const int MessageInMediaIn = (int)SpecificMessageType.ChatLeftMedia;
+            public const int MessageMediaOut = (int)SpecificMessageType.ChatRightMedia;
+            public const int MessageInAudioIn = (int)SpecificMessageType.ChatLeftAudio;
+            public const int MessageAudioOut = (int)SpecificMessageType.ChatRightAudio;
+            public const int MessageInDocumentIn = (int)SpecificMessageType.ChatLeftDocument;
+            public const int MessageDocumentOut = (int)SpecificMessageType.ChatRightDocument;
+        }
+
+        public static class DeviceInfo
+        {
+            /// <summary>
+            /// The numbers IDeviceInfo.PlatformVersion returns.
+            /// </summary>
+            public enum DEVICE_PLATFORM
+            {
+                iOS = 1,
+                Android = 2
+            }
+        }
+    }
+
+    /// <summary>
+    /// Attachment sources as the send models write them.
+    /// </summary>
+    public enum AttachmentSource
+    {
+        Storage = (int)Enums.AttachmentSourceType.UserFirebaseStorage
+    }
+
+    /// <summary>
+    /// Attachment types as int constants, for switches on the stored int.
+    /// </summary>
+    public static class AttachmentTypeCode
+    {
+        public const int Document = (int)Enums.AttachmentType.Document;
+        public const int Picture = (int)Enums.AttachmentType.Image;
+    }
+
+    /// <summary>
+    /// File types that open straight in a viewer; the link types of DocumentType come first.
+    /// </summary>
+    public enum FileType
+    {
+        Image = 4,
+        Video = 5,
+        Audio = 6
     }
 }

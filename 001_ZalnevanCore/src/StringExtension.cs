@@ -23,7 +23,7 @@ namespace Zalnevan.Core
             return str;
         }
 
-        public static string Base64Encode(string plainText)
+        public static string Base64Encode(this string plainText)
         {
             return Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(plainText));
         }
@@ -32,7 +32,7 @@ namespace Zalnevan.Core
         /// Zero or negative values give "00:00". For example, 125 gives "02:05". Minutes aren't
         /// capped at 59, so 6000 gives "100:00".
         /// </summary>
-        public static string ObtainTimeStringFromDuration(int duration)
+        public static string ObtainTimeStringFromDuration(this int duration)
         {
             if (duration > 0)
             {
@@ -82,7 +82,7 @@ namespace Zalnevan.Core
         /// Null or whitespace values sort after filled ones. Filled values are compared with the
         /// culture-sensitive CompareTo.
         /// </summary>
-        public static int CompareStringFieldCustom(string x, string y)
+        public static int CompareStringFieldCustom(this string x, string y)
         {
             if (string.IsNullOrWhiteSpace(x))
             {

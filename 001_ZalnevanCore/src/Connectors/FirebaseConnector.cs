@@ -1,7 +1,6 @@
 using Zalnevan.Core.Managers;
 using Zalnevan.Core.Models;
 using Zalnevan.Core.Models.FirebaseModels.SendModels;
-using Zalnevan.Core.Utils;
 using Plugin.Firebase.Auth;
 using Plugin.Firebase.Firestore;
 using Plugin.Firebase.Storage;
@@ -12,7 +11,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using static Zalnevan.Core.Enums;
-using static Zalnevan.Core.Utils.Enum;
+using Source = Plugin.Firebase.Firestore.Source;
 
 namespace Zalnevan.Core.Connectors
 {
@@ -292,7 +291,7 @@ namespace Zalnevan.Core.Connectors
 
         /// <summary>
         /// Exactly one of success or failed is invoked. A missing document is not treated as
-        /// failure here; whatever the snapshot call yields is cast to T and passed to success.
+        /// failure here; the snapshot's data (default when there is no document) is passed to success.
         /// </summary>
         public static async Task ReadDocument<T>(string path, Action<T> success, Action<string> failed)
         {
@@ -300,7 +299,7 @@ namespace Zalnevan.Core.Connectors
             {
                     try
                     {
-                        T document = (T)await CrossFirebaseFirestore.Current.GetDocument(path).GetDocumentSnapshotAsync<T>(Source.Default);
+                        T document = (await CrossFirebaseFirestore.Current.GetDocument(path).GetDocumentSnapshotAsync<T>(Source.Default)).Data;
                         success(document);
                     }
                     catch (Exception ex)

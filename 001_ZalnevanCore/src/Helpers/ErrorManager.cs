@@ -3,7 +3,7 @@ using Zalnevan.Core.Exceptions;
 using Zalnevan.Core.Managers;
 using System.Net;
 using System.Net.Http;
-using Zalnevan.Core.Helpers.Enums;
+using static Zalnevan.Core.Enums;
 using Microsoft.Extensions.Logging;
 
 namespace Zalnevan.Core.Helpers

@@ -16,7 +16,7 @@ namespace Zalnevan.Core.Interfaces
 
         void SendMessage(string title, string message, Action okAction);
 
-        void AskQuestion(string question, string buttonAfirmative, string buttonNegative, Action positiveAction, Action negativeAction, string title = null);
+        void AskQuestion(string question, string buttonAfirmative, string buttonNegative, Action positiveAction, Action negativeAction = null, string title = null);
 
         /// <summary>
         /// Same parameters as AskQuestion, with the button layout differing per platform

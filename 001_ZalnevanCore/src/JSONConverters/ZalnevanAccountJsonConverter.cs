@@ -2,7 +2,7 @@ using ZalnevanAccount = Zalnevan.Core.Models.ZalnevanAccount;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
-using Zalnevan.Core.Enums;
+using static Zalnevan.Core.Enums;
 
 namespace Zalnevan.Core.JSONConverters
 {

@@ -5,7 +5,7 @@ using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
 using Zalnevan.Core.Caches;
 using Zalnevan.Core.Connectors;
-using Zalnevan.Core.Enums;
+using static Zalnevan.Core.Enums;
 using Zalnevan.Core.Exceptions;
 using Zalnevan.Core.Extensions;
 using Zalnevan.Core.Helpers;

@@ -1,10 +1,8 @@
 using Zalnevan.Core.Caches;
 using Zalnevan.Core.Connectors;
 using Zalnevan.Core.Exceptions;
-using Zalnevan.Core.Exceptions.WSException;
 using Zalnevan.Core.Helpers;
 using Zalnevan.Core.Models;
-using Zalnevan.Core.Models.Webservice;
 using Zalnevan.Core.ViewModels;
 using MvvmCross.Base;
 using Plugin.Firebase.Auth;
@@ -36,7 +34,7 @@ namespace Zalnevan.Core.Managers
         {
             _instance = new FirebaseManager();
 
-            FirebaseUser user = await FirebaseConnector.LogUser(zalnevanAccount, false);
+            IFirebaseUser user = await FirebaseConnector.LogUser(zalnevanAccount, false);
 
             if (user != null)
                 return null;
@@ -312,15 +310,15 @@ namespace Zalnevan.Core.Managers
         }
 
         /// <summary>
-        /// lastDoc defaults to -1 and is passed straight to the connector. The caller owns the
-        /// IDisposable given to success and must dispose it to stop listening.
+        /// fromReference defaults to -1 and is passed straight to the connector. The caller owns the
+        /// IDisposable given to firstLoad and must dispose it to stop listening.
         /// </summary>
-        public void ObserveChangesInChannelMessages(string channelGuid, Action<List<ChatMessage>, List<ChatMessage>, List<ChatMessage>> changes, Action<IDisposable> success, Action<String> error, long lastDoc = -1)
+        public void ObserveChangesInChannelMessages(string channelGuid, Action<List<ChatMessage>, List<ChatMessage>, List<ChatMessage>> success, Action<IDisposable> firstLoad, Action<String> error, long fromReference = -1)
         {
-            IDisposable observer = FirebaseConnector.ObserveMessageCollection(ChannelMessagesPath(channelGuid), changes, lastDoc);
+            IDisposable observer = FirebaseConnector.ObserveMessageCollection(ChannelMessagesPath(channelGuid), success, fromReference);
             if (observer != null)
             {
-                success(observer);
+                firstLoad(observer);
             }
             else
             {
@@ -329,23 +327,23 @@ namespace Zalnevan.Core.Managers
         }
 
         /// <summary>
-        /// Unlike the messages observer, a failure here is silent: success is simply never called.
+        /// Unlike the messages observer, a failure here is silent: firstLoad is simply never called.
         /// </summary>
-        public void ObserveChangesInGroupChannels(string channelGuid, Action<List<GroupChannel>, List<GroupChannel>, List<GroupChannel>> changes, Action<IDisposable> success)
+        public void ObserveChangesInGroupChannels(string channelGuid, Action<List<GroupChannel>, List<GroupChannel>, List<GroupChannel>> success, Action<IDisposable> firstLoad)
         {
-            IDisposable observer = FirebaseConnector.ObserveGroupChannelsCollection(GroupChannelPath(channelGuid), changes);
+            IDisposable observer = FirebaseConnector.ObserveGroupChannelsCollection(GroupChannelPath(channelGuid), success);
             if (observer != null)
             {
-                success(observer);
+                firstLoad(observer);
             }
         }
 
-        public void ObserveChangesInChannelMembers(string channelGuid, Action<List<Member>, List<Member>, List<Member>> changes, Action<IDisposable> success)
+        public void ObserveChangesInChannelMembers(string channelGuid, Action<List<Member>, List<Member>, List<Member>> success, Action<IDisposable> firstLoad)
         {
-            IDisposable observer = FirebaseConnector.ObserveMemberCollection(ChannelMembersPath(channelGuid), changes);
+            IDisposable observer = FirebaseConnector.ObserveMemberCollection(ChannelMembersPath(channelGuid), success);
             if (observer != null)
             {
-                success(observer);
+                firstLoad(observer);
             }
         }
 

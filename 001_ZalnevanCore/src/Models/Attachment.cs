@@ -4,7 +4,7 @@ using Newtonsoft.Json;
 using Zalnevan.Core.Managers;
 using Zalnevan.Core.Connectors;
 using System.Threading.Tasks;
-using Zalnevan.Core.Enums;
+using static Zalnevan.Core.Enums;
 using System.Globalization;
 
 namespace Zalnevan.Core.Models

@@ -1,5 +1,5 @@
 using Zalnevan.Core.Caches;
-using Zalnevan.Core.Enums;
+using static Zalnevan.Core.Enums;
 using Zalnevan.Core.Interfaces;
 using Zalnevan.Core.Managers;
 using Plugin.Firebase.Firestore;
@@ -17,6 +17,25 @@ namespace Zalnevan.Core.Models
     /// </summary>
     public class ChatMessage : BaseFirebaseObject
     {
+        // List row layouts as the platform adapters name them (values of GetSpecificMessageType).
+        public const int WELCOME_MESAGES = ChatMessageTypeOut.WallWelcomeMessageOut;
+        public const int DATE_MESSAGES = (int)SpecificMessageType.Date;
+        public const int WALL_MESSAGES = ChatMessageTypeOut.WallTextOut;
+        public const int WALL_DOCUMENT_MESSAGES = ChatMessageTypeOut.WallDocumentOut;
+        public const int WALL_AUDIO_MESSAGES = ChatMessageTypeOut.WallAudioOut;
+        public const int WALL_EVENT_MESSAGES = ChatMessageTypeOut.WallEventOut;
+        public const int WALL_SUBMIT_MESSAGES = ChatMessageTypeOut.WallSubmissionOut;
+        public const int WALL_PAYMENT_MESSAGES = ChatMessageTypeOut.WallPaymentOut;
+        public const int WALL_IMAGE_MESSAGES = ChatMessageTypeOut.WallMediaOut;
+        public const int BUBBLE_MESSAGES = ChatMessageTypeOut.MessageInTextIn;
+        public const int DIRECT_MESSAGES = ChatMessageTypeOut.MessageTextOut;
+        public const int BUBBLE_IMAGE_MESSAGES = ChatMessageTypeOut.MessageInMediaIn;
+        public const int DIRECT_IMAGE_MESSAGES = ChatMessageTypeOut.MessageMediaOut;
+        public const int BUBBLE_AUDIO_MESSAGES = ChatMessageTypeOut.MessageInAudioIn;
+        public const int DIRECT_AUDIO_MESSAGES = ChatMessageTypeOut.MessageAudioOut;
+        public const int BUBBLE_DOCUMENT_MESSAGES = ChatMessageTypeOut.MessageInDocumentIn;
+        public const int DIRECT_DOCUMENT_MESSAGES = ChatMessageTypeOut.MessageDocumentOut;
+
         [FirestoreProperty("type")]
         public int Type { get; private set; }
 

@@ -36,6 +36,12 @@ namespace Zalnevan.Core.Models
 		PushReceived,
         OneSignalPlayerId,
 		Profile,
-        DeleteUser
+        DeleteUser,
+        // The names the settings view uses.
+        Notifications = Switch,
+        Language = LanguageSelector,
+        TestNotification = PushTester,
+        TestNotificationReceived = PushReceived,
+        IdOneSignalPlayer = OneSignalPlayerId
 	}
 }

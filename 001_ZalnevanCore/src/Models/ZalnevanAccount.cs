@@ -3,7 +3,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using Zalnevan.Core.Helpers;
-using static Zalnevan.Core.Enums.Enums;
+using static Zalnevan.Core.Enums;
 
 namespace Zalnevan.Core.Models
 {

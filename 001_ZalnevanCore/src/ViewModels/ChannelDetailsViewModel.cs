@@ -5,7 +5,6 @@ using Zalnevan.Core.Caches;
 using Zalnevan.Core.Connectors;
 using Zalnevan.Core.Managers;
 using Zalnevan.Core.Models;
-using Zalnevan.Core.Utils;
 using Zalnevan.Core.ViewModels;
 using Zalnevan.Core.ViewModels.Modals;
 using Zalnevan.Core.ViewModels.ParametersModels;

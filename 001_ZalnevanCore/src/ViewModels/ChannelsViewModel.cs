@@ -1,5 +1,4 @@
 using Zalnevan.Core.Caches;
-using Zalnevan.Core.Constants;
 using Zalnevan.Core.Connectors;
 using Zalnevan.Core.Helpers;
 using Zalnevan.Core.Managers;

@@ -1,6 +1,5 @@
 using Zalnevan.Core.Managers;
 using Zalnevan.Core.Connectors;
-using Zalnevan.Core.Constants;
 using Zalnevan.Core.ViewModels.ParametersModels;
 using MvvmCross.Commands;
 using Microsoft.Extensions.Logging;

@@ -27,6 +27,20 @@ namespace Zalnevan.Core.ViewModels
             }
         }
 
+        private bool _invalidAppVersion;
+        /// <summary>
+        /// Set when the server refused the app version at login, so the view can ask to update.
+        /// </summary>
+        public bool InvalidAppVersion
+        {
+            get { return _invalidAppVersion; }
+            set
+            {
+                _invalidAppVersion = value;
+                this.RaisePropertyChanged(() => this.InvalidAppVersion);
+            }
+        }
+
         public ChooseUserProfileViewModel(ILoggerFactory logFactory, IMvxNavigationService navigationService) : base(logFactory, navigationService)
         {
 

@@ -43,6 +43,7 @@ namespace Zalnevan.Core.ViewModels
 
         public MenuViewModel(ILoggerFactory logFactory, IMvxNavigationService navigationService) : base(logFactory, navigationService)
         {
+            App.MenuViewModel = this;
         }
 
         public override void Prepare(ViewModels.ParametersModels.EmptyParameters par)
@@ -176,7 +177,7 @@ namespace Zalnevan.Core.ViewModels
                 case Enums.MenuEnum.Payments:
                     // Payments open an external portal for that partner and the in-app web view
                     // otherwise.
-                    if (AccountManager.SharedInstance().IsPartnerCometa())
+                    if (AccountManager.SharedInstance().IsPartnerCyvemex())
                     {
                         OpenCometaWeb();
                     }

@@ -9,7 +9,7 @@ using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
-using static Enums;
+using static Zalnevan.Core.Enums;
 
 namespace Zalnevan.Core.ViewModels
 {

@@ -36,7 +36,7 @@ namespace Zalnevan.Core.ViewModels
         public static string PrivacyPolicyURLString()
         {
             var code = TranslationManager.Translate("language.code");
-            if (code == "en-en")
+            if (code == "en-us")
             {
                 return "https://www.appmaker.example/en/security-and-privacy/";
             }

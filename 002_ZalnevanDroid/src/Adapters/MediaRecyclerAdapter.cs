@@ -3,7 +3,7 @@ using Android.Graphics;
 using Android.Views;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
-using Zalnevan.Core.Enums;
+using static Zalnevan.Core.Enums;
 using Zalnevan.Core.Helpers;
 using Zalnevan.Core.Models;
 using Zalnevan.Core.ViewModels;
@@ -82,7 +82,7 @@ public class MediaRecyclerAdapter : RecyclerView.Adapter, View.IOnClickListener
     /// </summary>
     public void OnClick(View v)
     {
-        var holder = (MediaViewHolder)_parent.GetChildViewHolder(v);
+        var holder = (MediaViewHolder)((RecyclerView)_parent).GetChildViewHolder(v);
         var mediaType = MetadataCollection[holder.BindingAdapterPosition].MediaType;
         switch (mediaType)
         {

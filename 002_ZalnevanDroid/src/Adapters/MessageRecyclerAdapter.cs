@@ -8,7 +8,7 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Zalnevan.Core;
-using Zalnevan.Core.Enums;
+using static Zalnevan.Core.Enums;
 using Zalnevan.Core.Helpers;
 using Zalnevan.Core.Managers;
 using Zalnevan.Core.Models;
@@ -263,7 +263,7 @@ namespace Zalnevan.Droid.Adapters
             {
                 // A new helper replaces the shared static one for each receipt open.
                 Views.MessagesView.DocumentHelper = new DocumentHelperAndroid();
-                Views.MessagesView.DocumentHelper.TryOpenDocument(_viewModel, _view, _attachment.Concept, null,  Zalnevan.Core.Enums.Source.Payment, _attachment.PaymentId);
+                Views.MessagesView.DocumentHelper.TryOpenDocument(_viewModel, _view, _attachment.Concept, null,  Zalnevan.Core.Enums.Source.Payment, _attachment.PaymentId, 0);
             }
         }
         

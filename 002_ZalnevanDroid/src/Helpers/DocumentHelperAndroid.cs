@@ -1,7 +1,7 @@
 using Android;
 using Android.App;
 using Zalnevan.Core;
-using Zalnevan.Core.App;
+using static Zalnevan.Core.App;
 using Zalnevan.Core.Helpers;
 using Zalnevan.Core.ViewModels;
 using Zalnevan.Droid.Interfaces;

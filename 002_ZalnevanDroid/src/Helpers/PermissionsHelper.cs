@@ -6,7 +6,7 @@ using Android.Net;
 using Android.OS;
 using AndroidX.Core.App;
 using Zalnevan.Core;
-using Zalnevan.Core.App;
+using static Zalnevan.Core.App;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,6 +21,14 @@ namespace Zalnevan.Droid.Helpers
         public const int RequestRecordAudioId = 444;
         public const int RequestNotificationsId = 555;
         public const int RequestStorageDocumentExternalId = 666;
+
+        /// <summary>
+        /// Permission codes taken by RequestPermissionIfNecessary.
+        /// </summary>
+        public static class RequestPermission
+        {
+            public const int RequestPostNotifications = 5;
+        }
 
         /// <summary>
         /// permission codes: 1 camera, 2 library, 3 open document, 4 audio, 5 notifications, 6

@@ -1,4 +1,4 @@
-using Zalnevan.Core.Enums;
+using static Zalnevan.Core.Enums;
 
 namespace Zalnevan.Droid.Interfaces
 {

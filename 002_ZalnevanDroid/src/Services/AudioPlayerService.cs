@@ -3,7 +3,7 @@ using System.Threading;
 using Android.Media;
 using Android.Widget;
 using Zalnevan.Core;
-using Zalnevan.Core.App;
+using static Zalnevan.Core.App;
 using Zalnevan.Core.Interfaces;
 using Zalnevan.Core.Managers;
 using Zalnevan.Droid.Helpers;
@@ -254,7 +254,7 @@ namespace Zalnevan.Droid.Services
 
 			void SetValueToAudioDuration(string duration)
 			{
-				NavigationService.RunOnMainThread(() =>
+				Core.App.NavigationService.RunOnMainThread(() =>
 				{
 					audioDuratioTextView.SetText(duration, TextView.BufferType.Normal);
 					if(audioDuratioTextView.Visibility == Android.Views.ViewStates.Gone)

@@ -1,3 +1,4 @@
+using System;
 using Zalnevan.Core.Interfaces;
 
 namespace Zalnevan.Droid.Services

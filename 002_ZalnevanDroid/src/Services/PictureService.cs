@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Zalnevan.Core.Enums;
+using static Zalnevan.Core.Enums;
 using Zalnevan.Core.Models;
 using Microsoft.Maui.Media;
 using Microsoft.Maui.Storage;

@@ -195,7 +195,7 @@ namespace Zalnevan.Droid.Services
             if(_mGoogleApiClient == null)
             {
                 GoogleSignInOptions gso = new GoogleSignInOptions.Builder(GoogleSignInOptions.DefaultSignIn).RequestIdToken("YOUR_GOOGLE_CLIENT_ID.apps.googleusercontent.com").RequestEmail().Build();
-                _mGoogleApiClient = new GoogleApiClient.Builder(Zalnevan.AppInstance)
+                _mGoogleApiClient = new GoogleApiClient.Builder(Zalnevan.AppInstance.CurrentActivity)
                                 .AddConnectionCallbacks((GoogleApiClient.IConnectionCallbacks)Zalnevan.AppInstance.CurrentActivity)
                                 .AddOnConnectionFailedListener((GoogleApiClient.IOnConnectionFailedListener)Zalnevan.AppInstance.CurrentActivity)
                                 .AddOnConnectionFailedListener((GoogleApiClient.IOnConnectionFailedListener)Zalnevan.AppInstance.CurrentActivity)

@@ -24,7 +24,7 @@ using Microsoft.Extensions.Logging;
 using Serilog;
 using Zalnevan.Droid.Translators;
 using Zalnevan.Droid.App;
-using Zalnevan.Core.App;
+using static Zalnevan.Core.App;
 using Zalnevan.Core.Managers;
 using AndroidX.RecyclerView.Widget;
 using AndroidX.AppCompat.Content.Res;

@@ -1,5 +1,4 @@
 using Zalnevan.Core.Connectors;
-using Zalnevan.Core.Enums;
 using Zalnevan.Core.Helpers;
 using Zalnevan.Core.Managers;
 using Zalnevan.Core.ViewModels.ParametersModels;

@@ -12,7 +12,6 @@ using MvvmCross.Navigation;
 using System.Threading.Tasks;
 using System.Globalization;
 using Zalnevan.Core.Caches;
-using static Zalnevan.Core.Enums.Enums;
 using Zalnevan.Core.Extensions;
 
 namespace Zalnevan.Core.ViewModels.Modals

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Zalnevan.Core.Caches;
 using Zalnevan.Core.Connectors;
-using Zalnevan.Core.Enums;
 using Zalnevan.Core.Managers;
 using Zalnevan.Core.Models;
 using Zalnevan.Core.Models.NonFirebaseModels;

@@ -1,0 +1,41 @@
+using Android.Views;
+using MvvmCross.Platforms.Android.Views;
+using Zalnevan.Core.ViewModels;
+
+namespace Zalnevan.Droid.Views
+{
+    /// <summary>
+    /// Base of the app's screens. A screen sets its content view in OnCreate and then calls
+    /// PrepareActivity, which ends by subscribing its listeners.
+    /// </summary>
+    public abstract class BaseView<TViewModel> : MvxActivity<TViewModel> where TViewModel : BaseViewModel
+    {
+        /// <summary>
+        /// Overrides fill their views first and call this last.
+        /// </summary>
+        protected virtual void PrepareActivity()
+        {
+            Subscribe();
+        }
+
+        /// <summary>
+        /// Attaches the view and view model listeners.
+        /// </summary>
+        protected virtual void Subscribe()
+        {
+        }
+
+        /// <summary>
+        /// Shows or hides the layout's progressBar; a layout without one shows nothing.
+        /// </summary>
+        public void SetProgressVisibility(bool visible)
+        {
+            RunOnUiThread(() =>
+            {
+                var progress = FindViewById<View>(Resource.Id.progressBar);
+                if (progress != null)
+                    progress.Visibility = visible ? ViewStates.Visible : ViewStates.Gone;
+            });
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using Android.App;
+using Zalnevan.Core.ViewModels;
+
+namespace Zalnevan.Droid.Views
+{
+    [Activity(Label = "@string/app_name", Theme = "@style/AppTheme.Base", Name = "Zalnevan.Droid.Views.ChannelDetailsView")]
+    public class ChannelDetailsView : BaseView<ChannelDetailsViewModel>
+    {
+    }
+}

@@ -1,0 +1,374 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Logging.Abstractions;
+using Microsoft.Maui.Media;
+using MvvmCross;
+using MvvmCross.Navigation;
+using MvvmCross.Presenters;
+using MvvmCross.ViewModels;
+using OneSignalSDK.DotNet;
+using Zalnevan.Core;
+using Zalnevan.Core.Extensions;
+using Zalnevan.Core.Interfaces;
+using Zalnevan.Core.Models;
+using Zalnevan.Core.ViewModels;
+using Zalnevan.Core.ViewModels.ParametersModels;
+
+namespace Zalnevan.Tests
+{
+    /// <summary>
+    /// The platform part of the app for tests: fills App with recording services and registers, in
+    /// Mvx.IoCProvider, the logger factory, the app's navigation service and a presenter that
+    /// records what it shows, so view models can be built and navigated as on the device.
+    /// Main-thread work runs inline. Call Start() at the beginning of each test; it also clears
+    /// what was recorded before.
+    /// </summary>
+    public static class TestApp
+    {
+        public static TestMessageDialog Dialog { get; } = new TestMessageDialog();
+        public static TestNavigation Navigation { get; } = new TestNavigation();
+        public static TestPresenter Presenter { get; } = new TestPresenter();
+        public static TestBrowser Browser { get; } = new TestBrowser();
+        public static TestOneSignalService OneSignalService { get; } = new TestOneSignalService();
+        public static TestNotificationManager NotificationManager { get; } = new TestNotificationManager();
+        public static TestAudioRecorder AudioRecorder { get; } = new TestAudioRecorder();
+        public static TestStoreReview StoreReview { get; } = new TestStoreReview();
+        public static TestSocialAccountService SocialAccountService { get; } = new TestSocialAccountService();
+
+        public static void Start()
+        {
+            Dialog.Reset();
+            Navigation.Reset();
+            Presenter.Reset();
+            Browser.Urls.Clear();
+            OneSignalService.Shown.Clear();
+            StoreReview.Calls.Clear();
+
+            App.MessageDialog = Dialog;
+            App.NavigationService = Navigation;
+            App.OpenBrowser = Browser;
+            App.SocialAccountService = SocialAccountService;
+            App.OneSignalService = OneSignalService;
+            App.NotificationManager = NotificationManager;
+            App.DeviceInfo = new TestDeviceInfo();
+            App.VersionInfo = new TestVersionInfo();
+            App.ImageResizeService = new TestImageResize();
+            App.CameraFixService = new TestCamera();
+            App.AudioRecorderService = AudioRecorder;
+
+            var ioc = Mvx.IoCProvider;
+            ioc.RegisterSingleton<ILoggerFactory>(NullLoggerFactory.Instance);
+            ioc.RegisterSingleton<IMvxViewPresenter>(Presenter);
+            ioc.RegisterSingleton<IMvxViewModelLoader>(new MvxViewModelLoader(ioc));
+            ioc.RegisterSingleton<IMvxNavigationService>(new ZalnevanNavigationService(ioc.Resolve<IMvxViewModelLoader>(), null, ioc));
+            ioc.RegisterSingleton<IStoreReviewService>(StoreReview);
+        }
+
+        public static IMvxNavigationService NavigationService => Mvx.IoCProvider.Resolve<IMvxNavigationService>();
+
+        /// <summary>
+        /// Navigates to the view model as the app does (Prepare with the parameter, then shown and
+        /// appeared) and returns it.
+        /// </summary>
+        public static async Task<TViewModel> Show<TViewModel>(EmptyParameters parameter = null) where TViewModel : BaseViewModel
+        {
+            await NavigationService.Navigate<TViewModel, EmptyParameters>(parameter ?? new EmptyParameters());
+            return (TViewModel)Presenter.Shown.Last(x => x is TViewModel);
+        }
+
+        /// <summary>
+        /// Waits until the condition holds (the app does much of its work in the background) and
+        /// fails the test after the timeout.
+        /// </summary>
+        public static async Task Until(Func<bool> condition, string what, int timeoutMs = 15000)
+        {
+            var end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > end)
+                {
+                    throw new TimeoutException("Waited in vain for " + what);
+                }
+                await Task.Delay(50);
+            }
+        }
+    }
+
+    public enum DialogKind { Toast, Alert, Message, Question, MultipleQuestion }
+
+    public class DialogEntry
+    {
+        public DialogKind Kind { get; set; }
+        public string Title { get; set; }
+        public string Text { get; set; }
+        public string[] Buttons { get; set; }
+        /// <summary>For questions, the button chosen: 0 affirmative, 1 negative, 2 neutral.</summary>
+        public int Chosen { get; set; } = -1;
+        public override string ToString() => Kind + ": " + Title + " / " + Text;
+    }
+
+    /// <summary>
+    /// Records every dialog. Questions are answered with the affirmative button, or with the
+    /// answers queued by Answer (0 affirmative, 1 negative, 2 neutral); the chosen action and a
+    /// message's OK action run at once, as if tapped.
+    /// </summary>
+    public class TestMessageDialog : IMessageDialog
+    {
+        private readonly List<DialogEntry> _entries = new List<DialogEntry>();
+        private readonly Queue<int> _answers = new Queue<int>();
+
+        public List<DialogEntry> Entries { get { lock (_entries) return _entries.ToList(); } }
+
+        public IEnumerable<string> Texts => Entries.Select(x => x.Text);
+
+        public void Answer(params int[] buttons)
+        {
+            lock (_answers)
+                foreach (var button in buttons)
+                    _answers.Enqueue(button);
+        }
+
+        public void Reset()
+        {
+            lock (_entries) _entries.Clear();
+            lock (_answers) _answers.Clear();
+        }
+
+        private DialogEntry Add(DialogKind kind, string title, string text, params string[] buttons)
+        {
+            var entry = new DialogEntry { Kind = kind, Title = title, Text = text, Buttons = buttons };
+            lock (_entries) _entries.Add(entry);
+            return entry;
+        }
+
+        private int NextAnswer()
+        {
+            lock (_answers) return _answers.Count > 0 ? _answers.Dequeue() : 0;
+        }
+
+        public void MakeToast(string text) => Add(DialogKind.Toast, null, text);
+
+        public void SendAlert(string message) => Add(DialogKind.Alert, null, message);
+
+        public void SendMessage(string message, string title = null) => Add(DialogKind.Message, title, message);
+
+        public void SendMessage(string title, string message, Action okAction)
+        {
+            Add(DialogKind.Message, title, message);
+            okAction?.Invoke();
+        }
+
+        public void AskQuestion(string question, string buttonAfirmative, string buttonNegative, Action positiveAction, Action negativeAction = null, string title = null)
+            => Ask(Add(DialogKind.Question, title, question, buttonAfirmative, buttonNegative), positiveAction, negativeAction, null);
+
+        public void AskQuestionReverse(string question, string buttonAfirmative, string buttonNegative, Action positiveAction, Action negativeAction, string title = null)
+            => AskQuestion(question, buttonAfirmative, buttonNegative, positiveAction, negativeAction, title);
+
+        public void AskMultipleQuestion(string question, string buttonAfirmative, string buttonNegative, string buttonNeutral, Action positiveAction, Action negativeAction, Action neutralAction, string title = null)
+            => Ask(Add(DialogKind.MultipleQuestion, title, question, buttonAfirmative, buttonNegative, buttonNeutral), positiveAction, negativeAction, neutralAction);
+
+        private void Ask(DialogEntry entry, Action positive, Action negative, Action neutral)
+        {
+            entry.Chosen = NextAnswer();
+            (entry.Chosen == 0 ? positive : entry.Chosen == 1 ? negative : neutral)?.Invoke();
+        }
+    }
+
+    /// <summary>
+    /// Runs main-thread actions inline and records the screen resets and pops by name
+    /// ("ShowChannelsViewModelAndClear", "ShowChooseUserViewModelAndClear", "PopToChannelsViewController").
+    /// </summary>
+    public class TestNavigation : INavigationService
+    {
+        private readonly List<string> _calls = new List<string>();
+
+        public List<string> Calls { get { lock (_calls) return _calls.ToList(); } }
+
+        public void Reset()
+        {
+            lock (_calls) _calls.Clear();
+        }
+
+        private void Record(string call)
+        {
+            lock (_calls) _calls.Add(call);
+        }
+
+        public void ShowChannelsViewModelAndClear(BaseViewModel currentViewModel) => Record(nameof(ShowChannelsViewModelAndClear));
+
+        public void ShowChooseUserViewModelAndClear(BaseViewModel currentViewModel) => Record(nameof(ShowChooseUserViewModelAndClear));
+
+        public void PopToChannelsViewController(BaseViewModel currentViewModel) => Record(nameof(PopToChannelsViewController));
+
+        public void RunOnMainThread(Action action) => action?.Invoke();
+
+        public void RunOnMainThreadControlled(Action action) => action?.Invoke();
+
+        public Task<bool> EnsureCurrentController() => Task.FromResult(true);
+    }
+
+    /// <summary>
+    /// Shows a view model as a view would: it is recorded in Shown and its ViewAppeared runs.
+    /// Closing records it in Closed, runs ViewDestroy and lets the screen below appear again.
+    /// </summary>
+    public class TestPresenter : IMvxViewPresenter
+    {
+        private readonly List<IMvxViewModel> _shown = new List<IMvxViewModel>();
+        private readonly List<IMvxViewModel> _closed = new List<IMvxViewModel>();
+        private readonly List<IMvxViewModel> _stack = new List<IMvxViewModel>();
+
+        public List<IMvxViewModel> Shown { get { lock (_shown) return _shown.ToList(); } }
+        public List<IMvxViewModel> Closed { get { lock (_shown) return _closed.ToList(); } }
+
+        public void Reset()
+        {
+            lock (_shown)
+            {
+                _shown.Clear();
+                _closed.Clear();
+                _stack.Clear();
+            }
+        }
+
+        public Task<bool> Show(MvxViewModelRequest request)
+        {
+            var viewModel = request.ViewModelInstance;
+            lock (_shown)
+            {
+                _shown.Add(viewModel);
+                _stack.Add(viewModel);
+            }
+            viewModel.ViewAppeared();
+            return Task.FromResult(true);
+        }
+
+        public Task<bool> Close(IMvxViewModel viewModel)
+        {
+            IMvxViewModel below;
+            lock (_shown)
+            {
+                _closed.Add(viewModel);
+                var wasTop = _stack.LastOrDefault() == viewModel;
+                _stack.Remove(viewModel);
+                below = wasTop ? _stack.LastOrDefault() : null;
+            }
+            viewModel.ViewDestroy();
+            below?.ViewAppeared();
+            return Task.FromResult(true);
+        }
+    }
+
+    public class TestBrowser : IOpenBrowser
+    {
+        public List<string> Urls { get; } = new List<string>();
+
+        public void OpenURL(string URL) => Urls.Add(URL);
+
+        public void OpenStorePage() => Urls.Add("store");
+    }
+
+    /// <summary>Password accounts: a silent refresh always succeeds.</summary>
+    public class TestSocialAccountService : ISocialAccountService
+    {
+        public Task<bool> RefreshLogin() => Task.FromResult(true);
+
+        public Task<bool> FinishOffSocialAccount() => Task.FromResult(true);
+
+        public void ResetSocialType(char type) { }
+    }
+
+    /// <summary>The OneSignal stand-in's device id and tags; shown notifications are recorded.</summary>
+    public class TestOneSignalService : IOneSignalService
+    {
+        public List<(string Title, string Text, string Channel)> Shown { get; } = new List<(string, string, string)>();
+
+        public string GetOneSignalId() => OneSignal.User.OneSignalId;
+
+        public IDictionary<string, string> GetTags() => OneSignal.User.GetTags();
+
+        public void ShowNotification(string title, string text, string channel)
+        {
+            lock (Shown) Shown.Add((title, text, channel));
+        }
+    }
+
+    public class TestNotificationManager : INotificationManager
+    {
+        public bool Granted { get; set; } = true;
+
+        public bool CanRecievePushNotifications() => Granted;
+
+        public bool PushNotificationGranted() => Granted;
+    }
+
+    /// <summary>Records nothing; the recording is the bytes in Recorded (an m4a by name only).</summary>
+    public class TestAudioRecorder : IAudioRecorderService
+    {
+        public byte[] Recorded { get; set; } = { 0, 0, 0, 24, 102, 116, 121, 112, 77, 52, 65, 32 };
+        public bool Recording { get; private set; }
+
+        public void Initialize() { }
+
+        public void EraseAudios() { }
+
+        public void StartRecord()
+        {
+            Recording = true;
+            if (App.MessagesViewModel != null) App.MessagesViewModel.IsRecording = true;
+        }
+
+        public void EndRecord()
+        {
+            Recording = false;
+            if (App.MessagesViewModel != null) App.MessagesViewModel.IsRecording = false;
+        }
+
+        public Document ObtainRecord() => Document.CreateAudio(Guid.NewGuid().ToString(), Recorded);
+    }
+
+    public class TestStoreReview : IStoreReviewService
+    {
+        public List<string> Calls { get; } = new List<string>();
+
+        public void RequestReview() => Calls.Add(nameof(RequestReview));
+
+        public void Review() => Calls.Add(nameof(Review));
+    }
+
+    internal class TestDeviceInfo : IDeviceInfo
+    {
+        public string AppVersion() => "1.0 (1)";
+        public string OSVersion() => "Test";
+        public string DeviceName() => "Test device";
+        public string Locale() => "en-US";
+        public int PlatformVersion() => (int)Enums.DeviceInfo.DEVICE_PLATFORM.Android;
+        public string PlatformText() => "ANDROID";
+        public bool AppRunning() => true;
+    }
+
+    internal class TestVersionInfo : IVersionInfo
+    {
+        public string GetAppVersion() => "1.0";
+        public string GetAppBuildNumber() => "1";
+    }
+
+    /// <summary>Keeps the image as it is.</summary>
+    internal class TestImageResize : IImageResizeService
+    {
+        public byte[] ResizeImage(byte[] defaultStream) => defaultStream;
+    }
+
+    /// <summary>The photo is the file handed to the device (Microsoft.Maui.Storage.DevicePicks).</summary>
+    internal class TestCamera : ICameraFixService
+    {
+        public async Task<byte[]> CapturePhotoAsync(MediaPickerOptions options = null)
+        {
+            var photo = await MediaPicker.Default.CapturePhotoAsync(options);
+            return photo == null ? null : await File.ReadAllBytesAsync(photo.FullPath);
+        }
+    }
+}

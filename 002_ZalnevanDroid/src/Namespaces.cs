@@ -1,5 +1,6 @@
 // Namespaces that files import and that hold nothing yet.
 namespace Zalnevan.Services { }
+namespace Zalnevan.Core.Services { }
 namespace Zalnevan.Droid.Activities { }
 namespace Zalnevan.Droid.App { }
 namespace Zalnevan.Droid.Translators { }

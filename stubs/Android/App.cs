@@ -220,7 +220,7 @@ namespace Android.App
             if (IsShowing) return;
             BuildWindow();
             IsShowing = true;
-            lock (Device.Dialogs) { Device.Dialogs.Remove(this); Device.Dialogs.Add(this); }
+            lock (Device.DialogList) { Device.DialogList.Remove(this); Device.DialogList.Add(this); }
             _onShow?.OnShow(this);
             Device.ScheduleLayout();
         }

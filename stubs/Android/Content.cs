@@ -42,7 +42,7 @@ namespace Android.Content
             if (intent.ComponentType != null)
                 MainLooper.Post(() => Device.Launch(intent));
             else
-                lock (Device.ExternalIntents) Device.ExternalIntents.Add(intent);
+                lock (Device.ExternalIntentList) Device.ExternalIntentList.Add(intent);
         }
 
         public void StartActivities(Intent[] intents)

@@ -52,13 +52,6 @@ namespace Android.Host
             Queue.Add(action);
         }
 
-        internal static void PostDelayed(Action action, int delayMillis)
-        {
-            Interlocked.Increment(ref _pending);
-            Timer timer = null;
-            timer = new Timer(_ => { timer.Dispose(); Queue.Add(action); }, null, Math.Max(0, delayMillis), Timeout.Infinite);
-        }
-
         // Runs on the main thread and waits; exceptions reach the caller.
         internal static void Send(Action action)
         {
@@ -105,18 +98,30 @@ namespace Android.Host
         // Whether the soft keyboard is up (a text field was typed into and nothing hid it).
         public static bool KeyboardShown { get; internal set; }
 
+        internal static readonly List<Toast> ToastList = new List<Toast>();
+        internal static readonly List<Dialog> DialogList = new List<Dialog>();
+        internal static readonly List<Snackbar> SnackbarList = new List<Snackbar>();
+        internal static readonly List<Intent> ExternalIntentList = new List<Intent>();
+
         // What the app showed, in order.
-        public static readonly List<Toast> Toasts = new List<Toast>();
-        public static readonly List<Dialog> Dialogs = new List<Dialog>();
-        public static readonly List<Snackbar> Snackbars = new List<Snackbar>();
+        public static IReadOnlyList<Toast> Toasts => Snapshot(ToastList);
+        public static IReadOnlyList<Dialog> Dialogs => Snapshot(DialogList);
+        public static IReadOnlyList<Snackbar> Snackbars => Snapshot(SnackbarList);
         // Intents for other apps (browser, viewers, share, settings, mail), in order.
-        public static readonly List<Intent> ExternalIntents = new List<Intent>();
-        public static IReadOnlyList<Exception> Crashes { get { lock (_crashes) return _crashes.ToList(); } }
+        public static IReadOnlyList<Intent> ExternalIntents => Snapshot(ExternalIntentList);
+        public static IReadOnlyList<Exception> Crashes => Snapshot(_crashes);
 
         public static Activity CurrentActivity => MainLooperRead(() => Stack.LastOrDefault());
         // Bottom to top.
         public static IReadOnlyList<Activity> Activities => MainLooperRead(() => Stack.ToList());
         public static Dialog ShownDialog => Dialogs.LastOrDefault(d => d.IsShowing);
+
+        /// <summary>The view with this id name (android:id="@+id/name") in the dialog on top if one is shown, else in the current activity.</summary>
+        public static T Find<T>(string idName) where T : View
+        {
+            int id = Android.Content.Res.ResourceTable.IdOf("id", idName);
+            return Run(() => (T)ShownViews().FirstOrDefault(v => v.Id == id));
+        }
 
         // Permissions: all granted unless denied here.
         public static void Deny(string permission) { lock (_denied) _denied.Add(permission); }
@@ -287,7 +292,8 @@ namespace Android.Host
                 Stack.Clear();
                 foreach (var dialog in Dialogs) dialog.Dismiss();
             });
-            Toasts.Clear(); Dialogs.Clear(); Snackbars.Clear(); ExternalIntents.Clear();
+            foreach (var list in new System.Collections.IList[] { ToastList, DialogList, SnackbarList, ExternalIntentList })
+                lock (list) list.Clear();
             lock (_crashes) _crashes.Clear();
             lock (_denied) _denied.Clear();
             lock (_requested) _requested.Clear();
@@ -327,6 +333,11 @@ namespace Android.Host
             lock (_crashes)
                 if (_crashes.Count > _crashesThrown) { first = _crashes[_crashesThrown]; _crashesThrown = _crashes.Count; }
             if (first != null) throw new InvalidOperationException("The app crashed on the main thread: " + first.Message, first);
+        }
+
+        private static IReadOnlyList<T> Snapshot<T>(List<T> list)
+        {
+            lock (list) return list.ToList();
         }
 
         private static T MainLooperRead<T>(Func<T> read)
@@ -402,7 +413,7 @@ namespace Android.Host
                 Volatile.Write(ref _layoutScheduled, 0);
                 var activity = Stack.LastOrDefault();
                 activity?.ContentView.Layout(ScreenWidth, ScreenHeight);
-                foreach (var dialog in Dialogs.Where(d => d.IsShowing).ToList()) dialog.Layout();
+                foreach (var dialog in Dialogs.Where(d => d.IsShowing)) dialog.Layout();
                 activity?.TreeObserver.DispatchGlobalLayout();
             });
         }

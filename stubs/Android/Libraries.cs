@@ -88,11 +88,12 @@ namespace Android.Gms.Common.Apis
 
             public Builder AddApi(Api api, Java.Lang.Object options) => this;
             public Builder AddScope(Scope scope) => this;
-            public Builder AddOnConnectionFailedListener(IOnConnectionFailedListener listener) => this;
+            public Builder AddOnConnectionFailedListener(IOnConnectionFailedListener listener)
+                => listener != null ? this : throw new ArgumentNullException(nameof(listener), "Listener must not be null");
 
             public Builder AddConnectionCallbacks(IConnectionCallbacks listener)
             {
-                _callbacks.Add(listener);
+                _callbacks.Add(listener ?? throw new ArgumentNullException(nameof(listener), "Listener must not be null"));
                 return this;
             }
 
@@ -196,7 +197,7 @@ namespace Google.Android.Material.Snackbar
         public void Show()
         {
             IsShown = true;
-            lock (Device.Snackbars) Device.Snackbars.Add(this);
+            lock (Device.SnackbarList) Device.SnackbarList.Add(this);
         }
 
         public void Dismiss() => IsShown = false;

@@ -375,7 +375,7 @@ namespace Android.Widget
 
         public void Show()
         {
-            lock (Device.Toasts) Device.Toasts.Add(this);
+            lock (Device.ToastList) Device.ToastList.Add(this);
         }
 
         public override string ToString() => Text;

@@ -13,7 +13,7 @@ using Microsoft.Extensions.Logging;
 using static Android.App.ActionBar;
 using Tabs = Zalnevan.Droid.Resources.Strings.Tabs;
 using Android.Graphics;
-using Zalnevan.Core.Constants;
+using static Zalnevan.Core.Constants;
 using Android.Graphics.Drawables;
 using Zalnevan.Droid.Fragments.Modals.ProfilePicture;
 using Zalnevan.Core.Helpers;

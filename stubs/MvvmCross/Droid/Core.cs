@@ -13,6 +13,10 @@ using MvvmCross.Views;
 
 namespace MvvmCross.Platforms.Android.Core
 {
+    /// <summary>
+    /// The app's Setup registers its own services in InitializeFirstChance (for the view models: ILoggerFactory, and
+    /// IMvxNavigationService if not the default MvxNavigationService); its MvxApplication's Initialize registers the app start.
+    /// </summary>
     public abstract class MvxAndroidSetup
     {
         public Context ApplicationContext { get; private set; }

@@ -1,3 +1,4 @@
+// Stand-in for Cloud Firestore's document store, with the server-side trigger that marks new messages on member channels.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,3 +1,4 @@
+// Stand-in for Firebase Storage's file store and its download URLs.
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;

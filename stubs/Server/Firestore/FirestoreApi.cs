@@ -1,3 +1,4 @@
+// Stand-in for Firebase's servers over HTTP: custom-token sign-in (/auth), Firestore (/fs) and Storage (/storage).
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -229,8 +229,8 @@ namespace Android.App
         public void Dismiss() => IsShowing = false;
 
         internal virtual void BuildWindow() { }
-        internal virtual IEnumerable<View> ShownViews() => Enumerable.Empty<View>();
-        internal virtual void Layout() { }
+        // The dialog's window content.
+        internal virtual View Root => null;
     }
 
     public class AlertDialog : Dialog
@@ -279,8 +279,7 @@ namespace Android.App
             }
         }
 
-        internal override IEnumerable<View> ShownViews() => Device.Shown(_window);
-        internal override void Layout() => _window?.Layout(Device.ScreenWidth, Device.ScreenHeight);
+        internal override View Root => _window;
 
         public class Builder
         {

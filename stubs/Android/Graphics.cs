@@ -38,11 +38,6 @@ namespace Android.Graphics
     {
         public enum Mode
         {
-            Clear,
-            Src,
-            Dst,
-            SrcOver,
-            SrcIn,
             SrcAtop,
             Multiply
         }
@@ -118,7 +113,6 @@ namespace Android.Graphics
             private CompressFormat() { }
 
             public static CompressFormat Jpeg { get; } = new CompressFormat();
-            public static CompressFormat Png { get; } = new CompressFormat();
         }
     }
 

@@ -116,11 +116,11 @@ namespace Android.Host
         public static IReadOnlyList<Activity> Activities => MainLooperRead(() => Stack.ToList());
         public static Dialog ShownDialog => Dialogs.LastOrDefault(d => d.IsShowing);
 
-        /// <summary>The view with this id name (android:id="@+id/name") in the dialog on top if one is shown, else in the current activity.</summary>
+        /// <summary>The view (shown or not) with this id name (android:id="@+id/name") in the dialog on top if one is shown, else in the current activity.</summary>
         public static T Find<T>(string idName) where T : View
         {
             int id = Android.Content.Res.ResourceTable.IdOf("id", idName);
-            return Run(() => (T)ShownViews().FirstOrDefault(v => v.Id == id));
+            return Run(() => (T)(ShownDialog?.Root ?? Stack.LastOrDefault()?.ContentView)?.FindViewById(id));
         }
 
         // Permissions: all granted unless denied here.
@@ -131,8 +131,8 @@ namespace Android.Host
         internal static void Requested(string permission) { lock (_requested) _requested.Add(permission); }
 
         /// <summary>
-        /// Starts the app as the launcher does: creates the application class (the one marked [Application], else the
-        /// given type), calls its OnCreate, then starts the activity marked MainLauncher.
+        /// Starts the app as the launcher does: creates the application class (the given type, else the loaded one marked
+        /// [Application]), calls its OnCreate, then starts the activity marked MainLauncher, if there is one.
         /// </summary>
         public static void Start(Type applicationType = null, Type launcherActivity = null)
         {
@@ -268,7 +268,7 @@ namespace Android.Host
                 if (dialog != null)
                 {
                     text.AppendLine("  <dialog>");
-                    foreach (var view in dialog.ShownViews().OfType<TextView>().Where(v => !string.IsNullOrEmpty(v.Text)))
+                    foreach (var view in Shown(dialog.Root).OfType<TextView>().Where(v => !string.IsNullOrEmpty(v.Text)))
                         text.AppendLine("    " + Describe(view));
                 }
                 return text.ToString();
@@ -304,7 +304,7 @@ namespace Android.Host
         internal static IEnumerable<View> ShownViews()
         {
             var dialog = ShownDialog;
-            if (dialog != null) return dialog.ShownViews();
+            if (dialog != null) return Shown(dialog.Root);
             var activity = Stack.LastOrDefault();
             return activity == null ? Enumerable.Empty<View>() : Shown(activity.ContentView);
         }
@@ -413,7 +413,7 @@ namespace Android.Host
                 Volatile.Write(ref _layoutScheduled, 0);
                 var activity = Stack.LastOrDefault();
                 activity?.ContentView.Layout(ScreenWidth, ScreenHeight);
-                foreach (var dialog in Dialogs.Where(d => d.IsShowing)) dialog.Layout();
+                foreach (var dialog in Dialogs.Where(d => d.IsShowing)) dialog.Root?.Layout(ScreenWidth, ScreenHeight);
                 activity?.TreeObserver.DispatchGlobalLayout();
             });
         }

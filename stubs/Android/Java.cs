@@ -12,12 +12,7 @@ namespace Java.Lang
     {
         private object _value;
 
-        public bool IsDisposed { get; private set; }
-
-        public void Dispose()
-        {
-            IsDisposed = true;
-        }
+        public void Dispose() { }
 
         public override string ToString() => _value != null ? _value.ToString() : base.ToString();
 

@@ -131,8 +131,7 @@ namespace Android.Util
     public enum ComplexUnitType
     {
         Px = 0,
-        Dip = 1,
-        Sp = 2
+        Dip = 1
     }
 
     public class DisplayMetrics : Java.Lang.Object

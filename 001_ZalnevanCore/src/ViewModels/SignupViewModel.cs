@@ -11,15 +11,15 @@ namespace Zalnevan.Core.ViewModels
     /// </summary>
     public class SignupViewModel : BaseViewModel
     {
-        public String Name { get; private set; }
+        public String Name { get; set; }
 
-        public String Surname { get; private set; }
+        public String Surname { get; set; }
 
-        public String Email { get; private set; }
+        public String Email { get; set; }
 
-        public String Password { get; private set; }
+        public String Password { get; set; }
 
-        public String RepeatPassword { get; private set; }
+        public String RepeatPassword { get; set; }
 
         public Boolean AcceptPrivacyPolicy { get; set; }
 

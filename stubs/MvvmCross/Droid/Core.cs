@@ -56,6 +56,11 @@ namespace MvvmCross.Platforms.Android.Core
         protected override IMvxApplication CreateApp(IMvxIoCProvider iocProvider) => iocProvider.IoCConstruct<TApplication>();
     }
 
+    /// <summary>
+    /// The app's [Application] class derives from MvxAndroidApplication&lt;Setup, App&gt; (a constructor (IntPtr,
+    /// JniHandleOwnership) or none). OnCreate runs the setup, then the app start; the first activity starts once the
+    /// main thread is free. A host starts it with Android.Host.Device.Start(typeof(TheApplication)).
+    /// </summary>
     public abstract class MvxAndroidApplication : global::Android.App.Application
     {
         protected MvxAndroidApplication() { }

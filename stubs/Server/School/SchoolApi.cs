@@ -1,3 +1,4 @@
+// Stand-in for the school's web service: its /ws endpoints (one per WSConnector call) and its /web pages.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -294,8 +295,8 @@ namespace Zalnevan.Server
                 push.SendToTags(tags, string.IsNullOrEmpty(name) ? (string)b["sender_name"] : name, $"{b["sender_name"]}: {b["message"]}", data);
                 return Ok();
             }, false);
-            Post("logs/info", (ctx, b, _) => { school.Logs.Add(("info", b)); return Ok(); }, false);
-            Post("logs/error", (ctx, b, _) => { school.Logs.Add(("error", b)); return Ok(); }, false);
+            Post("logs/info", (ctx, b, me) => { school.Logs.Add(("info", me?.Guid, b)); return Ok(); }, false);
+            Post("logs/error", (ctx, b, me) => { school.Logs.Add(("error", me?.Guid, b)); return Ok(); }, false);
 
             // Web pages
             app.MapGet("/web/access/device", (string appid, string r) =>

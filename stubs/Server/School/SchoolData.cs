@@ -1,3 +1,4 @@
+// Stand-in for the school's data behind its web service: people, classes, broadcasts, invitations, seeded from seed.json.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -67,8 +68,8 @@ namespace Zalnevan.Server
         /// <summary>Documents written as they are at start (messages sent from the school's web).</summary>
         public Dictionary<string, JObject> Documents = new Dictionary<string, JObject>();
 
-        /// <summary>What the app sent to the log endpoints ("info" or "error", data), readable by tests.</summary>
-        [JsonIgnore] public List<(string Kind, JObject Data)> Logs = new List<(string, JObject)>();
+        /// <summary>What the app sent to the log endpoints ("info" or "error", the signed-in user or null, data).</summary>
+        [JsonIgnore] public List<(string Kind, string User, JObject Data)> Logs = new List<(string, string, JObject)>();
         /// <summary>The e-mails a password reset was sent to.</summary>
         [JsonIgnore] public List<string> PasswordResets = new List<string>();
         /// <summary>Submitted task files: (message guid, user, file name, bytes).</summary>

@@ -265,7 +265,7 @@ namespace Android.App
             if (Message != null) _window.AddView(new TextView(Context) { Text = Message });
             if (View != null) { (View.Parent as ViewGroup)?.RemoveView(View); _window.AddView(View); }
             _buttons.Clear();
-            foreach (var spec in _buttonSpecs.Reverse())
+            foreach (var spec in _buttonSpecs)
             {
                 int which = spec.Key;
                 var button = new Button(Context) { Text = spec.Value.Text };

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
-using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using MvvmCross;
 using Plugin.Firebase.Auth;
@@ -406,8 +405,7 @@ namespace Zalnevan.Tests
                 Assert.Equal("APP", (string)School.Logs.Last(l => (string)l.Data["code"] == "STORY_OPEN").Data["action_source"]);
         }
 
-        private static SchoolData School => ((WebApplication)typeof(TestServer).GetField("_app", BindingFlags.NonPublic | BindingFlags.Static)
-            .GetValue(null)).Services.GetRequiredService<SchoolData>();
+        private static SchoolData School => TestServer.Services.GetRequiredService<SchoolData>();
 
         private static bool Logged(string kind, string code)
         {
@@ -426,13 +424,16 @@ namespace Zalnevan.Tests
             return await Shown<LoginViewModel>();
         }
 
-        /// <summary>The sign-up screen; its fields have no public setters, so they are filled as the view would.</summary>
+        /// <summary>The sign-up screen, filled as the view would.</summary>
         private static async Task<SignupViewModel> ShowSignup(UserProfileType type, string name, string surname, string email, string password)
         {
             (await ShowLogin(type)).SignupCommand.Execute();
             var signup = await Shown<SignupViewModel>();
-            foreach (var (field, value) in new[] { ("Name", name), ("Surname", surname), ("Email", email), ("Password", password), ("RepeatPassword", password) })
-                typeof(SignupViewModel).GetProperty(field).SetValue(signup, value);
+            signup.Name = name;
+            signup.Surname = surname;
+            signup.Email = email;
+            signup.Password = password;
+            signup.RepeatPassword = password;
             signup.AcceptPrivacyPolicy = true;
             return signup;
         }

@@ -14,6 +14,7 @@ namespace Zalnevan.Tests
         private static readonly object Lock = new object();
         private static WebApplication _app;
         public static string Url { get; private set; }
+        public static IServiceProvider Services => _app?.Services;
 
         public static string Start()
         {

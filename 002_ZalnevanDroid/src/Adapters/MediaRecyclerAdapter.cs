@@ -185,13 +185,13 @@ public class MediaRecyclerAdapter : RecyclerView.Adapter, View.IOnClickListener
                         // A tinted placeholder logo is shown until a thumbnail arrives; the tint
                         // is cleared just before Picasso loads the real image.
                         holder.Picture2x.SetColorFilter(
-                            CustomColors.GetSolidColor(Resource.Color.accent_color_transparent_pressed));
+                            CustomColors.MainColor);
                         holder.Picture2x.SetImageResource(Resource.Drawable.zalnevan_logo_grey_square);
                     }
                     else
                     {
                         holder.Picture.SetColorFilter(
-                            CustomColors.GetSolidColor(Resource.Color.accent_color_transparent_pressed));
+                            CustomColors.MainColor);
                         holder.Picture.SetImageResource(Resource.Drawable.zalnevan_logo_grey_square);
                     }
 

@@ -66,7 +66,7 @@ public class MessageDetailsMembersRecyclerAdapter : MvxRecyclerAdapter
             {
                 viewHolder.imageMemberType.SetImageResource(
                     ImageHelper.GetDrawableIcon(mContext, member.ConvertUserTypeToIcon()));
-                viewHolder.imageMemberType.SetColorFilter(CustomColors.GetSolidColor(Resource.Color.darker_gray));
+                viewHolder.imageMemberType.SetColorFilter(CustomColors.GetSolidColor(0xaaaaaa));
             }
         }
 
@@ -77,7 +77,7 @@ public class MessageDetailsMembersRecyclerAdapter : MvxRecyclerAdapter
         if (isWildCard)
         {
             viewHolder.linearLayoutWildCard.SetBackgroundColor(
-                CustomColors.GetSolidColor(Resource.Color.background_gray_light));
+                CustomColors.GetSolidColor(0xf2f2f2));
             viewHolder.wildText.Text = member.Name;
         }
     }

@@ -1,3 +1,4 @@
+// Stand-in for Firebase Auth's custom tokens: signed tokens that name a uid.
 using System;
 using System.Security.Cryptography;
 using System.Text;

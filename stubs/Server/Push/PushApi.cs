@@ -1,3 +1,4 @@
+// Stand-in for the push service's web API: device tags and the notifications waiting for a device.
 using System.Collections.Generic;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;

@@ -1,3 +1,4 @@
+// Stand-in for the push service: the tags of each device and the notifications sent to them.
 using System.Collections.Generic;
 using System.Linq;
 

@@ -7,9 +7,11 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Maui.Media;
 using MvvmCross;
+using MvvmCross.IoC;
 using MvvmCross.Navigation;
 using MvvmCross.Presenters;
 using MvvmCross.ViewModels;
+using MvvmCross.Views;
 using OneSignalSDK.DotNet;
 using Zalnevan.Core;
 using Zalnevan.Core.Extensions;
@@ -60,7 +62,9 @@ namespace Zalnevan.Tests
             App.CameraFixService = new TestCamera();
             App.AudioRecorderService = AudioRecorder;
 
-            var ioc = Mvx.IoCProvider;
+            // A fresh container and inline main-thread work, also after a test that started the app (DroidApp).
+            var ioc = Mvx.IoCProvider = new MvxIoCContainer();
+            MvxMainThreadDispatcher.Instance = null;
             ioc.RegisterSingleton<ILoggerFactory>(NullLoggerFactory.Instance);
             ioc.RegisterSingleton<IMvxViewPresenter>(Presenter);
             ioc.RegisterSingleton<IMvxViewModelLoader>(new MvxViewModelLoader(ioc));

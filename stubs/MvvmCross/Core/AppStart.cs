@@ -1,6 +1,7 @@
-// Stand-in for MvvmCross's application and app start (MvvmCross.ViewModels), kept with the Android part because only the Android start uses them.
+// Stand-in for MvvmCross (core): the application and its app start (MvvmCross.ViewModels).
 using System;
 using System.Runtime.ExceptionServices;
+using System.Threading;
 using System.Threading.Tasks;
 using MvvmCross.Navigation;
 
@@ -41,13 +42,14 @@ namespace MvvmCross.ViewModels
         protected IMvxNavigationService NavigationService { get; }
         public bool IsStarted { get; private set; }
 
-        // Not waited for; a failure is thrown on the main thread, as an unhandled error of the app.
+        // Not waited for; a failure is thrown on the thread that started it (the main thread), as an unhandled error of the app.
         public void Start(object hint = null)
         {
+            var context = SynchronizationContext.Current ?? new SynchronizationContext();
             StartAsync(hint).ContinueWith(t =>
             {
                 var error = t.Exception.GetBaseException();
-                global::Android.App.Application.SynchronizationContext.Post(_ => ExceptionDispatchInfo.Capture(error).Throw(), null);
+                context.Post(_ => ExceptionDispatchInfo.Capture(error).Throw(), null);
             }, TaskContinuationOptions.OnlyOnFaulted);
         }
 

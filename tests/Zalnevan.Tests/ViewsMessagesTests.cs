@@ -1,0 +1,244 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Android.App;
+using Android.Host;
+using Android.Views;
+using Android.Widget;
+using AndroidX.RecyclerView.Widget;
+using Microsoft.Maui.Storage;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using Zalnevan.Core;
+using Zalnevan.Core.Caches;
+using Zalnevan.Core.Connectors;
+using Zalnevan.Core.Models;
+using Zalnevan.Droid.Views;
+using static Zalnevan.Core.Enums;
+using Resource = Zalnevan.Droid.Resource;
+
+namespace Zalnevan.Tests
+{
+    /// <summary>A channel's messages, the message details and the image sender, driven through their views on the
+    /// device stand-in: opened from the channel list, read, written, attached to and answered as a person does.</summary>
+    public class ViewsMessagesTests
+    {
+        private static string T(string key) => TranslationManager.Translate(key);
+        private static void Tap(string id) => Device.Tap(Device.Find<View>(id));
+        private static void Type(string id, string text) => Device.Type(Device.Find<TextView>(id), text);
+
+        [Fact]
+        public async Task A8_A16_FamilyOnTheStory_ReadsAndAnswersAnEvent_WithoutABoxToWrite()
+        {
+            await DroidApp.StartSignedIn(Enrolled.Rosa, Enrolled.RosaPassword, UserProfileType.Parent);
+            var guid = Guid.NewGuid().ToString();
+            var date = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+            await OtherDevice.Commit(OtherDevice.Set($"channels/story-1a-2/messages/{guid}", new JObject
+            {
+                ["guid"] = guid, ["type"] = (int)ChatMessageTypeEnum.Event, ["title"] = "Festa de tardor", ["text"] = "Dijous a la tarda.",
+                ["owner"] = "teacher-ana", ["owner_name"] = "Ana Garcia", ["date"] = date, ["updated_at"] = date,
+                ["attachmentsList"] = new JArray(new JObject
+                {
+                    ["guid"] = guid + "-att", ["type"] = (int)AttachmentType.Event, ["position"] = 0, ["date"] = date, ["name"] = "Festa de tardor",
+                    ["start_date"] = date + 86_400_000, ["end_date"] = date + 90_000_000, ["answered"] = 0, ["confirmation"] = 1
+                })
+            }));
+
+            Open("story-1a-2");
+            DroidApp.WaitForText("Festa de tardor");
+            Assert.Contains("Dijous a la tarda.", Device.Texts());
+            Assert.False(Device.Find<View>("editMessage").IsShown);
+
+            Device.Tap(Row("Festa de tardor").FindViewById<Button>(Resource.Id.messages_reply_survey_positive_button));
+            DroidApp.WaitFor(() => Texts(Row("Festa de tardor")).Contains(T("event.confirmation")), "the answer on the event");
+            Assert.Equal(1, (int)(await OtherDevice.Get($"channels/story-1a-2/messages/{guid}"))["attachmentsList"][0]["answered"]);
+        }
+
+        /// <summary>A chat of a teacher: the older page on request, a text sent and shown, its details, then deleted.</summary>
+        [Fact]
+        public async Task A8_A9_A14_A15_Chat_OlderPage_SendText_DetailsThenDelete()
+        {
+            var ana = await DroidApp.StartSignedIn(Enrolled.Ana, Enrolled.AnaPassword, UserProfileType.Teacher);
+            var chat = await NewGroupChat(ana, "teacher-joan");
+            var start = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - 3600_000;
+            await OtherDevice.Commit(Enumerable.Range(0, 52).Select(i => OtherDevice.Set($"channels/{chat}/messages/m{i:00}", new JObject
+            {
+                ["type"] = (int)ChatMessageTypeEnum.Text, ["title"] = "", ["text"] = "text " + i, ["owner"] = "teacher-joan", ["owner_name"] = "Joan Puig",
+                ["date"] = start + i * 1000, ["updated_at"] = start + i * 1000
+            })).ToArray());
+
+            Open(chat);
+            DroidApp.WaitForText("text 51");
+            Assert.DoesNotContain("text 1", Device.Texts());
+            DroidApp.WaitForText(T("messages.load.more"));
+            Tap("textLoadMore");
+            DroidApp.WaitForText("text 0");
+
+            Type("editMessage", "  Reunió a les cinc  ");
+            Tap("buttonSend");
+            DroidApp.WaitForText("Reunió a les cinc");
+            Assert.Equal("", Device.Find<EditText>("editMessage").Text);
+            var stored = Stored(chat, "Reunió a les cinc");
+            Assert.Equal(ana.Guid, (string)stored["owner"]);
+
+            Device.Tap("Reunió a les cinc");
+            Device.Tap(T("info.text"));
+            DroidApp.WaitForScreen<MessageDetailsView>();
+            DroidApp.WaitForText("Joan Puig");
+            Assert.Equal(new[] { T("message.detail"), "Reunió a les cinc" }, Device.Texts().Take(2));
+            Assert.Contains(T("message.delivered"), Device.Texts());
+            Device.Back();
+
+            DroidApp.WaitForScreen<MessagesView>();
+            Device.Tap("Reunió a les cinc");
+            Device.Tap(T("delete.message"));
+            DroidApp.WaitForText(T("delete.message.question"));
+            Device.Tap(T("yes"));
+            DroidApp.WaitFor(() => !Device.Texts().Contains("Reunió a les cinc"), "the message gone");
+            Assert.Null(await OtherDevice.Get($"channels/{chat}/messages/{stored["guid"]}"));
+        }
+
+        /// <summary>On the class story the teacher picks the students, takes a photo, adds one from the library,
+        /// removes it again and sends the first with a caption: only the students' channel gets it.</summary>
+        [Fact]
+        public async Task A10_A11_TeacherStory_ImagesForTheStudents()
+        {
+            await DroidApp.StartSignedIn(Enrolled.Ana, Enrolled.AnaPassword, UserProfileType.Teacher);
+            Open("story-1a");
+            Assert.Equal(T("message.sendTo.All"), Device.Find<Button>("buttonTarget").Text);
+            Tap("buttonTarget");
+            Assert.Equal(T("message.sendTo.Students"), Device.Find<Button>("buttonTarget").Text);
+
+            var photo = Picture(40);
+            Tap("buttonCamera");
+            DroidApp.WaitForScreen<SendImageView>();
+            Assert.Equal("1/1", Device.Find<TextView>("textImageCount").Text);
+            Assert.Equal(T("message.sendTo.Students"), Device.Find<Button>("buttonTarget").Text);
+            Picture(80);
+            Tap("buttonLibrary");
+            DroidApp.WaitFor(() => Device.Find<TextView>("textImageCount").Text == "2/2", "the second picture");
+            Tap("buttonRemove");
+            Assert.Equal("1/1", Device.Find<TextView>("textImageCount").Text);
+            Type("editMessage", "Mural de tardor");
+            Tap("buttonSend");
+
+            DroidApp.WaitForScreen<MessagesView>();
+            Assert.Equal("", Device.Find<EditText>("editMessage").Text);
+            var sent = Stored("story-1a-1", "Mural de tardor");
+            var attachment = (JObject)sent["attachmentsList"].Single();
+            Assert.Equal((int)AttachmentType.Image, (int)attachment["type"]);
+            var download = await Core.Managers.FirebaseManager.Instance.GetFirebaseStorageURLDownloadAsync((string)attachment["file_url"]);
+            using (var http = new System.Net.Http.HttpClient())
+                Assert.Equal(photo, await http.GetByteArrayAsync(download.Value));
+            Assert.Null(await OtherDevice.Get($"channels/story-1a-2/messages/{sent["guid"]}"));
+        }
+
+        [Fact]
+        public async Task A12_A13_Chat_DocumentAfterConfirming_ThenARecordedAudio()
+        {
+            var ana = await DroidApp.StartSignedIn(Enrolled.Ana, Enrolled.AnaPassword, UserProfileType.Teacher);
+            var chat = await NewGroupChat(ana, "teacher-joan");
+            Open(chat);
+
+            var file = Path.Combine(Path.GetTempPath(), "acta-" + Guid.NewGuid().ToString("N") + ".pdf");
+            File.WriteAllText(file, "%PDF-1.4 acta");
+            DevicePicks.Hand(file);
+            Tap("buttonDocument");
+            DroidApp.WaitFor(() => (Device.ShownDialog as AlertDialog)?.Message?.Contains(Path.GetFileName(file)) == true, "the upload question", 20000);
+            Device.Tap(T("yes"));
+            DroidApp.WaitFor(() => Attachments(chat).Any(a => (int)a["type"] == (int)AttachmentType.Document && (string)a["extension"] == "pdf"), "the stored document");
+
+            Tap("buttonRecord");
+            Assert.False(Device.Find<View>("buttonRecord").IsShown);
+            Thread.Sleep(1500);
+            Tap("buttonStopRecord");
+            DroidApp.WaitForText(T("audio.question"));
+            Device.Tap(T("yes"));
+            DroidApp.WaitFor(() => Attachments(chat).Any(a => (int)a["type"] == (int)AttachmentType.Audio), "the stored audio");
+            Assert.True(Device.Find<View>("buttonRecord").IsShown);
+        }
+
+        /// <summary>Opens the channel from the channel list, as a tap on its row does, and waits for its messages.</summary>
+        private static MessagesView Open(string channelGuid)
+        {
+            DroidApp.WaitForScreen<ChannelsView>();
+            MemberChannel channel = null;
+            DroidApp.WaitFor(() => (channel = Channels().FirstOrDefault(c => c.Guid == channelGuid)) != null, "the channel in the list");
+            if (!channel.IsWall())
+                Device.Tap(T("channels.title.chats"));
+            DroidApp.WaitForText(channel.Title);
+            Device.Tap(channel.Title);
+            var view = DroidApp.WaitForScreen<MessagesView>();
+            DroidApp.WaitFor(() => !view.ViewModel.IsLoading, "the messages");
+            Assert.Equal(channel.Title, Device.Find<TextView>("pageTitle").Text);
+            return view;
+        }
+
+        private static List<MemberChannel> Channels()
+        {
+            try
+            {
+                return App.ChannelsViewModel.AllStories.Concat(App.ChannelsViewModel.AllChats).ToList();
+            }
+            catch (Exception e) when (e is InvalidOperationException || e is ArgumentException)
+            {
+                return new List<MemberChannel>();
+            }
+        }
+
+        /// <summary>A group chat with a title of its own, made through the web service as the new-group screen makes it.</summary>
+        private static async Task<string> NewGroupChat(ZalnevanAccount account, params string[] members)
+        {
+            var guid = Guid.NewGuid().ToString();
+            var chosen = new ObservableCollection<Member>(members.Select(MembersCache.GetMember));
+            var title = "Xat " + guid.Substring(0, 8);
+            Assert.True((await new WSConnector(account).CreateChatChannel(MemberChannel.CreateGroupChatChannel(chosen, guid, title))).IsSuccess());
+            return guid;
+        }
+
+        /// <summary>A PNG of the given width handed to the device's camera and pickers; its bytes.</summary>
+        private static byte[] Picture(int width)
+        {
+            var bytes = new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R', 0, 0, 0, (byte)width, 0, 0, 0, 30, 8, 2, 0, 0, 0, 1, 2, 3, 4 };
+            var file = Path.Combine(Path.GetTempPath(), "photo-" + Guid.NewGuid().ToString("N") + ".png");
+            File.WriteAllBytes(file, bytes);
+            DevicePicks.Hand(file);
+            return bytes;
+        }
+
+        private static JObject Stored(string channel, string text)
+        {
+            JObject found = null;
+            DroidApp.WaitFor(() => (found = OtherDevice.List($"channels/{channel}/messages").Result.FirstOrDefault(m => (string)m["text"] == text)) != null, "the stored message", 20000);
+            return found;
+        }
+
+        private static List<JObject> Attachments(string chat)
+            => OtherDevice.List($"channels/{chat}/messages").Result.SelectMany(m => m["attachmentsList"] is JArray list ? list.Cast<JObject>() : Enumerable.Empty<JObject>()).ToList();
+
+        /// <summary>The row of the message list that shows the text.</summary>
+        private static View Row(string text) => Device.Run(() =>
+        {
+            var list = Device.Find<RecyclerView>("recyclerMessages");
+            for (int i = 0; i < list.ChildCount; i++)
+                if (Texts(list.GetChildAt(i)).Contains(text))
+                    return list.GetChildAt(i);
+            return null;
+        });
+
+        private static List<string> Texts(View view)
+        {
+            var texts = new List<string>();
+            if (view is TextView textView && !string.IsNullOrEmpty(textView.Text))
+                texts.Add(textView.Text);
+            if (view is ViewGroup group)
+                for (int i = 0; i < group.ChildCount; i++)
+                    texts.AddRange(Texts(group.GetChildAt(i)));
+            return texts;
+        }
+    }
+}

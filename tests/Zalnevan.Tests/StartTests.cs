@@ -16,7 +16,7 @@ namespace Zalnevan.Tests
     public class StartTests
     {
         [Fact]
-        public async Task Start_NoAccountStored_OpensTheProfileChooser()
+        public async Task A6_Start_NoAccountStored_OpensTheProfileChooser()
         {
             await DroidApp.Start();
 
@@ -26,7 +26,7 @@ namespace Zalnevan.Tests
         }
 
         [Fact]
-        public async Task Start_AccountStored_OpensTheChannels_ThenAfterARestartTheLicenceRefusalLeadsBackToTheChooser()
+        public async Task A6_Start_AccountStored_OpensTheChannels_AfterARestartTheLicenceRefusalLeadsToTheChooser()
         {
             await DroidApp.StartSignedIn(Enrolled.Ana, Enrolled.AnaPassword, UserProfileType.Teacher);
             var channels = DroidApp.WaitForScreen<ChannelsView>();

@@ -24,61 +24,42 @@ namespace Zalnevan.Tests
     {
         private static string T(string key) => TranslationManager.Translate(key);
         private static void Tap(string id) => Device.Tap(Device.Find<View>(id));
-        private static bool Shown(string id) => Device.Run(() => Device.Find<View>(id).IsShown);
+        private static bool Shown(string id)
+        {
+            var view = Device.Find<View>(id);
+            return Device.Run(() => view.IsShown);
+        }
 
         [Fact]
         public async Task A25_A26_Details_MembersLive_TeacherKept_StudentRemoved_ThenLeave()
         {
             var ana = await DroidApp.StartSignedIn(Enrolled.Ana, Enrolled.AnaPassword, UserProfileType.Teacher);
-            System.IO.File.AppendAllText("/tmp/v5_timing.txt", System.DateTime.Now.ToString("HH:mm:ss.fff") + " " + 'var ana = await DroidApp.StartSignedIn(Enrolled.An' + "\n");
             var chat = await NewGroupChat(ana, "Biblioteca", "teacher-joan", "student-marc");
-            System.IO.File.AppendAllText("/tmp/v5_timing.txt", System.DateTime.Now.ToString("HH:mm:ss.fff") + " " + "var chat = await NewGroupChat(ana, 'Biblioteca', '" + "\n");
             OpenDetails(chat);
-            System.IO.File.AppendAllText("/tmp/v5_timing.txt", System.DateTime.Now.ToString("HH:mm:ss.fff") + " " + 'OpenDetails(chat);' + "\n");
             DroidApp.WaitForText("Marc Vidal");
-            System.IO.File.AppendAllText("/tmp/v5_timing.txt", System.DateTime.Now.ToString("HH:mm:ss.fff") + " " + "DroidApp.WaitForText('Marc Vidal');" + "\n");
             Assert.Contains("Joan Puig", Device.Texts());
-            System.IO.File.AppendAllText("/tmp/v5_timing.txt", System.DateTime.Now.ToString("HH:mm:ss.fff") + " " + "Assert.Contains('Joan Puig', Device.Texts());" + "\n");
             Assert.Equal("Biblioteca", Device.Find<TextView>("pageTitle").Text);
-            System.IO.File.AppendAllText("/tmp/v5_timing.txt", System.DateTime.Now.ToString("HH:mm:ss.fff") + " " + "Assert.Equal('Biblioteca', Device.Find<TextView>('" + "\n");
             Assert.Equal((true, true, true, false), (Shown("buttonEditTitle"), Shown("buttonAddMembers"), Shown("buttonLeave"), Shown("buttonChooseIcon")));
-            System.IO.File.AppendAllText("/tmp/v5_timing.txt", System.DateTime.Now.ToString("HH:mm:ss.fff") + " " + "Assert.Equal((true, true, true, false), (Shown('bu" + "\n");
 
             await OtherDevice.Commit(OtherDevice.Set($"channels/{chat}/members/student-laia", new Newtonsoft.Json.Linq.JObject { ["guid"] = "student-laia", ["type"] = 2, ["name"] = "Laia", ["surname"] = "Soler" }));
-            System.IO.File.AppendAllText("/tmp/v5_timing.txt", System.DateTime.Now.ToString("HH:mm:ss.fff") + " " + "await OtherDevice.Commit(OtherDevice.Set($'channel" + "\n");
             DroidApp.WaitForText("Laia Soler");
-            System.IO.File.AppendAllText("/tmp/v5_timing.txt", System.DateTime.Now.ToString("HH:mm:ss.fff") + " " + "DroidApp.WaitForText('Laia Soler');" + "\n");
 
             Device.Tap("Joan Puig");
-            System.IO.File.AppendAllText("/tmp/v5_timing.txt", System.DateTime.Now.ToString("HH:mm:ss.fff") + " " + "Device.Tap('Joan Puig');" + "\n");
             DroidApp.WaitForText(T("delete.teacher"));
-            System.IO.File.AppendAllText("/tmp/v5_timing.txt", System.DateTime.Now.ToString("HH:mm:ss.fff") + " " + "DroidApp.WaitForText(T('delete.teacher'));" + "\n");
             Device.Tap(T("dialog.action.ok"));
-            System.IO.File.AppendAllText("/tmp/v5_timing.txt", System.DateTime.Now.ToString("HH:mm:ss.fff") + " " + "Device.Tap(T('dialog.action.ok'));" + "\n");
 
             Device.Tap("Marc Vidal");
-            System.IO.File.AppendAllText("/tmp/v5_timing.txt", System.DateTime.Now.ToString("HH:mm:ss.fff") + " " + "Device.Tap('Marc Vidal');" + "\n");
             DroidApp.WaitForText(T("confirm.delete"));
-            System.IO.File.AppendAllText("/tmp/v5_timing.txt", System.DateTime.Now.ToString("HH:mm:ss.fff") + " " + "DroidApp.WaitForText(T('confirm.delete'));" + "\n");
             Device.Tap(T("yes"));
-            System.IO.File.AppendAllText("/tmp/v5_timing.txt", System.DateTime.Now.ToString("HH:mm:ss.fff") + " " + "Device.Tap(T('yes'));" + "\n");
             DroidApp.WaitFor(() => !Device.Texts().Contains("Marc Vidal"), "the member gone from the list");
-            System.IO.File.AppendAllText("/tmp/v5_timing.txt", System.DateTime.Now.ToString("HH:mm:ss.fff") + " " + "DroidApp.WaitFor(() => !Device.Texts().Contains('M" + "\n");
             Assert.Null(await OtherDevice.Get($"members_channels/student-marc/channels/{chat}"));
-            System.IO.File.AppendAllText("/tmp/v5_timing.txt", System.DateTime.Now.ToString("HH:mm:ss.fff") + " " + "Assert.Null(await OtherDevice.Get($'members_channe" + "\n");
 
             Tap("buttonLeave");
-            System.IO.File.AppendAllText("/tmp/v5_timing.txt", System.DateTime.Now.ToString("HH:mm:ss.fff") + " " + "Tap('buttonLeave');" + "\n");
             DroidApp.WaitForText(T("channel.leaveChat.deletingAll.question"));
-            System.IO.File.AppendAllText("/tmp/v5_timing.txt", System.DateTime.Now.ToString("HH:mm:ss.fff") + " " + "DroidApp.WaitForText(T('channel.leaveChat.deleting" + "\n");
             Device.Tap(T("channel.leaveChat.deleting.title"));
-            System.IO.File.AppendAllText("/tmp/v5_timing.txt", System.DateTime.Now.ToString("HH:mm:ss.fff") + " " + "Device.Tap(T('channel.leaveChat.deleting.title'));" + "\n");
             DroidApp.WaitForScreen<ChannelsView>();
-            System.IO.File.AppendAllText("/tmp/v5_timing.txt", System.DateTime.Now.ToString("HH:mm:ss.fff") + " " + 'DroidApp.WaitForScreen<ChannelsView>();' + "\n");
             Assert.Null(await OtherDevice.Get($"channels/{chat}/members/teacher-ana"));
-            System.IO.File.AppendAllText("/tmp/v5_timing.txt", System.DateTime.Now.ToString("HH:mm:ss.fff") + " " + "Assert.Null(await OtherDevice.Get($'channels/{chat" + "\n");
             Assert.NotNull(await OtherDevice.Get($"members_channels/teacher-joan/channels/{chat}"));
-            System.IO.File.AppendAllText("/tmp/v5_timing.txt", System.DateTime.Now.ToString("HH:mm:ss.fff") + " " + "Assert.NotNull(await OtherDevice.Get($'members_cha" + "\n");
         }
 
         [Fact]
@@ -100,7 +81,8 @@ namespace Zalnevan.Tests
             Device.Type(Device.Find<EditText>("editFilter"), "laia");
             DroidApp.WaitFor(() => !Device.Texts().Contains("Vidal, Marc"), "the filtered list");
             Device.Tap("Soler, Laia");
-            Assert.True(Device.Run(() => Device.Find<MvxRecyclerView>("recyclerMembers").GetChildAt(0).FindViewById<CheckBox>(Zalnevan.Droid.Resource.Id.checkBox_Member).Checked));
+            var members = Device.Find<MvxRecyclerView>("recyclerMembers");
+            Assert.True(Device.Run(() => members.GetChildAt(0).FindViewById<CheckBox>(Zalnevan.Droid.Resource.Id.checkBox_Member).Checked));
             Tap("buttonAdd");
 
             DroidApp.WaitForScreen<ChannelDetailsView>();
@@ -130,29 +112,18 @@ namespace Zalnevan.Tests
         public async Task A29_ChooseIcon_OnTheClassStory_EveryMemberChannelGetsIt()
         {
             await DroidApp.StartSignedIn(Enrolled.Ana, Enrolled.AnaPassword, UserProfileType.Teacher);
-            System.IO.File.AppendAllText("/tmp/v5_timing.txt", System.DateTime.Now.ToString("HH:mm:ss.fff") + " " + 'await DroidApp.StartSignedIn(Enrolled.Ana, Enrolle' + "\n");
             OpenDetails("story-1a");
-            System.IO.File.AppendAllText("/tmp/v5_timing.txt", System.DateTime.Now.ToString("HH:mm:ss.fff") + " " + "OpenDetails('story-1a');" + "\n");
             Assert.Equal((true, false), (Shown("buttonChooseIcon"), Shown("buttonLeave")));
-            System.IO.File.AppendAllText("/tmp/v5_timing.txt", System.DateTime.Now.ToString("HH:mm:ss.fff") + " " + "Assert.Equal((true, false), (Shown('buttonChooseIc" + "\n");
 
             Tap("buttonChooseIcon");
-            System.IO.File.AppendAllText("/tmp/v5_timing.txt", System.DateTime.Now.ToString("HH:mm:ss.fff") + " " + "Tap('buttonChooseIcon');" + "\n");
             DroidApp.WaitForScreen<ChooseChannelIconView>();
-            System.IO.File.AppendAllText("/tmp/v5_timing.txt", System.DateTime.Now.ToString("HH:mm:ss.fff") + " " + 'DroidApp.WaitForScreen<ChooseChannelIconView>();' + "\n");
             var icons = Device.Find<MvxRecyclerView>("recyclerIcons");
-            System.IO.File.AppendAllText("/tmp/v5_timing.txt", System.DateTime.Now.ToString("HH:mm:ss.fff") + " " + "var icons = Device.Find<MvxRecyclerView>('recycler" + "\n");
             DroidApp.WaitFor(() => Device.Run(() => icons.ChildCount) == 25, "the icons");
-            System.IO.File.AppendAllText("/tmp/v5_timing.txt", System.DateTime.Now.ToString("HH:mm:ss.fff") + " " + 'DroidApp.WaitFor(() => Device.Run(() => icons.Chil' + "\n");
             Device.Tap(Device.Run(() => icons.GetChildAt(10)));
-            System.IO.File.AppendAllText("/tmp/v5_timing.txt", System.DateTime.Now.ToString("HH:mm:ss.fff") + " " + 'Device.Tap(Device.Run(() => icons.GetChildAt(10)))' + "\n");
 
             DroidApp.WaitForScreen<ChannelDetailsView>();
-            System.IO.File.AppendAllText("/tmp/v5_timing.txt", System.DateTime.Now.ToString("HH:mm:ss.fff") + " " + 'DroidApp.WaitForScreen<ChannelDetailsView>();' + "\n");
             Assert.Equal(11, (int)(await OtherDevice.Get("members_channels/student-marc/channels/story-1a-1"))["defaultPicture"]);
-            System.IO.File.AppendAllText("/tmp/v5_timing.txt", System.DateTime.Now.ToString("HH:mm:ss.fff") + " " + "Assert.Equal(11, (int)(await OtherDevice.Get('memb" + "\n");
             Assert.Equal(11, (int)(await OtherDevice.Get("members_channels/family-rosa/channels/story-1a-2"))["defaultPicture"]);
-            System.IO.File.AppendAllText("/tmp/v5_timing.txt", System.DateTime.Now.ToString("HH:mm:ss.fff") + " " + "Assert.Equal(11, (int)(await OtherDevice.Get('memb" + "\n");
         }
 
         /// <summary>A group chat made on the server through the app's connector, as the new-group screen makes it.</summary>

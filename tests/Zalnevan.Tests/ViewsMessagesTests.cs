@@ -58,7 +58,8 @@ namespace Zalnevan.Tests
             Assert.Equal(1, (int)(await OtherDevice.Get($"channels/story-1a-2/messages/{guid}"))["attachmentsList"][0]["answered"]);
         }
 
-        /// <summary>A chat of a teacher: the older page on request, a text sent and shown, its details, then deleted.</summary>
+        /// <summary>A chat of a teacher: the older page on request, the channel details from the title, a text sent and
+        /// shown, its details, then deleted.</summary>
         [Fact]
         public async Task A8_A9_A14_A15_Chat_OlderPage_SendText_DetailsThenDelete()
         {
@@ -77,6 +78,10 @@ namespace Zalnevan.Tests
             DroidApp.WaitForText(T("messages.load.more"));
             Tap("textLoadMore");
             DroidApp.WaitForText("text 0");
+            Tap("pageTitle");
+            DroidApp.WaitForScreen<ChannelDetailsView>();
+            Device.Back();
+            DroidApp.WaitForScreen<MessagesView>();
 
             Type("editMessage", "  Reunió a les cinc  ");
             Tap("buttonSend");
@@ -160,6 +165,53 @@ namespace Zalnevan.Tests
             Device.Tap(T("yes"));
             DroidApp.WaitFor(() => Attachments(chat).Any(a => (int)a["type"] == (int)AttachmentType.Audio), "the stored audio");
             Assert.True(Device.Find<View>("buttonRecord").IsShown);
+        }
+
+        /// <summary>The family taps the authorization's answer button, the rubric and the payment's pay button on the
+        /// story: each opens its school page.</summary>
+        [Fact]
+        public async Task A18_A19_A20_StoryRows_OpenTheirPages()
+        {
+            await DroidApp.StartSignedIn(Enrolled.Rosa, Enrolled.RosaPassword, UserProfileType.Parent);
+            var date = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+            var authorization = await Post(ChatMessageTypeEnum.Authorization, "Autorització de la sortida", date, m => m["authorization_deadline"] = date + 604_800_000);
+            await Post(ChatMessageTypeEnum.Rubric, "Exposició oral", date, m => { m["rubricLink"] = "https://rubrics.example/oral"; m["rubricName"] = "Rúbrica de l'exposició"; });
+            await Post(ChatMessageTypeEnum.Payment, "Colònies de primavera", date, m => m["attachmentsList"] = new JArray(new JObject
+            {
+                ["guid"] = Guid.NewGuid().ToString(), ["type"] = (int)AttachmentType.Payment, ["position"] = 0, ["date"] = date, ["paymentStatus"] = 0,
+                ["paymentId"] = "payment-0001", ["paymentTotal"] = "120.00", ["paymentCurrency"] = "EUR", ["concepte"] = "Colònies", ["studentName"] = "Marc Vidal", ["paymentDate"] = date
+            }));
+            Open("story-1a-2");
+            DroidApp.WaitForText("Colònies de primavera");
+
+            Device.Tap(Row("Autorització de la sortida").FindViewById<Button>(Resource.Id.submit_button));
+            Assert.EndsWith($"&r=authorizations&guid={authorization}&channel=story-1a-2", Page());
+            Device.Tap("Rúbrica de l'exposició");
+            Assert.Equal("https://rubrics.example/oral", Page());
+            Device.Tap(Row("Colònies de primavera").FindViewById<Button>(Resource.Id.payment_button_pay));
+            Assert.EndsWith("&r=paypayment&id=payment-0001", Page());
+        }
+
+        /// <summary>The link the page screen shows; back to the messages afterwards.</summary>
+        private static string Page()
+        {
+            DroidApp.WaitForScreen<RubricDetailView>();
+            var link = Device.Find<TextView>("textLink").Text;
+            Device.Back();
+            DroidApp.WaitForScreen<MessagesView>();
+            return link;
+        }
+
+        private static async Task<string> Post(ChatMessageTypeEnum type, string title, long date, Action<JObject> fill)
+        {
+            var guid = Guid.NewGuid().ToString();
+            var message = new JObject
+            {
+                ["guid"] = guid, ["type"] = (int)type, ["title"] = title, ["text"] = "", ["owner"] = "teacher-ana", ["owner_name"] = "Ana Garcia", ["date"] = date, ["updated_at"] = date
+            };
+            fill(message);
+            await OtherDevice.Commit(OtherDevice.Set($"channels/story-1a-2/messages/{guid}", message));
+            return guid;
         }
 
         /// <summary>Opens the channel from the channel list, as a tap on its row does, and waits for its messages.</summary>

@@ -85,7 +85,7 @@ namespace Zalnevan.Droid.Views
                     break;
                 // Raised once the account finishes its enrollment; the list starts loading then.
                 case nameof(ChannelsViewModel.UserEnrolled):
-                    //ViewModel.LoadChannels();
+                    ViewModel.LoadChannels();
                     break;
                 case nameof(ViewModel.FinishLoading):
                 case nameof(ViewModel.ShowNewChatButton):

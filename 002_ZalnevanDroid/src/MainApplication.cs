@@ -7,8 +7,8 @@ using Zalnevan.Core;
 namespace Zalnevan.Droid
 {
     /// <summary>
-    /// The Android application: follows the activities for AppInstance, then runs the Setup and the
-    /// Core's app start.
+    /// The Android application: follows the activities for AppInstance, then runs the Setup; the
+    /// launcher (SplashView) runs the Core's app start.
     /// </summary>
     [Application(Label = "@string/app_name")]
     public class MainApplication : MvxAndroidApplication<Setup, ZalnevanApplication>

@@ -14,6 +14,7 @@ namespace Android.Content
     {
         public const string LayoutInflaterService = "layout_inflater";
         public const string InputMethodService = "input_method";
+        public const string ClipboardService = "clipboard";
 
         public virtual string PackageName => ResourceTable.PackageName;
         public ApplicationInfo ApplicationInfo => new ApplicationInfo { PackageName = PackageName };
@@ -22,7 +23,8 @@ namespace Android.Content
 
         public Java.Lang.Object GetSystemService(string name)
             => name == LayoutInflaterService ? LayoutInflater.From(this)
-            : name == InputMethodService ? Android.Views.InputMethods.InputMethodManager.Instance : (Java.Lang.Object)null;
+            : name == InputMethodService ? Android.Views.InputMethods.InputMethodManager.Instance
+            : name == ClipboardService ? ClipboardManager.Instance : (Java.Lang.Object)null;
 
         public Permission CheckSelfPermission(string permission) => Device.IsGranted(permission) ? Permission.Granted : Permission.Denied;
 
@@ -49,6 +51,26 @@ namespace Android.Content
         {
             foreach (var intent in intents) StartActivity(intent);
         }
+    }
+
+    // The device's clipboard: what was copied last (Android.Host.Device.ClipboardText reads it).
+    public class ClipboardManager : Java.Lang.Object
+    {
+        internal static readonly ClipboardManager Instance = new ClipboardManager();
+
+        private ClipboardManager() { }
+
+        public ClipData PrimaryClip { get; set; }
+    }
+
+    public class ClipData : Java.Lang.Object
+    {
+        private ClipData(string text) { Text = text; }
+
+        internal string Text { get; }
+
+        // The label only describes the clip to the user; the device keeps the text.
+        public static ClipData NewPlainText(string label, string text) => new ClipData(text);
     }
 
     [Flags]

@@ -97,6 +97,8 @@ namespace Android.Host
         internal static bool GoogleSignedOut;
         // Whether the soft keyboard is up (a text field was typed into and nothing hid it).
         public static bool KeyboardShown { get; internal set; }
+        // The text last copied to the clipboard (null when nothing was).
+        public static string ClipboardText => ClipboardManager.Instance.PrimaryClip?.Text;
 
         internal static readonly List<Toast> ToastList = new List<Toast>();
         internal static readonly List<Dialog> DialogList = new List<Dialog>();
@@ -172,12 +174,12 @@ namespace Android.Host
             return result;
         }
 
-        /// <summary>Waits until the main thread has had nothing to do for quietMillis.</summary>
+        /// <summary>Waits until the main thread has had nothing to do for quietMillis (on the main thread itself, at once).</summary>
         public static void WaitIdle(int quietMillis = 50, int timeoutMillis = 10000)
         {
             var deadline = DateTime.UtcNow.AddMilliseconds(timeoutMillis);
             var quietSince = DateTime.UtcNow;
-            while (DateTime.UtcNow < deadline)
+            while (!MainLooper.IsCurrent && DateTime.UtcNow < deadline)
             {
                 if (!MainLooper.IsIdle) quietSince = DateTime.UtcNow;
                 else if ((DateTime.UtcNow - quietSince).TotalMilliseconds >= quietMillis) break;
@@ -253,7 +255,7 @@ namespace Android.Host
         /// <summary>The texts shown: those of the dialog on top if one is shown, else those of the current activity.</summary>
         public static List<string> Texts() => Run(() => ShownViews().OfType<TextView>().Select(v => v.Text).Where(t => !string.IsNullOrEmpty(t)).ToList());
 
-        /// <summary>A readable dump of the screen: the activity, its shown texts, and the dialog on top.</summary>
+        /// <summary>A readable dump of the screen: the activity, its shown texts and text fields (an empty one with its hint), and the dialog on top.</summary>
         public static string Describe()
         {
             return Run(() =>
@@ -262,28 +264,31 @@ namespace Android.Host
                 var activity = Stack.LastOrDefault();
                 text.AppendLine("[" + (activity?.GetType().Name ?? "no activity") + "]");
                 if (activity != null)
-                    foreach (var view in Shown(activity.ContentView).OfType<TextView>().Where(v => !string.IsNullOrEmpty(v.Text)))
+                    foreach (var view in Shown(activity.ContentView).OfType<TextView>().Where(Listed))
                         text.AppendLine("  " + Describe(view));
                 var dialog = ShownDialog;
                 if (dialog != null)
                 {
                     text.AppendLine("  <dialog>");
-                    foreach (var view in Shown(dialog.Root).OfType<TextView>().Where(v => !string.IsNullOrEmpty(v.Text)))
+                    foreach (var view in Shown(dialog.Root).OfType<TextView>().Where(Listed))
                         text.AppendLine("    " + Describe(view));
                 }
                 return text.ToString();
             });
         }
 
+        // Texts, and the text fields even when empty, so that a reader sees where to type.
+        private static bool Listed(TextView view) => !string.IsNullOrEmpty(view.Text) || view is EditText;
+
         private static string Describe(View view)
         {
             var name = Android.Content.Res.ResourceTable.NameOf(view.Id);
-            var label = view is TextView t ? t.Text : "";
+            var label = view is TextView t ? (string.IsNullOrEmpty(t.Text) && t is EditText ? "(" + t.Hint + ")" : t.Text) : "";
             if (view is CompoundButton c) label += c.Checked ? " [on]" : " [off]";
             return view.GetType().Name + (name != null ? " #" + name : "") + ": " + label;
         }
 
-        /// <summary>Clears the device between uses: finishes every activity, forgets what was shown, the permissions and the Google sign-out.</summary>
+        /// <summary>Clears the device between uses: finishes every activity, forgets what was shown, the permissions, the Google sign-out and the clipboard.</summary>
         public static void Reset()
         {
             Run(() =>
@@ -299,6 +304,7 @@ namespace Android.Host
             lock (_requested) _requested.Clear();
             GoogleSignedOut = false;
             KeyboardShown = false;
+            ClipboardManager.Instance.PrimaryClip = null;
         }
 
         internal static IEnumerable<View> ShownViews()

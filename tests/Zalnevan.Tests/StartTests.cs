@@ -12,7 +12,7 @@ using static Zalnevan.Core.Enums;
 
 namespace Zalnevan.Tests
 {
-    /// <summary>The app started as examples/AndroidHost starts it: Application, Setup, app start, launcher.</summary>
+    /// <summary>The app started as examples/AndroidHost starts it: Application, Setup, launcher, app start.</summary>
     public class StartTests
     {
         [Fact]

@@ -59,9 +59,9 @@ namespace Zalnevan.Tests
         }
 
         /// <summary>A chat of a teacher: the older page on request, the channel details from the title, a text sent and
-        /// shown, its details, then deleted.</summary>
+        /// shown, its details, then copied and deleted.</summary>
         [Fact]
-        public async Task A8_A9_A14_A15_Chat_OlderPage_SendText_DetailsThenDelete()
+        public async Task A8_A9_A14_A15_Chat_OlderPage_SendText_DetailsCopyThenDelete()
         {
             var ana = await DroidApp.StartSignedIn(Enrolled.Ana, Enrolled.AnaPassword, UserProfileType.Teacher);
             var chat = await NewGroupChat(ana, "teacher-joan");
@@ -99,6 +99,9 @@ namespace Zalnevan.Tests
             Device.Back();
 
             DroidApp.WaitForScreen<MessagesView>();
+            Device.Tap("Reunió a les cinc");
+            Device.Tap(T("copy.text"));
+            Assert.Equal("Reunió a les cinc", Device.ClipboardText);
             Device.Tap("Reunió a les cinc");
             Device.Tap(T("delete.message"));
             DroidApp.WaitForText(T("delete.message.question"));

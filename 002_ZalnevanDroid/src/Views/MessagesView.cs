@@ -2,6 +2,7 @@ using System;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using Android.App;
+using Android.Content;
 using Android.Content.PM;
 using Android.OS;
 using Android.Views;
@@ -190,17 +191,12 @@ namespace Zalnevan.Droid.Views
                 return;
             }
 
-            // One button per action of the message: 0 info, 1 delete. Copying waits for a
-            // clipboard on the device.
+            // One button per action of the message: 0 info, 1 delete, 2 copy.
             ViewModel.GeneratePopoverItems(message);
             var items = new LinearLayout(this) { Orientation = Orientation.Vertical };
             AlertDialog dialog = new AlertDialog.Builder(this).SetView(items).SetNegativeButton(TranslationManager.Translate("cancel"), null).Create();
             foreach (var item in ViewModel.PopoverItems)
             {
-                if (item.Type == 2)
-                {
-                    continue;
-                }
                 var button = new Button(this) { Text = item.Text };
                 button.Click += (s, args) =>
                 {
@@ -208,6 +204,12 @@ namespace Zalnevan.Droid.Views
                     if (item.Type == 0)
                     {
                         ViewModel.OpenMessageDetails(message);
+                    }
+                    else if (item.Type == 2)
+                    {
+                        var clipboard = (ClipboardManager)GetSystemService(ClipboardService);
+                        clipboard.PrimaryClip = ClipData.NewPlainText(item.Text, message.GetClippboardText(ViewModel.MessageManagerInstance.MemberChannel));
+                        ViewModel.MessageCopied = true;
                     }
                     else
                     {

@@ -1,4 +1,4 @@
-// Stand-in for MvvmCross's Android start-up (MvvmCross.Platforms.Android.Core): the application class that runs the setup, and the setup that fills the IoC and starts the app.
+// Stand-in for MvvmCross's Android start-up (MvvmCross.Platforms.Android.Core): the application class that runs the setup, and the setup that fills the IoC and initializes the app.
 using System;
 using Android.App;
 using Android.Content;
@@ -58,8 +58,8 @@ namespace MvvmCross.Platforms.Android.Core
 
     /// <summary>
     /// The app's [Application] class derives from MvxAndroidApplication&lt;Setup, App&gt; (a constructor (IntPtr,
-    /// JniHandleOwnership) or none). OnCreate runs the setup, then the app start; the first activity starts once the
-    /// main thread is free. A host starts it with Android.Host.Device.Start(typeof(TheApplication)).
+    /// JniHandleOwnership) or none). OnCreate runs the setup; the launcher activity runs the app start. A host starts it
+    /// with Android.Host.Device.Start(typeof(TheApplication)).
     /// </summary>
     public abstract class MvxAndroidApplication : global::Android.App.Application
     {
@@ -68,15 +68,12 @@ namespace MvvmCross.Platforms.Android.Core
 
         protected abstract MvxAndroidSetup CreateSetup();
 
-        // Runs the setup, then the app start the app registered.
         public override void OnCreate()
         {
             base.OnCreate();
             var setup = CreateSetup();
             setup.PlatformInitialize(this);
             setup.Initialize();
-            if (Mvx.IoCProvider.TryResolve<IMvxAppStart>(out var appStart))
-                appStart.Start();
         }
     }
 

@@ -107,14 +107,15 @@ namespace MvvmCross.DroidX.RecyclerView
         public override AndroidX.RecyclerView.Widget.RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
             var itemBindingContext = new MvxAndroidBindingContext(parent.Context, BindingContext.LayoutInflaterHolder);
-            var holder = new MvxRecyclerViewHolder(InflateViewForHolder(parent, viewType, itemBindingContext), itemBindingContext);
-            holder.Click += (sender, e) => ExecuteCommandOnItem(ItemClick, holder.DataContext);
-            return holder;
+            return new MvxRecyclerViewHolder(InflateViewForHolder(parent, viewType, itemBindingContext), itemBindingContext);
         }
 
+        // Whoever made the holder, a tap on its row runs ItemClick on the item it shows, unless its maker handles the tap itself.
         public override void OnBindViewHolder(AndroidX.RecyclerView.Widget.RecyclerView.ViewHolder holder, int position)
         {
-            if (holder is MvxRecyclerViewHolder mvxHolder) mvxHolder.DataContext = GetItem(position);
+            if (holder is not MvxRecyclerViewHolder mvxHolder) return;
+            mvxHolder.DataContext = GetItem(position);
+            if (!mvxHolder.HasClickHandler) mvxHolder.Click += (sender, e) => ExecuteCommandOnItem(ItemClick, mvxHolder.DataContext);
         }
 
         protected virtual View InflateViewForHolder(ViewGroup parent, int viewType, IMvxAndroidBindingContext bindingContext)
@@ -146,5 +147,7 @@ namespace MvvmCross.DroidX.RecyclerView
         }
 
         public event EventHandler Click;
+
+        internal bool HasClickHandler => Click != null;
     }
 }

@@ -1,9 +1,8 @@
 using System.ComponentModel;
 using Android.App;
 using Android.OS;
-using Android.Views;
 using Android.Widget;
-using AndroidX.RecyclerView.Widget;
+using MvvmCross.Commands;
 using MvvmCross.DroidX.RecyclerView;
 using MvvmCross.Platforms.Android.Binding.BindingContext;
 using Zalnevan.Core;
@@ -36,9 +35,11 @@ namespace Zalnevan.Droid.Views.LoginSignup
             FindViewById<TextView>(Resource.Id.pageTitle).Text = TranslationManager.Translate("chooseIcon.title");
 
             MvxRecyclerView recyclerIcons = FindViewById<MvxRecyclerView>(Resource.Id.recyclerIcons);
-            recyclerIcons.Adapter = new IconsAdapter(this, (IMvxAndroidBindingContext)BindingContext);
+            recyclerIcons.Adapter = new ChooseChannelIconRecyclerAdapter(this, (IMvxAndroidBindingContext)BindingContext);
             recyclerIcons.ItemTemplateId = Resource.Layout.item_choose_channel_icon;
             recyclerIcons.ItemsSource = ViewModel.IconImageNames;
+            // A tap chooses the icon at the tapped row's position.
+            recyclerIcons.ItemClick = new MvxCommand<string>(icon => ViewModel.SelectIconAtPosition(ViewModel.IconImageNames.IndexOf(icon)));
 
             base.PrepareActivity();
         }
@@ -55,26 +56,6 @@ namespace Zalnevan.Droid.Views.LoginSignup
         {
             if (e.PropertyName == nameof(ViewModel.IsLoading))
                 SetProgressVisibility(ViewModel.IsLoading);
-        }
-
-        /// <summary>
-        /// The icons adapter with a tap on each row, which chooses the icon at that position.
-        /// </summary>
-        private class IconsAdapter : ChooseChannelIconRecyclerAdapter
-        {
-            private readonly ChooseChannelIconView _view;
-
-            public IconsAdapter(ChooseChannelIconView view, IMvxAndroidBindingContext bindingContext) : base(view, bindingContext)
-            {
-                _view = view;
-            }
-
-            public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
-            {
-                RecyclerView.ViewHolder holder = base.OnCreateViewHolder(parent, viewType);
-                holder.ItemView.Click += (sender, e) => _view.ViewModel.SelectIconAtPosition(holder.BindingAdapterPosition);
-                return holder;
-            }
         }
     }
 }

@@ -131,7 +131,11 @@ namespace Zalnevan.Tests
             }
             Assert.Equal(new[] { "RequestReview", "RequestReview" }, TestApp.StoreReview.Calls);
             Assert.False(StoredValuesHelper.CheckIfAskReview());
-            Preferences.Remove("NoAskReview");
+            // The third day left the counter at 1, which would make the next channel list ask at once.
+            foreach (var key in new[] { "NoAskReview", "LaunchCounter" })
+            {
+                Preferences.Remove(key);
+            }
         }
     }
 }

@@ -7,6 +7,7 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using Android.Content;
+using Android.Graphics.Drawables;
 using Android.Host;
 using Android.Views;
 using Android.Widget;
@@ -113,8 +114,9 @@ namespace Zalnevan.Tests
             DroidApp.WaitFor(() => Device.Run(() => gallery.ChildCount) == 2, "the gallery");
             Assert.Equal(second, await ShownImage("imageViewDetail"));
 
+            var shown = Device.Run(() => Device.Find<ImageView>("imageViewDetail").Drawable);
             Device.Tap(Device.Run(() => gallery.GetChildAt(0)));
-            Assert.Equal(first, await ShownImage("imageViewDetail"));
+            Assert.Equal(first, await ShownImage("imageViewDetail", shown));
 
             Tap("imageDownload");
             DroidApp.WaitFor(() => Device.ExternalIntents.Any(i => i.Action == Intent.ActionChooser), "the share chooser");
@@ -187,12 +189,13 @@ namespace Zalnevan.Tests
             Assert.Equal(picture, await ShownImage("imageViewDetail"));
         }
 
-        /// <summary>The bytes of the picture an image view shows: its local file or what its URL serves.</summary>
-        private static async Task<byte[]> ShownImage(string id)
+        /// <summary>The bytes of the picture an image view shows (once it no longer shows the one replaced, which loads
+        /// in the background): its local file or what its URL serves.</summary>
+        private static async Task<byte[]> ShownImage(string id, Drawable replaced = null)
         {
             string source = null;
             var image = Device.Find<ImageView>(id);
-            DroidApp.WaitFor(() => (source = Device.Run(() => image.Drawable?.Source)) != null, "the picture in " + id);
+            DroidApp.WaitFor(() => Device.Run(() => image.Drawable != replaced && (source = image.Drawable?.Source) != null), "the picture in " + id);
             return File.Exists(source) ? File.ReadAllBytes(source) : await Http.GetByteArrayAsync(source);
         }
 

@@ -35,7 +35,10 @@ namespace Zalnevan.Tests
         private static async Task<ChannelsView> Channels(string email, string password, UserProfileType type)
         {
             await DroidApp.StartSignedIn(email, password, type);
-            return DroidApp.WaitForScreen<ChannelsView>();
+            var channels = DroidApp.WaitForScreen<ChannelsView>();
+            // While the list loads, its buttons do nothing.
+            DroidApp.WaitFor(() => channels.ViewModel.FinishLoading, "the channel list loaded");
+            return channels;
         }
 
         /// <summary>The account is current but its enrollment not finished when the list opens: nothing loads until
@@ -44,9 +47,9 @@ namespace Zalnevan.Tests
         [Fact]
         public async Task A6_A7_ChannelList_LoadsWhenEnrolled_TabsShowStoriesThenChats()
         {
-            var account = await Enrolled.As(Enrolled.Ana, Enrolled.AnaPassword, UserProfileType.Teacher);
+            DroidApp.Prepare();
+            var account = await Enrolled.As(Enrolled.Berta, Enrolled.BertaPassword, UserProfileType.Teacher);
             account.ResetEnrollment();
-            Device.Reset();
             Device.Start(typeof(MainApplication), typeof(SplashView));
             var channels = DroidApp.WaitForScreen<ChannelsView>();
             await Task.Delay(500);
@@ -65,13 +68,13 @@ namespace Zalnevan.Tests
 
             var chat = Guid.NewGuid().ToString();
             var now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-            await OtherDevice.Commit(OtherDevice.Set($"members_channels/teacher-ana/channels/{chat}", new JObject
+            await OtherDevice.Commit(OtherDevice.Set($"members_channels/teacher-berta/channels/{chat}", new JObject
             {
-                ["guid"] = chat, ["type"] = ChannelType.FTYPE_INDIVIDUAL, ["title"] = "", ["disabled"] = false, ["adminList"] = new JArray("teacher-joan", "teacher-ana")
+                ["guid"] = chat, ["type"] = ChannelType.FTYPE_INDIVIDUAL, ["title"] = "", ["disabled"] = false, ["adminList"] = new JArray("teacher-joan", "teacher-berta")
             }));
             await OtherDevice.Commit(OtherDevice.Set($"channels/{chat}/messages/{Guid.NewGuid()}", new JObject
             {
-                ["type"] = (int)ChatMessageTypeEnum.Text, ["title"] = "", ["text"] = "Hola Ana", ["owner"] = "teacher-joan", ["owner_name"] = "", ["date"] = now, ["updated_at"] = now
+                ["type"] = (int)ChatMessageTypeEnum.Text, ["title"] = "", ["text"] = "Hola Berta", ["owner"] = "teacher-joan", ["owner_name"] = "", ["date"] = now, ["updated_at"] = now
             }));
             DroidApp.WaitForText("Joan Puig");
             Assert.False(Shown("textEmpty"));

@@ -8,6 +8,7 @@ using Android.Views;
 using Android.Widget;
 using Microsoft.Extensions.DependencyInjection;
 using MvvmCross.DroidX.RecyclerView;
+using Sentry;
 using Xunit;
 using Zalnevan.Core;
 using Zalnevan.Core.Connectors;
@@ -163,9 +164,13 @@ namespace Zalnevan.Tests
             DroidApp.WaitForText(T("accounts.maximum"));
             Device.Tap(Ok);
 
+            // Joan is current only while his enrollment runs (the refusal then clears him); the error reports keep his name.
+            SentrySdk.ConfigureScope(scope => scope.User = new SentryUser());
             Tap("buttonSave");
-            DroidApp.WaitFor(() => AccountManager.SharedInstance().CurrentAccount()?.Guid == "teacher-joan", "the switch to Joan");
             UntilLicenceRefusal();
+            SentryUser reported = null;
+            SentrySdk.ConfigureScope(scope => reported = scope.User);
+            Assert.Equal("teacher-joan", reported.Username);
         }
 
         [Fact]

@@ -1,6 +1,5 @@
 using Android.App;
 using Android.OS;
-using Android.Views;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
 using MvvmCross.Commands;
@@ -65,20 +64,12 @@ namespace Zalnevan.Droid.Views
         }
 
         /// <summary>
-        /// The adapter's holders report no taps of their own; here a tap runs ItemClick on the
-        /// row's member, and the row's check box shows whether the member is selected.
+        /// The row's check box shows whether the member is selected.
         /// </summary>
         private class MembersAdapter : ChannelMembersRecyclerAdapter
         {
             public MembersAdapter(NewGroupChatView view, IMvxAndroidBindingContext bindingContext) : base(view, bindingContext)
             {
-            }
-
-            public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
-            {
-                var holder = (MvxRecyclerViewHolder)base.OnCreateViewHolder(parent, viewType);
-                holder.Click += (sender, e) => ExecuteCommandOnItem(ItemClick, holder.DataContext);
-                return holder;
             }
 
             public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)

@@ -3,7 +3,6 @@ using Android.App;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
-using AndroidX.RecyclerView.Widget;
 using MvvmCross.DroidX.RecyclerView;
 using MvvmCross.Platforms.Android.Binding.BindingContext;
 using Zalnevan.Core;
@@ -45,7 +44,7 @@ namespace Zalnevan.Droid.Views
             _textEmpty.Text = ViewModel.EmptyText;
 
             _recyclerMembers = FindViewById<MvxRecyclerView>(Resource.Id.recyclerMembers);
-            _recyclerMembers.Adapter = new MembersAdapter(this, (IMvxAndroidBindingContext)BindingContext);
+            _recyclerMembers.Adapter = new NewChatMembersRecyclerAdapter(this, (IMvxAndroidBindingContext)BindingContext);
             _recyclerMembers.ItemTemplateId = Resource.Layout.item_new_chat_members;
             _recyclerMembers.ItemsSource = ViewModel.Members;
             _recyclerMembers.ItemClick = ViewModel.SelectMemberCommand;
@@ -82,24 +81,6 @@ namespace Zalnevan.Droid.Views
         private void UpdateEmpty()
         {
             _textEmpty.Visibility = ViewModel.Members.Count == 0 ? ViewStates.Visible : ViewStates.Gone;
-        }
-
-        /// <summary>
-        /// The adapter's holders report no taps of their own; here a tap runs ItemClick on the
-        /// row's member.
-        /// </summary>
-        private class MembersAdapter : NewChatMembersRecyclerAdapter
-        {
-            public MembersAdapter(NewIndividualChatView view, IMvxAndroidBindingContext bindingContext) : base(view, bindingContext)
-            {
-            }
-
-            public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
-            {
-                var holder = (MvxRecyclerViewHolder)base.OnCreateViewHolder(parent, viewType);
-                holder.Click += (sender, e) => ExecuteCommandOnItem(ItemClick, holder.DataContext);
-                return holder;
-            }
         }
     }
 }

@@ -44,16 +44,19 @@ namespace Zalnevan.Tests
             return account;
         }
 
-        /// <summary>The app started again after its process ended: what is stored stays, the accounts in memory are gone.</summary>
+        /// <summary>The app started again after its process ended: what is stored stays, the accounts in memory are gone.
+        /// Its screens end first and their pending main-thread work is done, as none of it may meet the manager gone.</summary>
         public static async Task Restart()
         {
-            await AccountManager.SharedInstance().StopCurrentAccount();
-            typeof(AccountManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Device.Reset();
+            await AccountManager.SharedInstance().StopCurrentAccount();
+            Device.WaitIdle();
+            typeof(AccountManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Launch();
         }
 
-        private static void Prepare()
+        /// <summary>A cleared device and a fresh data folder, as every start here begins.</summary>
+        public static void Prepare()
         {
             TestServer.Start();
             Device.Reset();

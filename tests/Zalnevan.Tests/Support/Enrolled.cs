@@ -18,6 +18,8 @@ namespace Zalnevan.Tests
         public const string Joan = "joan.puig@escola.example", JoanPassword = "Guix-2024";
         public const string Marc = "marc.vidal@escola.example", MarcPassword = "Motxilla-2024";
         public const string Rosa = "rosa.vidal@casa.example", RosaPassword = "Berenar-2024";
+        /// <summary>Teaches both classes, as Ana does; no other test gives her a chat, for the one that needs a teacher with none.</summary>
+        public const string Berta = "berta.roca@escola.example", BertaPassword = "Retolador-2024";
 
         private static readonly FieldInfo Current = typeof(AccountManager).GetField("_currentAccount", BindingFlags.NonPublic | BindingFlags.Instance);
         private static readonly FieldInfo Secondary = typeof(AccountManager).GetField("_secondaryAccount", BindingFlags.NonPublic | BindingFlags.Instance);

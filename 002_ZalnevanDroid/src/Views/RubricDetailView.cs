@@ -7,7 +7,7 @@ using Zalnevan.Core.ViewModels;
 namespace Zalnevan.Droid.Views
 {
     /// <summary>
-    /// Shows the rubric's link; a tap opens it in the browser.
+    /// Shows the rubric's link in the web page's layout; a tap opens it in the browser.
     /// </summary>
     [Activity(Label = "@string/app_name", Theme = "@style/AppTheme.Base", Name = "Zalnevan.Droid.Views.RubricDetailView")]
     public class RubricDetailView : BaseView<RubricDetailViewModel>
@@ -18,7 +18,7 @@ namespace Zalnevan.Droid.Views
         {
             base.OnCreate(savedInstanceState);
 
-            SetContentView(Resource.Layout.RubricDetailView);
+            SetContentView(Resource.Layout.WebViewView);
 
             PrepareActivity();
         }

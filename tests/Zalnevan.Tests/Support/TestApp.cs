@@ -34,11 +34,7 @@ namespace Zalnevan.Tests
         public static TestMessageDialog Dialog { get; } = new TestMessageDialog();
         public static TestNavigation Navigation { get; } = new TestNavigation();
         public static TestPresenter Presenter { get; } = new TestPresenter();
-        public static TestBrowser Browser { get; } = new TestBrowser();
         public static TestOneSignalService OneSignalService { get; } = new TestOneSignalService();
-        public static TestNotificationManager NotificationManager { get; } = new TestNotificationManager();
-        public static TestAudioRecorder AudioRecorder { get; } = new TestAudioRecorder();
-        public static TestStoreReview StoreReview { get; } = new TestStoreReview();
         public static TestSocialAccountService SocialAccountService { get; } = new TestSocialAccountService();
 
         public static void Start()
@@ -46,21 +42,13 @@ namespace Zalnevan.Tests
             Dialog.Reset();
             Navigation.Reset();
             Presenter.Reset();
-            Browser.Urls.Clear();
             OneSignalService.Shown.Clear();
-            StoreReview.Calls.Clear();
 
             App.MessageDialog = Dialog;
             App.NavigationService = Navigation;
-            App.OpenBrowser = Browser;
             App.SocialAccountService = SocialAccountService;
             App.OneSignalService = OneSignalService;
-            App.NotificationManager = NotificationManager;
             App.DeviceInfo = new TestDeviceInfo();
-            App.VersionInfo = new TestVersionInfo();
-            App.ImageResizeService = new TestImageResize();
-            App.CameraFixService = new TestCamera();
-            App.AudioRecorderService = AudioRecorder;
 
             // A fresh container and inline main-thread work, also after a test that started the app (DroidApp).
             var ioc = Mvx.IoCProvider = new MvxIoCContainer();
@@ -69,7 +57,6 @@ namespace Zalnevan.Tests
             ioc.RegisterSingleton<IMvxViewPresenter>(Presenter);
             ioc.RegisterSingleton<IMvxViewModelLoader>(new MvxViewModelLoader(ioc));
             ioc.RegisterSingleton<IMvxNavigationService>(new ZalnevanNavigationService(ioc.Resolve<IMvxViewModelLoader>(), null, ioc));
-            ioc.RegisterSingleton<IStoreReviewService>(StoreReview);
         }
 
         public static IMvxNavigationService NavigationService => Mvx.IoCProvider.Resolve<IMvxNavigationService>();
@@ -266,15 +253,6 @@ namespace Zalnevan.Tests
         }
     }
 
-    public class TestBrowser : IOpenBrowser
-    {
-        public List<string> Urls { get; } = new List<string>();
-
-        public void OpenURL(string URL) => Urls.Add(URL);
-
-        public void OpenStorePage() => Urls.Add("store");
-    }
-
     /// <summary>Password accounts: a silent refresh always succeeds.</summary>
     public class TestSocialAccountService : ISocialAccountService
     {
@@ -300,49 +278,6 @@ namespace Zalnevan.Tests
         }
     }
 
-    public class TestNotificationManager : INotificationManager
-    {
-        public bool Granted { get; set; } = true;
-
-        public bool CanRecievePushNotifications() => Granted;
-
-        public bool PushNotificationGranted() => Granted;
-    }
-
-    /// <summary>Records nothing; the recording is the bytes in Recorded (an m4a by name only).</summary>
-    public class TestAudioRecorder : IAudioRecorderService
-    {
-        public byte[] Recorded { get; set; } = { 0, 0, 0, 24, 102, 116, 121, 112, 77, 52, 65, 32 };
-        public bool Recording { get; private set; }
-
-        public void Initialize() { }
-
-        public void EraseAudios() { }
-
-        public void StartRecord()
-        {
-            Recording = true;
-            if (App.MessagesViewModel != null) App.MessagesViewModel.IsRecording = true;
-        }
-
-        public void EndRecord()
-        {
-            Recording = false;
-            if (App.MessagesViewModel != null) App.MessagesViewModel.IsRecording = false;
-        }
-
-        public Document ObtainRecord() => Document.CreateAudio(Guid.NewGuid().ToString(), Recorded);
-    }
-
-    public class TestStoreReview : IStoreReviewService
-    {
-        public List<string> Calls { get; } = new List<string>();
-
-        public void RequestReview() => Calls.Add(nameof(RequestReview));
-
-        public void Review() => Calls.Add(nameof(Review));
-    }
-
     internal class TestDeviceInfo : IDeviceInfo
     {
         public string AppVersion() => "1.0 (1)";
@@ -352,27 +287,5 @@ namespace Zalnevan.Tests
         public int PlatformVersion() => (int)Enums.DeviceInfo.DEVICE_PLATFORM.Android;
         public string PlatformText() => "ANDROID";
         public bool AppRunning() => true;
-    }
-
-    internal class TestVersionInfo : IVersionInfo
-    {
-        public string GetAppVersion() => "1.0";
-        public string GetAppBuildNumber() => "1";
-    }
-
-    /// <summary>Keeps the image as it is.</summary>
-    internal class TestImageResize : IImageResizeService
-    {
-        public byte[] ResizeImage(byte[] defaultStream) => defaultStream;
-    }
-
-    /// <summary>The photo is the file handed to the device (Microsoft.Maui.Storage.DevicePicks).</summary>
-    internal class TestCamera : ICameraFixService
-    {
-        public async Task<byte[]> CapturePhotoAsync(MediaPickerOptions options = null)
-        {
-            var photo = await MediaPicker.Default.CapturePhotoAsync(options);
-            return photo == null ? null : await File.ReadAllBytesAsync(photo.FullPath);
-        }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Android.Media: a recorder that writes a file as long as the recording (at its bit rate) and a player that plays such a file in real time.
+// Stand-in for Android.Media: a recorder that writes a file as long as the recording (at its bit rate) and a player that plays such a file (or an http(s) source) in real time.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -56,6 +56,7 @@ namespace Android.Media
     public class MediaPlayer : Java.Lang.Object
     {
         private const int BytesPerSecond = 32000 / 8;
+        private static readonly System.Net.Http.HttpClient Http = new System.Net.Http.HttpClient();
         private enum State { Idle, Initialized, Prepared, Started, Stopped, Released }
 
         private State _state = State.Idle;
@@ -83,8 +84,7 @@ namespace Android.Media
         public void Prepare()
         {
             if (_state != State.Initialized && _state != State.Stopped) throw new Java.Lang.IllegalStateException("prepare in state " + _state);
-            if (!File.Exists(_path)) throw new Java.IO.IOException("Prepare failed: " + _path);
-            _duration = (int)(new FileInfo(_path).Length * 1000 / BytesPerSecond);
+            _duration = (int)(Length() * 1000 / BytesPerSecond);
             _startPosition = 0;
             _state = State.Prepared;
         }
@@ -132,6 +132,15 @@ namespace Android.Media
             _startPosition = _duration;
             _state = State.Prepared;
             Completion?.Invoke(this, EventArgs.Empty);
+        }
+
+        // A file on the device, or an http(s) source read over the network as Android streams it.
+        private long Length()
+        {
+            if (!_path.StartsWith("http://") && !_path.StartsWith("https://"))
+                return File.Exists(_path) ? new FileInfo(_path).Length : throw new Java.IO.IOException("Prepare failed: " + _path);
+            try { return Http.GetByteArrayAsync(_path).GetAwaiter().GetResult().LongLength; }
+            catch (Exception e) when (e is System.Net.Http.HttpRequestException || e is System.Threading.Tasks.TaskCanceledException) { throw new Java.IO.IOException("Prepare failed: " + _path); }
         }
 
         private int Position()

@@ -43,7 +43,7 @@ namespace Zalnevan.Tests
 
         /// <summary>The account is current but its enrollment not finished when the list opens: nothing loads until
         /// enrollment ends, then the stories show; the chats tab offers a new chat and shows a chat once its first
-        /// message is written.</summary>
+        /// message is written. A family's child section goes with the child's last story.</summary>
         [Fact]
         public async Task A6_A7_ChannelList_LoadsWhenEnrolled_TabsShowStoriesThenChats()
         {
@@ -81,6 +81,17 @@ namespace Zalnevan.Tests
 
             Device.Tap("Joan Puig");
             Assert.Equal(chat, DroidApp.WaitForScreen<MessagesView>().ViewModel.MessageManagerInstance.MemberChannel.Guid);
+
+            // A family's child loses its section once the child's only story is disabled.
+            await Channels("pere.soler@casa.example", "Esmorzar-2024", UserProfileType.Parent);
+            DroidApp.WaitForText("Laia Soler");
+            var story = "members_channels/family-pere/channels/story-1a-2";
+            await OtherDevice.Commit(OtherDevice.Update(story, new JObject { ["disabled"] = true }));
+            DroidApp.WaitFor(() => !Device.Texts().Contains("1r A"), "the story gone");
+            Assert.DoesNotContain("Laia Soler", Device.Texts());
+            await OtherDevice.Commit(OtherDevice.Update(story, new JObject { ["disabled"] = false }));
+            DroidApp.WaitForText("1r A");
+            Assert.Contains("Laia Soler", Device.Texts());
         }
 
         /// <summary>The menu opens from the list with the school logo and the teacher's items; help goes to the

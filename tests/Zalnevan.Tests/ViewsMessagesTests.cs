@@ -58,7 +58,7 @@ namespace Zalnevan.Tests
             Assert.Equal(1, (int)(await OtherDevice.Get($"channels/story-1a-2/messages/{guid}"))["attachmentsList"][0]["answered"]);
         }
 
-        /// <summary>A chat of a teacher: the older page on request, the channel details from the title, a text sent and
+        /// <summary>A chat of a teacher: the older pages on request, the channel details from the title, a text sent and
         /// shown, its details, then copied and deleted.</summary>
         [Fact]
         public async Task A8_A9_A14_A15_Chat_OlderPage_SendText_DetailsCopyThenDelete()
@@ -66,15 +66,18 @@ namespace Zalnevan.Tests
             var ana = await DroidApp.StartSignedIn(Enrolled.Ana, Enrolled.AnaPassword, UserProfileType.Teacher);
             var chat = await NewGroupChat(ana, "teacher-joan");
             var start = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - 3600_000;
-            await OtherDevice.Commit(Enumerable.Range(0, 52).Select(i => OtherDevice.Set($"channels/{chat}/messages/m{i:00}", new JObject
+            await OtherDevice.Commit(Enumerable.Range(0, 82).Select(i => OtherDevice.Set($"channels/{chat}/messages/m{i:00}", new JObject
             {
                 ["type"] = (int)ChatMessageTypeEnum.Text, ["title"] = "", ["text"] = "text " + i, ["owner"] = "teacher-joan", ["owner_name"] = "Joan Puig",
                 ["date"] = start + i * 1000, ["updated_at"] = start + i * 1000
             })).ToArray());
 
             Open(chat);
-            DroidApp.WaitForText("text 51");
-            Assert.DoesNotContain("text 1", Device.Texts());
+            DroidApp.WaitForText("text 81");
+            Assert.DoesNotContain("text 31", Device.Texts());
+            DroidApp.WaitForText(T("messages.load.more"));
+            Tap("textLoadMore");
+            DroidApp.WaitForText("text 2");
             DroidApp.WaitForText(T("messages.load.more"));
             Tap("textLoadMore");
             DroidApp.WaitForText("text 0");
@@ -150,7 +153,7 @@ namespace Zalnevan.Tests
         {
             var ana = await DroidApp.StartSignedIn(Enrolled.Ana, Enrolled.AnaPassword, UserProfileType.Teacher);
             var chat = await NewGroupChat(ana, "teacher-joan");
-            Open(chat);
+            var view = Open(chat);
 
             var file = Path.Combine(Path.GetTempPath(), "acta-" + Guid.NewGuid().ToString("N") + ".pdf");
             File.WriteAllText(file, "%PDF-1.4 acta");
@@ -168,10 +171,15 @@ namespace Zalnevan.Tests
             Device.Tap(T("yes"));
             DroidApp.WaitFor(() => Attachments(chat).Any(a => (int)a["type"] == (int)AttachmentType.Audio), "the stored audio");
             Assert.True(Device.Find<View>("buttonRecord").IsShown);
+
+            // Once the stored copy replaces the local one, it plays from its download URL.
+            DroidApp.WaitFor(() => Device.Run(() => view.ViewModel.Messages.Any(m => m.IsAudio() && !m.HasLocalAttachments())), "the audio as stored");
+            Tap("audio_play_button");
+            DroidApp.WaitFor(() => Device.Find<TextView>("audio_file_name_field").Text?.StartsWith("00:0") == true, "the audio's length");
         }
 
-        /// <summary>The family taps the authorization's answer button, the rubric and the payment's pay button on the
-        /// story: each opens its school page.</summary>
+        /// <summary>The family taps the authorization's answer button, the rubric, the payment's pay button and the
+        /// mark's document on the story: each opens its school page.</summary>
         [Fact]
         public async Task A18_A19_A20_StoryRows_OpenTheirPages()
         {
@@ -184,6 +192,10 @@ namespace Zalnevan.Tests
                 ["guid"] = Guid.NewGuid().ToString(), ["type"] = (int)AttachmentType.Payment, ["position"] = 0, ["date"] = date, ["paymentStatus"] = 0,
                 ["paymentId"] = "payment-0001", ["paymentTotal"] = "120.00", ["paymentCurrency"] = "EUR", ["concepte"] = "Colònies", ["studentName"] = "Marc Vidal", ["paymentDate"] = date
             }));
+            await Post(ChatMessageTypeEnum.Mark, "Notes del trimestre", date, m => m["attachmentsList"] = new JArray(new JObject
+            {
+                ["guid"] = Guid.NewGuid().ToString(), ["type"] = (int)AttachmentType.Document, ["position"] = 0, ["date"] = date, ["name"] = "Butlletí", ["file_url"] = "https://marks.example/1a"
+            }));
             Open("story-1a-2");
             DroidApp.WaitForText("Colònies de primavera");
 
@@ -193,6 +205,8 @@ namespace Zalnevan.Tests
             Assert.Equal("https://rubrics.example/oral", Page());
             Device.Tap(Row("Colònies de primavera").FindViewById<Button>(Resource.Id.payment_button_pay));
             Assert.EndsWith("&r=paypayment&id=payment-0001", Page());
+            Device.Tap("Butlletí");
+            Assert.Equal("https://marks.example/1a", Page());
         }
 
         /// <summary>The link the page screen shows; back to the messages afterwards.</summary>

@@ -32,7 +32,8 @@ namespace Zalnevan.Core.Managers
                 _message = value.Length <= max ? value : value.Substring(startIndex: 0, max);
             }
         }
-        public bool CanLoadMore { get; protected set; }
+        private bool _canLoadMore;
+        public bool CanLoadMore { get => _canLoadMore; protected set { _canLoadMore = value; RaisePropertyChanged(nameof(CanLoadMore)); } }
         public MemberChannel MemberChannel { get; protected set; }
         public ObservableCollection<ChatMessage> ChatMessages {  get; protected set; }
         public List<GroupChannel> GroupChannels { get; protected set; }

@@ -406,9 +406,7 @@ public class ChannelsViewModel : BaseViewModel
 
     private void RemoveOrUpdateSectionIfNecessary(MemberChannel channel)
     {
-        // The section check uses the raw StudentGuid as the key, but sections are stored under the
-        // custom Guid. The removal only happens when both keys are present.
-        if (CurrentUser().IsFamily() && !string.IsNullOrWhiteSpace(channel.StudentGuid) && _channelsForEachStudent.ContainsKey(channel.StudentGuid))
+        if (CurrentUser().IsFamily() && !string.IsNullOrWhiteSpace(channel.StudentGuid))
         {
             var student = StudentCache.GetStudent(channel.StudentGuid);
             if (student != null && _channelsForEachStudent.ContainsKey(student.GetCustomGuid()))
@@ -417,9 +415,10 @@ public class ChannelsViewModel : BaseViewModel
                 section.RemoveChannel();
                 if (!section.HasChannels())
                 {
-                    // The header is removed once its last story is gone. The entry stays in
-                    // _channelsForEachStudent.
+                    // The header and its entry go once its last story is gone, so a story that
+                    // comes back gets a header again.
                     AllStories.Remove(section);
+                    _channelsForEachStudent.Remove(student.GetCustomGuid());
                 }
             }
         }

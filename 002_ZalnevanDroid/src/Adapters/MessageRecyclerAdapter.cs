@@ -150,9 +150,9 @@ namespace Zalnevan.Droid.Adapters
 
             public void ShowDocuments()
             {
-                // The order matters: rubric and quiz are checked before the attachment-count
-                // branches. A quiz has an attachment but must open as a rubric detail, not as a
-                // document.
+                // The order matters: rubric, quiz and mark are checked before the attachment-count
+                // branches. A quiz or a mark has an attachment but must open as a rubric detail,
+                // not as a document.
                 if (message.IsRubric())
                 {
                     _viewModel.ShowRubricDetail(message.RubricLink, true);
@@ -161,6 +161,10 @@ namespace Zalnevan.Droid.Adapters
                 {
                     Attachment attachment = message.GetFirstAttachment();
                     _viewModel.ShowRubricDetail(attachment.FileUrl, false);
+                }
+                else if (message.IsMark())
+                {
+                    _viewModel.ShowAttachmentsForChatMessage(message);
                 }
                 else if (message.HasOneAttachment())
                 {
@@ -320,8 +324,9 @@ namespace Zalnevan.Droid.Adapters
                 {
                     if (message.HasLocalAttachments())
                     {
-                        // Local attachments are read from the temp directory, named by their GUID.
-                        fileLink = System.IO.Path.Combine(System.IO.Path.GetTempPath(), message.GetFirstLocalAttachment().GUID);
+                        // Local attachments are read from the recorder's ZalnevanAudios folder in the temp
+                        // directory, named by their GUID.
+                        fileLink = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ZalnevanAudios", message.GetFirstLocalAttachment().GUID);
                         SetupAndPlayAudio(fileLink);
                     }
                     else if(message.HasAttachments()) {
@@ -332,9 +337,14 @@ namespace Zalnevan.Droid.Adapters
                         // listener.
                         if (fileLink == null)
                         {
-                            // The failure callback restores the play button and hides the spinner,
-                            // so the user can tap again.
+                            // The audio plays from its download URL. Without one the play button
+                            // comes back and the spinner hides, so the user can tap again.
                             LocalFilesHelper.ObtainLocalFileFromAttachment(attachment, SetupAndPlayAudio, delegate(string fileUrl) {
+                                if (fileUrl != null)
+                                {
+                                    SetupAndPlayAudio(fileUrl);
+                                    return;
+                                }
                                 playButton.Visibility = ViewStates.Visible;
                                 downloadProgress.Visibility = ViewStates.Gone;
                             }); 

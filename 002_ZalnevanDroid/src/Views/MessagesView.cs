@@ -65,6 +65,7 @@ namespace Zalnevan.Droid.Views
         {
             // The messages outlive the screen in the open channels cache.
             ViewModel.Messages.CollectionChanged -= Messages_CollectionChanged;
+            ViewModel.MessageManagerInstance.PropertyChanged -= ViewModel_PropertyChanged;
             _recyclerMessages.ViewTreeObserver.RemoveOnGlobalLayoutListener(this);
             base.OnDestroy();
         }
@@ -119,6 +120,8 @@ namespace Zalnevan.Droid.Views
             _buttonStopRecord.Click += StopRecord_OnClick;
 
             ViewModel.PropertyChanged += ViewModel_PropertyChanged;
+            // A page re-enables paging after its messages arrive, when IsLoading has long changed.
+            ViewModel.MessageManagerInstance.PropertyChanged += ViewModel_PropertyChanged;
             ViewModel.Messages.CollectionChanged += Messages_CollectionChanged;
             _recyclerMessages.ViewTreeObserver.AddOnGlobalLayoutListener(this);
         }
@@ -129,6 +132,7 @@ namespace Zalnevan.Droid.Views
             {
                 case nameof(ViewModel.IsLoading):
                 case nameof(ViewModel.IsUploadingDocument):
+                case nameof(ViewModel.MessageManagerInstance.CanLoadMore):
 
                     SetProgressVisibility(ViewModel.IsLoading || ViewModel.IsUploadingDocument);
                     _textLoadMore.Visibility = !ViewModel.IsLoading && ViewModel.MessageManagerInstance.CanLoadMore ? ViewStates.Visible : ViewStates.Gone;

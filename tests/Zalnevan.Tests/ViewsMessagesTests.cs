@@ -174,6 +174,7 @@ namespace Zalnevan.Tests
 
             // Once the stored copy replaces the local one, it plays from its download URL.
             DroidApp.WaitFor(() => Device.Run(() => view.ViewModel.Messages.Any(m => m.IsAudio() && !m.HasLocalAttachments())), "the audio as stored");
+            Assert.False(Device.Find<View>("audio_message_download_progress").IsShown);
             Tap("audio_play_button");
             DroidApp.WaitFor(() => Device.Find<TextView>("audio_file_name_field").Text?.StartsWith("00:0") == true, "the audio's length");
         }

@@ -82,15 +82,17 @@ namespace Zalnevan.Tests
             Device.Tap("Joan Puig");
             Assert.Equal(chat, DroidApp.WaitForScreen<MessagesView>().ViewModel.MessageManagerInstance.MemberChannel.Guid);
 
-            // A family's child loses its section once the child's only story is disabled.
+            // A family's child loses its section once the child's only story, updated before, is disabled.
             await Channels("pere.soler@casa.example", "Esmorzar-2024", UserProfileType.Parent);
             DroidApp.WaitForText("Laia Soler");
             var story = "members_channels/family-pere/channels/story-1a-2";
+            await OtherDevice.Commit(OtherDevice.Update(story, new JObject { ["title"] = "Classe 1r A" }));
+            DroidApp.WaitForText("Classe 1r A");
             await OtherDevice.Commit(OtherDevice.Update(story, new JObject { ["disabled"] = true }));
-            DroidApp.WaitFor(() => !Device.Texts().Contains("1r A"), "the story gone");
+            DroidApp.WaitFor(() => !Device.Texts().Contains("Classe 1r A"), "the story gone");
             Assert.DoesNotContain("Laia Soler", Device.Texts());
             await OtherDevice.Commit(OtherDevice.Update(story, new JObject { ["disabled"] = false }));
-            DroidApp.WaitForText("1r A");
+            DroidApp.WaitForText("Classe 1r A");
             Assert.Contains("Laia Soler", Device.Texts());
         }
 

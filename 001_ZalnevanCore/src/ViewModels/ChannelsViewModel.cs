@@ -124,18 +124,15 @@ public class ChannelsViewModel : BaseViewModel
                     // would keep the stale copy beside the new one.
                     AllStories.RemoveAll(x => x.Guid == channel.Guid);
                     AllStoriesOriginal.Remove(channel.Guid);
+                    RemoveOrUpdateSectionIfNecessary(channel);
                 }
                 // A disabled story is dropped from both the list and the dictionary, and its
-                // student section count goes down.
+                // student section count goes down; a story that stays is counted again.
                 if (!channel.Disabled)
                 {
                     AddStudenSectionIfNecessary(channel);
                     AllStories.AddSorted(channel, Comparer);
                     AllStoriesOriginal.Add(channel.Guid, channel);
-                }
-                else
-                {
-                    RemoveOrUpdateSectionIfNecessary(channel);
                 }
 
             }

@@ -125,6 +125,17 @@ namespace Android.App
 
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
 
+        // Only Google's sign-in screen (the Android.Gms stand-in) is started for a result: it answers at once.
+        public void StartActivityForResult(Intent intent, int requestCode)
+        {
+            if (intent.Action != Android.Gms.Auth.Api.Auth.SignInAction)
+                throw new NotSupportedException("Only Google's sign-in is started for a result on this device: " + intent.Action);
+            var (result, data) = Android.Gms.Auth.Api.Auth.SignInScreen();
+            MainLooper.Post(() => OnActivityResult(requestCode, result, data));
+        }
+
+        protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
+
         public virtual void Finish()
         {
             IsFinishing = true;
@@ -302,6 +313,12 @@ namespace Android.App
                 return _dialog;
             }
         }
+    }
+
+    public enum Result
+    {
+        Canceled = 0,
+        Ok = -1
     }
 
     [Flags]

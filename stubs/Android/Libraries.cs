@@ -109,7 +109,20 @@ namespace Android.Gms.Auth.Api
         public static Android.Gms.Common.Apis.Api GOOGLE_SIGN_IN_API { get; } = new Android.Gms.Common.Apis.Api();
         public static IGoogleSignInApi GoogleSignInApi { get; } = new GoogleSignInApiImplementation();
 
-        // The device's one Google account (Device.GoogleAccount) signs in silently until it is signed out.
+        internal const string SignInAction = "com.google.android.gms.auth.GOOGLE_SIGN_IN";
+        private const string IdTokenExtra = "idToken";
+
+        // Google's sign-in screen: the user picks the device's account, which is then signed in again; cancelled when the device has none.
+        internal static (Android.App.Result, Intent) SignInScreen()
+        {
+            var token = Device.GoogleAccount;
+            if (string.IsNullOrEmpty(token))
+                return (Android.App.Result.Canceled, null);
+            Device.GoogleSignedOut = false;
+            return (Android.App.Result.Ok, new Intent().PutExtra(IdTokenExtra, token));
+        }
+
+        // The device's one Google account (Device.GoogleAccount) signs in silently until it is signed out, and through the sign-in screen at any time.
         private class GoogleSignInApiImplementation : IGoogleSignInApi
         {
             public PendingResult SilentSignIn(GoogleApiClient client)
@@ -118,6 +131,11 @@ namespace Android.Gms.Auth.Api
                 bool success = client.IsConnected && !string.IsNullOrEmpty(token) && !Device.GoogleSignedOut;
                 return new PendingResult(new GoogleSignInResult(success ? new GoogleSignInAccount(token) : null));
             }
+
+            public Intent GetSignInIntent(GoogleApiClient client) => new Intent(SignInAction);
+
+            public GoogleSignInResult GetSignInResultFromIntent(Intent data)
+                => new GoogleSignInResult(data?.GetStringExtra(IdTokenExtra) is string token ? new GoogleSignInAccount(token) : null);
 
             public PendingResult SignOut(GoogleApiClient client)
             {
@@ -135,6 +153,8 @@ namespace Android.Gms.Auth.Api.SignIn
     {
         PendingResult SilentSignIn(GoogleApiClient client);
         PendingResult SignOut(GoogleApiClient client);
+        Intent GetSignInIntent(GoogleApiClient client);
+        GoogleSignInResult GetSignInResultFromIntent(Intent data);
     }
 
     public class GoogleSignInAccount : Java.Lang.Object

@@ -71,7 +71,7 @@ namespace Zalnevan.Tests
         }
 
         [Fact]
-        public async Task A3_SocialButtons_MicrosoftUnreachableSaysSo_DeviceGoogleAccountEndsAtTheLicenceRefusal()
+        public async Task A3_SocialButtons_MicrosoftUnreachableSaysSo_GoogleSignInAfterARefusedAccountEndsAtTheLicenceRefusal()
         {
             await ShowLogin("buttonStudent");
 
@@ -80,9 +80,14 @@ namespace Zalnevan.Tests
             Assert.StartsWith("Login failed", ((AlertDialog)Device.ShownDialog).Message);
             Device.Tap(Ok);
 
-            Environment.SetEnvironmentVariable("ZALNEVAN_GOOGLE_ACCOUNT", "google-id-laia");
+            // An account the school does not know is refused and signed out; Google's sign-in screen then signs in another.
+            Environment.SetEnvironmentVariable("ZALNEVAN_GOOGLE_ACCOUNT", "google-id-nadie");
             try
             {
+                Tap("buttonGoogle");
+                DroidApp.WaitForText(T("login.invalidCredentials"));
+                Device.Tap(Ok);
+                Environment.SetEnvironmentVariable("ZALNEVAN_GOOGLE_ACCOUNT", "google-id-laia");
                 Tap("buttonGoogle");
                 DroidApp.WaitForScreen<ChannelsView>();
                 UntilLicenceRefusal();
@@ -130,6 +135,12 @@ namespace Zalnevan.Tests
             DroidApp.WaitForScreen<ChangePasswordView>();
             Assert.Equal("Pere.Soler@casa.example ", Device.Find<EditText>("editEmail").Text);
 
+            // An unknown e-mail: the server's error is shown and the screen stays usable.
+            Type("editEmail", "nadie@casa.example");
+            Tap("buttonResetPassword");
+            DroidApp.WaitForText(T("server.error"));
+            Device.Tap(Ok);
+            Type("editEmail", "Pere.Soler@casa.example ");
             Tap("buttonResetPassword");
             DroidApp.WaitForText(T("forgotPassword.success"));
             Device.Tap(Ok);

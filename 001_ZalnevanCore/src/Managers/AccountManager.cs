@@ -475,10 +475,11 @@ namespace Zalnevan.Core.Managers
                         App.NavigationService.RunOnMainThread(success);
                         return;
                     }
+                    App.NavigationService.RunOnMainThread(() => fail.Invoke(result.GetString()));
                 }
                 catch (Exception e)
                 {
-                    fail.Invoke(ErrorManager.GetErrorDescriptionFromException(new AccountException("Forgot password error", e)));
+                    App.NavigationService.RunOnMainThread(() => fail.Invoke(ErrorManager.GetErrorDescriptionFromException(new AccountException("Forgot password error", e))));
                 }
             });
         }

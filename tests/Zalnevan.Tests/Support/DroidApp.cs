@@ -14,6 +14,7 @@ using Zalnevan.Core.Models;
 using Zalnevan.Core.ViewModels;
 using Zalnevan.Core.ViewModels.ParametersModels;
 using Zalnevan.Droid;
+using Zalnevan.Droid.Services;
 using Zalnevan.Droid.Views;
 using static Zalnevan.Core.Enums;
 
@@ -52,6 +53,7 @@ namespace Zalnevan.Tests
             await AccountManager.SharedInstance().StopCurrentAccount();
             Device.WaitIdle();
             typeof(AccountManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            typeof(SocialAccountService).GetField("_mGoogleApiClient", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Launch();
         }
 

@@ -2,10 +2,9 @@ using System;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using Android.App;
+using Android.Content;
 using Android.Gms.Auth.Api;
 using Android.Gms.Auth.Api.SignIn;
-using Android.Gms.Common;
-using Android.Gms.Common.Apis;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
@@ -18,11 +17,10 @@ using Zalnevan.Droid.Services;
 namespace Zalnevan.Droid.Views.LoginSignup
 {
     /// <summary>
-    /// E-mail and password sign-in for the chosen profile, plus Google and Microsoft. The Google
-    /// client that SocialAccountService builds takes this activity as its connection listener.
+    /// E-mail and password sign-in for the chosen profile, plus Google and Microsoft.
     /// </summary>
     [Activity(Label = "@string/app_name", Theme = "@style/AppTheme.Base", WindowSoftInputMode = SoftInput.AdjustResize, Name = "Zalnevan.Droid.Views.LoginSignup.LoginView")]
-    public class LoginView : BaseView<LoginViewModel>, GoogleApiClient.IConnectionCallbacks, GoogleApiClient.IOnConnectionFailedListener
+    public class LoginView : BaseView<LoginViewModel>
     {
         private EditText _editEmail;
         private EditText _editPassword;
@@ -91,36 +89,26 @@ namespace Zalnevan.Droid.Views.LoginSignup
         }
 
         /// <summary>
-        /// The device's Google account signs in without asking; its id token logs in. The client
-        /// connects off the UI thread, since BlockingConnect blocks.
+        /// Google's sign-in screen asks for the account; its result comes back to OnActivityResult.
         /// </summary>
         private void Google_OnClick(object sender, EventArgs e)
         {
-            GoogleApiClient client = SocialAccountService.GetGoogleApiClient();
-            Task.Run(async () =>
-            {
-                GoogleSignInResult result = null;
-                try
-                {
-                    client.BlockingConnect();
-                    result = await Auth.GoogleSignInApi.SilentSignIn(client) as GoogleSignInResult;
-                }
-                catch (Exception)
-                {
-                }
-                finally
-                {
-                    client.Disconnect();
-                }
+            StartActivityForResult(Auth.GoogleSignInApi.GetSignInIntent(SocialAccountService.GetGoogleApiClient()), SocialAccountService.GOOGLE_SIGNIN_ACTIVITY_RESULT);
+        }
 
-                RunOnUiThread(() =>
-                {
-                    if (result != null && result.IsSuccess)
-                        ViewModel.GoogleLogin(result.SignInAccount.IdToken);
-                    else
-                        Core.App.MessageDialog.SendMessage(TranslationManager.Translate("server.error"));
-                });
-            });
+        /// <summary>
+        /// The chosen account's id token logs in; a cancelled or failed sign-in says so.
+        /// </summary>
+        protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
+        {
+            base.OnActivityResult(requestCode, resultCode, data);
+            if (requestCode != SocialAccountService.GOOGLE_SIGNIN_ACTIVITY_RESULT)
+                return;
+            GoogleSignInResult result = Auth.GoogleSignInApi.GetSignInResultFromIntent(data);
+            if (result != null && result.IsSuccess)
+                ViewModel.GoogleLogin(result.SignInAccount.IdToken);
+            else
+                Core.App.MessageDialog.SendMessage(TranslationManager.Translate("server.error"));
         }
 
         /// <summary>
@@ -141,18 +129,6 @@ namespace Zalnevan.Droid.Views.LoginSignup
                     RunOnUiThread(() => Core.App.MessageDialog.SendMessage(ErrorManager.GetErrorDescriptionFromException(new AccountException("Login failed", ex))));
                 }
             });
-        }
-
-        public void OnConnected(Bundle connectionHint)
-        {
-        }
-
-        public void OnConnectionSuspended(int cause)
-        {
-        }
-
-        public void OnConnectionFailed(ConnectionResult result)
-        {
         }
     }
 }

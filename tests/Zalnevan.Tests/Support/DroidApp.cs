@@ -45,7 +45,7 @@ namespace Zalnevan.Tests
             return account;
         }
 
-        /// <summary>The app started again after its process ended: what is stored stays, the accounts in memory are gone.
+        /// <summary>The app started again after its process ended: what is stored stays, the accounts and the Google client in memory are gone.
         /// Its screens end first and their pending main-thread work is done, as none of it may meet the manager gone.</summary>
         public static async Task Restart()
         {

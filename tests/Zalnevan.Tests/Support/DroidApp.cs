@@ -14,6 +14,7 @@ using Zalnevan.Core.Models;
 using Zalnevan.Core.ViewModels;
 using Zalnevan.Core.ViewModels.ParametersModels;
 using Zalnevan.Droid;
+using Zalnevan.Droid.Services;
 using Zalnevan.Droid.Views;
 using static Zalnevan.Core.Enums;
 
@@ -44,7 +45,7 @@ namespace Zalnevan.Tests
             return account;
         }
 
-        /// <summary>The app started again after its process ended: what is stored stays, the accounts in memory are gone.
+        /// <summary>The app started again after its process ended: what is stored stays, the accounts and the Google client in memory are gone.
         /// Its screens end first and their pending main-thread work is done, as none of it may meet the manager gone.</summary>
         public static async Task Restart()
         {
@@ -52,6 +53,7 @@ namespace Zalnevan.Tests
             await AccountManager.SharedInstance().StopCurrentAccount();
             Device.WaitIdle();
             typeof(AccountManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            typeof(SocialAccountService).GetField("_mGoogleApiClient", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Launch();
         }
 

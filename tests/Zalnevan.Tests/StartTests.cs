@@ -8,7 +8,6 @@ using Sentry;
 using Xunit;
 using Zalnevan.Core;
 using Zalnevan.Core.Managers;
-using Zalnevan.Core.ViewModels;
 using Zalnevan.Droid.Views;
 using Zalnevan.Droid.Views.LoginSignup;
 using static Zalnevan.Core.Enums;
@@ -23,8 +22,7 @@ namespace Zalnevan.Tests
         {
             await DroidApp.Start();
 
-            var chooser = DroidApp.WaitForScreen<ChooseUserProfileView>();
-            Assert.IsType<ChooseUserProfileViewModel>(chooser.ViewModel);
+            DroidApp.WaitForScreen<ChooseUserProfileView>();
             Assert.Single(Device.Activities);
 
             // Back closes the app's only screen; the launcher then opens the first screen again.

@@ -158,7 +158,7 @@ namespace Zalnevan.Core.Connectors
             var answer = await Send(HttpMethod.Post, "students", new Dictionary<string, object> { { "students", students } });
             if (answer.Result == WSConnectorResult.SUCCESS)
             {
-                var cache = new Dictionary<string, Student>();
+                var cache = JsonConvert.DeserializeObject<Dictionary<string, Student>>(StoredValuesHelper.GetStudentCacheForUser(_account) ?? "{}");
                 foreach (JObject item in answer.Data["students"] ?? new JArray())
                 {
                     var student = new Student(item.ToObject<Dictionary<string, object>>());

@@ -225,7 +225,7 @@ namespace Zalnevan.Core.Managers
                                 await App.AwaitInternet();
                                 if (await FirebaseManager.StartInstanceForUser(_currentAccount) == null)
                                 {
-                                    OneSignalManager.CreateTags();
+                                    ViewModels.SettingsViewModel.ConfigureNotificationSubscriptions(StoredValuesHelper.GetNotificationsEnabled());
                                     _currentAccount.FinishEnrollment();
 
                                     App.NavigationService.RunOnMainThread(() =>

@@ -92,7 +92,7 @@ namespace Zalnevan.Core.ViewModels
             // Must run before LoadItems, which reads CurrentLanguage.languageName for the language
             // row.
             LoadLanguage();
-            _notificationsON = App.NotificationManager.CanRecievePushNotifications();
+            _notificationsON = StoredValuesHelper.GetNotificationsEnabled() && App.NotificationManager.CanRecievePushNotifications();
 
             // The collection is created before LoadItems, because LoadItems clears and fills it.
             SettingsItems = new ObservableCollection<ObservableCollection<SettingsItem>>();

@@ -1,4 +1,5 @@
-// Stand-in for Cloud Firestore's document store, with the server-side trigger that marks new messages on member channels.
+// Stand-in for Cloud Firestore's document store, with the server-side triggers that mark new messages on member channels
+// and delete a deleted wall message's copies.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -95,6 +96,7 @@ namespace Zalnevan.Server
                     {
                         _documents.Remove(write.Path);
                         _collectionVersions[CollectionOf(write.Path)] = ++_version;
+                        OnDeleted(write.Path);
                     }
                     break;
             }
@@ -142,6 +144,17 @@ namespace Zalnevan.Server
                     fields["lastMessageOwner"] = data["owner"].DeepClone();
                 Store(target.Key, fields);
             }
+        }
+
+        /// <summary>What the backend does when a wall message is deleted: its copies in the wall's group channels
+        /// (channels/{ch}/messages/{msg} for each ch in group_channels/{wall}/channels) are deleted too.</summary>
+        private void OnDeleted(string path)
+        {
+            var segments = path.Split('/');
+            if (segments.Length != 4 || segments[0] != "channels" || segments[2] != "messages")
+                return;
+            foreach (var group in InCollection($"group_channels/{segments[1]}/channels").ToList())
+                Apply(new Write(WriteKind.Delete, $"channels/{group.Key.Split('/')[^1]}/messages/{segments[3]}", null));
         }
 
         private static string CollectionOf(string documentPath) => documentPath.Substring(0, documentPath.LastIndexOf('/'));

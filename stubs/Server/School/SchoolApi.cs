@@ -30,6 +30,8 @@ namespace Zalnevan.Server
             var ws = app.MapGroup("/ws");
             lock (school)
                 SeedDocuments(school, store);
+            // The school's logo: a blank placeholder image (one white pixel, PNG).
+            files.Put(SchoolBucket, school.SchoolThumbnail, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAAAAAA6fptVAAAACklEQVR4nGP4DwABAQEAsTj2FAAAAABJRU5ErkJggg=="), "image/png");
 
             void Map(string method, string pattern, Func<HttpContext, JObject, Person, IResult> handler, bool signedIn = true) =>
                 ws.MapMethods(pattern, new[] { method }, ctx => Run(ctx, handler, signedIn));
@@ -292,7 +294,9 @@ namespace Zalnevan.Server
                 var name = (string)b["channel_name"];
                 var tags = (b["receivers"] ?? new JArray()).Select(r => "user_chat_guid_" + r);
                 var data = new Dictionary<string, string> { ["channel"] = (string)b["channel"], ["channel_name"] = name };
-                push.SendToTags(tags, string.IsNullOrEmpty(name) ? (string)b["sender_name"] : name, $"{b["sender_name"]}: {b["message"]}", data);
+                // An individual chat's push is titled with the sender's name, whatever title the sender's app gives it.
+                var title = (int?)b["channel_type"] == 1 || string.IsNullOrEmpty(name) ? (string)b["sender_name"] : name;
+                push.SendToTags(tags, title, $"{b["sender_name"]}: {b["message"]}", data);
                 return Ok();
             }, false);
             Post("logs/info", (ctx, b, me) => { school.Logs.Add(("info", me?.Guid, b)); return Ok(); }, false);

@@ -183,9 +183,8 @@ namespace Zalnevan.Core.ViewModels.Modals
 
 			var cont = true;
 
-			// Stops at the first exception. A response that is not a success leaves the document
-			// unsent but keeps going and still returns true. Documents already Sent are skipped,
-			// so a retry sends only the rest.
+			// Stops at the first exception or refused document, which is left unsent and makes the
+			// result false. Documents already Sent are skipped, so a retry sends only the rest.
 			var iterator = Documents.GetEnumerator();
 			while (cont && iterator.MoveNext())
 			{
@@ -201,6 +200,8 @@ namespace Zalnevan.Core.ViewModels.Modals
 							currentDoc.Sent = true;
 							submissionIndexCounter++;
 						}
+						else
+							cont = false;
 					}
 					catch (Exception ex)
 					{

@@ -3,7 +3,9 @@ using Android.App;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
+using Square.Picasso;
 using Zalnevan.Core;
+using Zalnevan.Core.Managers;
 using Zalnevan.Core.Models;
 using Zalnevan.Core.ViewModels;
 
@@ -59,12 +61,15 @@ namespace Zalnevan.Droid.Views.Menu
         }
 
         /// <summary>
-        /// Items stay in the list when hidden, so only the visible ones get a row. The logo shows
-        /// while the view model has one ("Hide" means none).
+        /// Items stay in the list when hidden, so only the visible ones get a row. The logo shows,
+        /// loaded from storage, while the view model has one ("Hide" means none).
         /// </summary>
         private void UpdateItems()
         {
-            _imageSchoolLogo.Visibility = ViewModel.EnsureSchoolLogoGuid() != "Hide" ? ViewStates.Visible : ViewStates.Gone;
+            var logo = ViewModel.EnsureSchoolLogoGuid();
+            _imageSchoolLogo.Visibility = logo != "Hide" ? ViewStates.Visible : ViewStates.Gone;
+            if (logo != "Hide")
+                FirebaseManager.Instance.GetFirebaseStorageURLDownload(logo, url => Picasso.Get().Load(url).Into(_imageSchoolLogo), null);
 
             _linearLayoutMenuItems.RemoveAllViews();
             foreach (MenuItem item in ViewModel.MenuItems)

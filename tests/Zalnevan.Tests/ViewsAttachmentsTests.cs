@@ -44,19 +44,21 @@ namespace Zalnevan.Tests
         private static SchoolData School => TestServer.Services.GetRequiredService<SchoolData>();
 
         /// <summary>A student opens a task from the class story, picks two files, removes one, is asked before
-        /// closing with files pending, and submits: only the kept file reaches the school.</summary>
+        /// closing with files pending, and submits: a refusal is reported, then only the kept file reaches the school.</summary>
         [Fact]
         public async Task A17_SubmitTask_PickRemoveAndSend_FromTheStoryRow()
         {
             await DroidApp.StartSignedIn(Enrolled.Marc, Enrolled.MarcPassword, UserProfileType.Student);
             var task = "task-" + Guid.NewGuid().ToString("N");
             var now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-            await OtherDevice.Commit(OtherDevice.Set($"channels/story-1a-1/messages/{task}", new JObject
+            var path = $"channels/story-1a-1/messages/{task}";
+            var message = new JObject
             {
                 ["guid"] = task, ["type"] = 5, ["title"] = "Poema", ["text"] = "Escriviu un poema.", ["owner"] = "teacher-ana", ["owner_name"] = "Ana Garcia",
                 ["date"] = now, ["updated_at"] = now, ["submission_requested"] = true, ["submission_column_config_guid"] = "column-1a-poem",
                 ["submission_column_config_title"] = "Poema de tardor", ["submission_due_date"] = now + 7 * 86_400_000L
-            }));
+            };
+            await OtherDevice.Commit(OtherDevice.Set(path, message));
             OpenChannel("story-1a-1");
             DroidApp.WaitFor(() => Row("recyclerMessages", "Escriviu un poema.") != null, "the task in the story");
 
@@ -82,6 +84,14 @@ namespace Zalnevan.Tests
             Device.Tap(T("cancel"));
             Assert.IsType<SubmitTaskView>(DroidApp.Screen);
 
+            // The school refuses the file while the task is gone, and takes it once the task is back.
+            await OtherDevice.Commit(OtherDevice.Delete(path));
+            Tap("textSubmit");
+            DroidApp.WaitForText(T("message.submission.submitQuestion"));
+            Device.Tap(T("message.submission.endSubmission"));
+            DroidApp.WaitForText(T("message.submission.errorOnSubmit"));
+            Device.Tap(T("dialog.action.ok"));
+            await OtherDevice.Commit(OtherDevice.Set(path, message));
             Tap("textSubmit");
             DroidApp.WaitForText(T("message.submission.submitQuestion"));
             Device.Tap(T("message.submission.endSubmission"));

@@ -93,6 +93,9 @@ namespace Zalnevan.Tests
             DroidApp.WaitForScreen<MenuView>();
             DroidApp.WaitForText(T("menuItem.close"));
             Assert.True(Shown("imageSchoolLogo"));
+            string logo = null;
+            DroidApp.WaitFor(() => (logo = Device.Run(() => Device.Find<ImageView>("imageSchoolLogo").Drawable?.Source)) != null, "the school logo");
+            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, (await new System.Net.Http.HttpClient().GetByteArrayAsync(logo)).Take(4));
             var texts = Device.Texts();
             Assert.Contains("Ana Garcia", texts);
             Assert.Contains(T("menuItem.rate"), texts);

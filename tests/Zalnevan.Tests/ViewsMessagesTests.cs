@@ -102,12 +102,18 @@ namespace Zalnevan.Tests
             Device.Tap("Reunió a les cinc");
             Device.Tap(T("copy.text"));
             Assert.Equal("Reunió a les cinc", Device.ClipboardText);
+            // Deleted on the class's wall, its copies for the students and the families go too.
+            var copies = new[] { "story-1a", "story-1a-1", "story-1a-2" }.Select(c => $"channels/{c}/messages/{stored["guid"]}").ToList();
+            await OtherDevice.Commit(copies.Select(c => OtherDevice.Set(c, stored)).ToArray());
+            Device.Back();
+            Device.Tap(T("channels.title.stories"));
+            Open("story-1a");
             Device.Tap("Reunió a les cinc");
             Device.Tap(T("delete.message"));
             DroidApp.WaitForText(T("delete.message.question"));
             Device.Tap(T("yes"));
             DroidApp.WaitFor(() => !Device.Texts().Contains("Reunió a les cinc"), "the message gone");
-            Assert.Null(await OtherDevice.Get($"channels/{chat}/messages/{stored["guid"]}"));
+            Assert.All(copies, c => Assert.Null(OtherDevice.Get(c).Result));
         }
 
         /// <summary>On the class story the teacher picks the students, takes a photo, adds one from the library,

@@ -378,7 +378,7 @@ namespace Android.Host
                 if (flags.HasFlag(ActivityFlags.SingleTop))
                 {
                     existing.NewIntent(intent);
-                    existing.Resume();
+                    existing.Restart();
                     ScheduleLayout();
                     return;
                 }

@@ -58,7 +58,8 @@ namespace Zalnevan.Tests
                 ["date"] = now, ["updated_at"] = now, ["submission_requested"] = true, ["submission_column_config_guid"] = "column-1a-poem",
                 ["submission_column_config_title"] = "Poema de tardor", ["submission_due_date"] = now + 7 * 86_400_000L
             };
-            await OtherDevice.Commit(OtherDevice.Set(path, message));
+            // Stored under another id first, the task is unknown to the school under its guid: a file is refused.
+            await OtherDevice.Commit(OtherDevice.Set(path + "-draft", message));
             OpenChannel("story-1a-1");
             DroidApp.WaitFor(() => Row("recyclerMessages", "Escriviu un poema.") != null, "the task in the story");
 
@@ -84,8 +85,6 @@ namespace Zalnevan.Tests
             Device.Tap(T("cancel"));
             Assert.IsType<SubmitTaskView>(DroidApp.Screen);
 
-            // The school refuses the file while the task is gone, and takes it once the task is back.
-            await OtherDevice.Commit(OtherDevice.Delete(path));
             Tap("textSubmit");
             DroidApp.WaitForText(T("message.submission.submitQuestion"));
             Device.Tap(T("message.submission.endSubmission"));

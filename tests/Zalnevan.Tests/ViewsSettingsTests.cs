@@ -1,10 +1,10 @@
 using System;
-using System.Linq;
 using System.Threading.Tasks;
 using Android.Host;
 using Android.Views;
 using Android.Widget;
 using AndroidX.AppCompat.Widget;
+using Microsoft.Maui.Storage;
 using OneSignalSDK.DotNet;
 using Xunit;
 using Zalnevan.Core;
@@ -118,20 +118,27 @@ namespace Zalnevan.Tests
             Assert.Equal(WSConnectorResult.CEREDENTIALS_UNATHORIZED, (await new WSConnector(email, "Baixa-2025", UserProfileType.Parent, null).LoginUser()).result);
         }
 
-        /// <summary>The day the launch counter runs out, the channel list asks for a rating in a dialog that names the
-        /// app; "don't ask again" ends the prompts.</summary>
+        /// <summary>One launch counts a day; the day the counter runs out the channel list asks for a rating in a dialog
+        /// that names the app, twice at most.</summary>
         [Fact]
-        public async Task N9_ReviewPrompt_WhenTheCounterRunsOut_NamesTheApp_DontAskEndsIt()
+        public async Task N9_ReviewPrompt_WhenTheDailyCounterRunsOut_NamesTheApp_TwiceAtMost()
         {
             DroidApp.Prepare();
             StoredValuesHelper.SaveLaunchCounter(1);
             await Enrolled.As(Enrolled.Ana, Enrolled.AnaPassword, UserProfileType.Teacher);
             Device.Start(typeof(MainApplication), typeof(SplashView));
 
-            DroidApp.WaitForText(T("ratting.title").Replace("{{appname}}", "Zalnevan"));
+            var title = T("ratting.title").Replace("{{appname}}", "Zalnevan");
+            DroidApp.WaitForText(title);
             Assert.DoesNotContain(Device.Texts(), t => t.Contains("{{"));
+            Device.Tap(T("cancel"));
+            CrossStoreReview.ReviewIfItsTime();
             Assert.Equal(20, StoredValuesHelper.GetLaunchCounter());
-            Device.Tap(T("ratting.dontask"));
+
+            Preferences.Remove("LastDay");
+            StoredValuesHelper.SaveLaunchCounter(1);
+            CrossStoreReview.ReviewIfItsTime();
+            DroidApp.WaitForText(title);
             Assert.False(StoredValuesHelper.CheckIfAskReview());
         }
     }

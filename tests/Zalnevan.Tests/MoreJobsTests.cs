@@ -11,6 +11,7 @@ using Sentry;
 using Xunit;
 using Zalnevan.Core;
 using Zalnevan.Core.Caches;
+using Zalnevan.Core.Connectors;
 using Zalnevan.Core.Helpers;
 using Zalnevan.Core.Managers;
 using Zalnevan.Core.Models;
@@ -78,8 +79,8 @@ namespace Zalnevan.Tests
             await AccountManager.SharedInstance().ClearAccounts();
         }
 
-        /// <summary>Members come from enrollment, a family's students from its channel list, kept for the account. An
-        /// unknown member reads as "unknown", an unknown student as null.</summary>
+        /// <summary>Members come from enrollment, a family's students from its channel list, each fetch added to those
+        /// kept for the account. An unknown member reads as "unknown", an unknown student as null.</summary>
         [Fact]
         public async Task N8_Caches_FilledByTheWebService_UnknownsAsDocumented()
         {
@@ -91,9 +92,12 @@ namespace Zalnevan.Tests
 
             var channels = await TestApp.Show<ChannelsViewModel>();
             await TestApp.Until(() => Has(channels.AllStories, c => c is MemberChannelWildcardStudentSection && c.Title == "Marc Vidal"), "the student's section");
+            // A later fetch, as for a second child's story, adds to what the cache holds.
+            await new WSConnector(AccountManager.SharedInstance().CurrentAccount()).RefreshStudentsCache(new List<GuidWrapper> { new GuidWrapper("student-laia") });
             StudentCache.ResetCurrentCache();
 
             Assert.Equal("Marc Vidal", StudentCache.GetStudent("student-marc").GetFullName());
+            Assert.Equal("Laia Soler", StudentCache.GetStudent("student-laia").GetFullName());
             Assert.Null(StudentCache.GetStudent("student-nobody"));
         }
 

@@ -65,7 +65,7 @@ namespace Zalnevan.Tests
             Assert.Equal(1.8e+6, ((System.Timers.Timer)timer.GetValue(AccountManager.SharedInstance())).Interval);
             Assert.Empty(StoredValuesHelper.GetUserValidLicenseSchools(ana));
             Assert.True(AccountManager.SharedInstance().UserIsEnrolled());
-            Assert.Empty(TestApp.Dialog.Entries);
+            Assert.Empty(TestApp.Dialog.Texts);
 
             var email = $"temporal.{Guid.NewGuid():N}@casa.example";
             var (gone, _) = await new WSConnector().SignupUser("Ada", "Font", email, "Temps-2025", UserProfileType.Parent);

@@ -5,13 +5,14 @@ using Zalnevan.Core.Connectors;
 using Zalnevan.Core.Helpers;
 using Zalnevan.Core.Managers;
 using Zalnevan.Core.Models;
+using Zalnevan.Core.ViewModels;
 using static Zalnevan.Core.Enums;
 
 namespace Zalnevan.Tests
 {
     /// <summary>Begins behind the licence: a seeded user logs in through WSConnector, then the account is set up
     /// as enrollment leaves it after the licence check (stored and current, school members loaded, Firebase signed
-    /// in, push tags made, enrollment finished).</summary>
+    /// in, push tags made as the stored setting says, enrollment finished).</summary>
     public static class Enrolled
     {
         public const string Ana = "ana.garcia@escola.example", AnaPassword = "Pissarra-2024";
@@ -46,7 +47,7 @@ namespace Zalnevan.Tests
 
             Assert.Equal(WSConnectorResult.SUCCESS, await new WSConnector(account).GetAllSchoolMembers());
             Assert.Null(await FirebaseManager.StartInstanceForUser(account));
-            OneSignalManager.CreateTags();
+            SettingsViewModel.ConfigureNotificationSubscriptions(StoredValuesHelper.GetNotificationsEnabled());
             account.FinishEnrollment();
             return account;
         }

@@ -42,7 +42,6 @@ namespace Zalnevan.Tests
             Dialog.Reset();
             Navigation.Reset();
             Presenter.Reset();
-            OneSignalService.Shown.Clear();
 
             App.MessageDialog = Dialog;
             App.NavigationService = Navigation;
@@ -89,84 +88,49 @@ namespace Zalnevan.Tests
         }
     }
 
-    public enum DialogKind { Toast, Alert, Message, Question, MultipleQuestion }
-
-    public class DialogEntry
-    {
-        public DialogKind Kind { get; set; }
-        public string Title { get; set; }
-        public string Text { get; set; }
-        public string[] Buttons { get; set; }
-        /// <summary>For questions, the button chosen: 0 affirmative, 1 negative, 2 neutral.</summary>
-        public int Chosen { get; set; } = -1;
-        public override string ToString() => Kind + ": " + Title + " / " + Text;
-    }
-
     /// <summary>
-    /// Records every dialog. Questions are answered with the affirmative button, or with the
-    /// answers queued by Answer (0 affirmative, 1 negative, 2 neutral); the chosen action and a
-    /// message's OK action run at once, as if tapped.
+    /// Records the text of every dialog. A question is answered with its affirmative button; that
+    /// action and a message's OK action run at once, as if tapped.
     /// </summary>
     public class TestMessageDialog : IMessageDialog
     {
-        private readonly List<DialogEntry> _entries = new List<DialogEntry>();
-        private readonly Queue<int> _answers = new Queue<int>();
+        private readonly List<string> _texts = new List<string>();
 
-        public List<DialogEntry> Entries { get { lock (_entries) return _entries.ToList(); } }
-
-        public IEnumerable<string> Texts => Entries.Select(x => x.Text);
-
-        public void Answer(params int[] buttons)
-        {
-            lock (_answers)
-                foreach (var button in buttons)
-                    _answers.Enqueue(button);
-        }
+        public List<string> Texts { get { lock (_texts) return _texts.ToList(); } }
 
         public void Reset()
         {
-            lock (_entries) _entries.Clear();
-            lock (_answers) _answers.Clear();
+            lock (_texts) _texts.Clear();
         }
 
-        private DialogEntry Add(DialogKind kind, string title, string text, params string[] buttons)
+        private void Add(string text)
         {
-            var entry = new DialogEntry { Kind = kind, Title = title, Text = text, Buttons = buttons };
-            lock (_entries) _entries.Add(entry);
-            return entry;
+            lock (_texts) _texts.Add(text);
         }
 
-        private int NextAnswer()
-        {
-            lock (_answers) return _answers.Count > 0 ? _answers.Dequeue() : 0;
-        }
+        public void MakeToast(string text) => Add(text);
 
-        public void MakeToast(string text) => Add(DialogKind.Toast, null, text);
+        public void SendAlert(string message) => Add(message);
 
-        public void SendAlert(string message) => Add(DialogKind.Alert, null, message);
-
-        public void SendMessage(string message, string title = null) => Add(DialogKind.Message, title, message);
+        public void SendMessage(string message, string title = null) => Add(message);
 
         public void SendMessage(string title, string message, Action okAction)
         {
-            Add(DialogKind.Message, title, message);
+            Add(message);
             okAction?.Invoke();
         }
 
         public void AskQuestion(string question, string buttonAfirmative, string buttonNegative, Action positiveAction, Action negativeAction = null, string title = null)
-            => Ask(Add(DialogKind.Question, title, question, buttonAfirmative, buttonNegative), positiveAction, negativeAction, null);
+        {
+            Add(question);
+            positiveAction?.Invoke();
+        }
 
         public void AskQuestionReverse(string question, string buttonAfirmative, string buttonNegative, Action positiveAction, Action negativeAction, string title = null)
             => AskQuestion(question, buttonAfirmative, buttonNegative, positiveAction, negativeAction, title);
 
         public void AskMultipleQuestion(string question, string buttonAfirmative, string buttonNegative, string buttonNeutral, Action positiveAction, Action negativeAction, Action neutralAction, string title = null)
-            => Ask(Add(DialogKind.MultipleQuestion, title, question, buttonAfirmative, buttonNegative, buttonNeutral), positiveAction, negativeAction, neutralAction);
-
-        private void Ask(DialogEntry entry, Action positive, Action negative, Action neutral)
-        {
-            entry.Chosen = NextAnswer();
-            (entry.Chosen == 0 ? positive : entry.Chosen == 1 ? negative : neutral)?.Invoke();
-        }
+            => AskQuestion(question, buttonAfirmative, buttonNegative, positiveAction, negativeAction, title);
     }
 
     /// <summary>
@@ -263,19 +227,14 @@ namespace Zalnevan.Tests
         public void ResetSocialType(char type) { }
     }
 
-    /// <summary>The OneSignal stand-in's device id and tags; shown notifications are recorded.</summary>
+    /// <summary>The OneSignal stand-in's device id and tags; a notification is not shown.</summary>
     public class TestOneSignalService : IOneSignalService
     {
-        public List<(string Title, string Text, string Channel)> Shown { get; } = new List<(string, string, string)>();
-
         public string GetOneSignalId() => OneSignal.User.OneSignalId;
 
         public IDictionary<string, string> GetTags() => OneSignal.User.GetTags();
 
-        public void ShowNotification(string title, string text, string channel)
-        {
-            lock (Shown) Shown.Add((title, text, channel));
-        }
+        public void ShowNotification(string title, string text, string channel) { }
     }
 
     internal class TestDeviceInfo : IDeviceInfo

@@ -95,6 +95,8 @@ namespace Android.Host
         // The Google account on the device is the id token in ZALNEVAN_GOOGLE_ACCOUNT (none when unset).
         public static string GoogleAccount => System.Environment.GetEnvironmentVariable("ZALNEVAN_GOOGLE_ACCOUNT");
         internal static bool GoogleSignedOut;
+        /// <summary>Counts the resets: what an earlier use left playing belongs to a process that is gone.</summary>
+        internal static int Uses;
         // Whether the soft keyboard is up (a text field was typed into and nothing hid it).
         public static bool KeyboardShown { get; internal set; }
         // The text last copied to the clipboard (null when nothing was).
@@ -288,9 +290,10 @@ namespace Android.Host
             return view.GetType().Name + (name != null ? " #" + name : "") + ": " + label;
         }
 
-        /// <summary>Clears the device between uses: finishes every activity, forgets what was shown, the permissions, the Google sign-out and the clipboard.</summary>
+        /// <summary>Clears the device between uses: finishes every activity, stops what plays, forgets what was shown, the permissions, the Google sign-out and the clipboard.</summary>
         public static void Reset()
         {
+            Interlocked.Increment(ref Uses);
             Run(() =>
             {
                 for (int i = Stack.Count - 1; i >= 0; i--) Stack[i].Destroy();

@@ -95,7 +95,8 @@ namespace Android.Media
             _clock = Stopwatch.StartNew();
             _state = State.Started;
             _end?.Dispose();
-            _end = new System.Threading.Timer(_ => MainLooper.Post(Complete), null, Math.Max(0, _duration - _startPosition), System.Threading.Timeout.Infinite);
+            var use = Device.Uses;
+            _end = new System.Threading.Timer(_ => { if (use == Device.Uses) MainLooper.Post(Complete); }, null, Math.Max(0, _duration - _startPosition), System.Threading.Timeout.Infinite);
         }
 
         public void SeekTo(int msec)

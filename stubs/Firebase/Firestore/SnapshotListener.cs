@@ -13,10 +13,6 @@ namespace Plugin.Firebase.Firestore
     {
         /// <summary>How long the server holds a request while nothing in the collection changes.</summary>
         private const int WaitMilliseconds = 10000;
-        /// <summary>The SDK delivers every snapshot on the app's main thread, one at a time; listeners here
-        /// take turns the same way.</summary>
-        private static readonly object Delivery = new object();
-
         private readonly Query _query;
         private readonly Action<IQuerySnapshot<T>> _onChanged;
         private readonly Action<Exception> _onError;
@@ -92,14 +88,13 @@ namespace Plugin.Firebase.Firestore
                 .Select(p => new DocumentChange<T>(new DocumentSnapshot<T>(new DocumentReference(p.Key), p.Value.Data), DocumentChangeType.Removed));
             changes.InsertRange(0, removed.ToList());
             _current = next;
+            // The SDK delivers every snapshot on the device's main thread, one at a time.
             if (first || changes.Count > 0)
-            {
-                lock (Delivery)
+                Android.App.Application.SynchronizationContext.Post(_ =>
                 {
                     if (!_stop.IsCancellationRequested)
                         _onChanged(new QuerySnapshot<T>(documents, changes));
-                }
-            }
+                }, null);
         }
 
         public void Dispose()

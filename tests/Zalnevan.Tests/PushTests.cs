@@ -14,7 +14,6 @@ using Zalnevan.Core.Caches;
 using Zalnevan.Core.Connectors;
 using Zalnevan.Core.Managers;
 using Zalnevan.Core.Models;
-using Zalnevan.Droid;
 using Zalnevan.Droid.Views;
 using static Zalnevan.Core.Enums;
 
@@ -96,7 +95,7 @@ namespace Zalnevan.Tests
             OneSignal.User.AddTags(new Dictionary<string, string> { ["user_chat_guid_gone"] = "true" });
             await Enrolled.As(Enrolled.Ana, Enrolled.AnaPassword, UserProfileType.Teacher, keepCurrent: true);
             Assert.Equal(new[] { "user_chat_guid_teacher-ana", "user_chat_guid_teacher-joan" }, OneSignal.User.GetTags().Keys.OrderBy(k => k));
-            Device.Start(typeof(MainApplication), typeof(SplashView));
+            DroidApp.Launch();
 
             ChatsTab();
             Device.Tap(Device.Find<View>("buttonNewChat"));

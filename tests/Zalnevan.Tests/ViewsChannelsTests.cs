@@ -50,7 +50,7 @@ namespace Zalnevan.Tests
             DroidApp.Prepare();
             var account = await Enrolled.As(Enrolled.Berta, Enrolled.BertaPassword, UserProfileType.Teacher);
             account.ResetEnrollment();
-            Device.Start(typeof(MainApplication), typeof(SplashView));
+            DroidApp.Launch();
             var channels = DroidApp.WaitForScreen<ChannelsView>();
             await Task.Delay(500);
             Assert.DoesNotContain("1r A", Device.Texts());

@@ -12,7 +12,6 @@ using Zalnevan.Core.Connectors;
 using Zalnevan.Core.Helpers;
 using Zalnevan.Core.Managers;
 using Zalnevan.Core.ViewModels;
-using Zalnevan.Droid;
 using Zalnevan.Droid.Views;
 using Zalnevan.Droid.Views.LoginSignup;
 using static Zalnevan.Core.Enums;
@@ -40,7 +39,7 @@ namespace Zalnevan.Tests
         {
             Device.Reset();
             await Enrolled.As(email, password, type);
-            Device.Start(typeof(MainApplication), typeof(SplashView));
+            DroidApp.Launch();
         }
 
         [Fact]
@@ -126,7 +125,7 @@ namespace Zalnevan.Tests
             DroidApp.Prepare();
             StoredValuesHelper.SaveLaunchCounter(1);
             await Enrolled.As(Enrolled.Ana, Enrolled.AnaPassword, UserProfileType.Teacher);
-            Device.Start(typeof(MainApplication), typeof(SplashView));
+            DroidApp.Launch();
 
             var title = T("ratting.title").Replace("{{appname}}", "Zalnevan");
             DroidApp.WaitForText(title);

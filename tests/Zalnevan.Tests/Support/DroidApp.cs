@@ -65,7 +65,8 @@ namespace Zalnevan.Tests
             Environment.SetEnvironmentVariable("ZALNEVAN_DATA", Path.Combine(Path.GetTempPath(), "zalnevan-tests-" + Guid.NewGuid().ToString("N")));
         }
 
-        private static void Launch() => Device.Start(typeof(MainApplication), typeof(SplashView));
+        /// <summary>Starts the app through its Application class and launcher, as a tap on its icon does.</summary>
+        public static void Launch() => Device.Start(typeof(MainApplication), typeof(SplashView));
 
         /// <summary>The activity on top.</summary>
         public static Activity Screen => Device.CurrentActivity;

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Android.Host;
 using Android.Views;
@@ -82,12 +83,16 @@ namespace Zalnevan.Tests
             Tap("textClose");
             OpenSettings();
             Assert.False(SwitchOn);
+            Assert.DoesNotContain(true, new[] { "linearLayoutOtherNotificationsTitle", "linearLayoutNotificationsTest", "linearLayoutNotificationsTestReceived", "linearLayoutOneSignalPlayerId" }.Select(Shown));
             await StartAgain(Enrolled.Ana, Enrolled.AnaPassword, UserProfileType.Teacher);
             OpenSettings();
             Assert.False(SwitchOn);
 
             Tap("switchEnableNotifications");
             Assert.Equal(new[] { "user_chat_guid_teacher-ana" }, OneSignal.User.GetTags().Keys);
+            Assert.True(Shown("linearLayoutOtherNotificationsTitle") && Shown("linearLayoutOneSignalPlayerId"));
+            Assert.False(Shown("linearLayoutNotificationsTestReceived"));
+            Assert.Contains(T("notifications.test.title"), Device.Texts());
             Tap("linearLayoutNotificationsTest");
             DroidApp.WaitForText(T("notifications.test.question"));
             Device.Tap(T("yes"));

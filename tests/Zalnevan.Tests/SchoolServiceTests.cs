@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using Zalnevan.Core;
 using Zalnevan.Core.Connectors;
@@ -89,6 +90,16 @@ namespace Zalnevan.Tests
 
             await TestApp.Until(() => (long?)OtherDevice.Get("channels/story-1a/members/student-marc").Result["last_seen"] >= before, "the member's last seen");
             Assert.True((long)(await OtherDevice.Get("members_channels/student-marc/channels/story-1a-1"))["last_seen"] >= before);
+
+            // One set of writes committed twice: the second commit holds only what was queued after the first.
+            var writes = new FirebaseConnector();
+            writes.AddUpdate("members_channels/student-marc/channels/story-1a-1", new Dictionary<object, object> { { "note", "first" } });
+            Assert.True(await writes.CommitAllWrites());
+            await OtherDevice.Commit(OtherDevice.Update("members_channels/student-marc/channels/story-1a-1", new JObject { ["note"] = "other" }));
+            writes.AddUpdate("channels/story-1a/members/student-marc", new Dictionary<object, object> { { "note", "second" } });
+            Assert.True(await writes.CommitAllWrites());
+            Assert.Equal("other", (string)(await OtherDevice.Get("members_channels/student-marc/channels/story-1a-1"))["note"]);
+            Assert.Equal("second", (string)(await OtherDevice.Get("channels/story-1a/members/student-marc"))["note"]);
         }
 
         [Fact]

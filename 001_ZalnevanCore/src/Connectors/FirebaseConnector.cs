@@ -100,22 +100,23 @@ namespace Zalnevan.Core.Connectors
                 {
                     batches.Add(currentBatch);
                 }
+                currentBatch = null;
                 if (batches.Count > 0)
                 {
                     try
                     {
-                        // The batch list and currentBatch are not cleared after committing, so
-                        // calling this again re-adds the open batch and commits the same batches a
-                        // second time.
-                        foreach (var batch in batches)
+                        // Each committed batch leaves the list and the next write starts a new
+                        // batch, so calling this again commits only what was queued since.
+                        foreach (var batch in batches.ToList())
                         {
                             await batch.CommitAsync();
+                            batches.Remove(batch);
                         }
                         return true;
                     }
                     catch (Exception ex)
                     {
-
+                        SentryManager.CaptureException(ex);
                     }
                 }
             }
@@ -224,6 +225,7 @@ namespace Zalnevan.Core.Connectors
                 }
                 catch (Exception ex)
                 {
+                    SentryManager.CaptureException(ex);
                 }
             }
             return null;
@@ -254,6 +256,7 @@ namespace Zalnevan.Core.Connectors
                 }
                 catch (Exception ex)
                 {
+                    SentryManager.CaptureException(ex);
                 }
             }
             return null;
@@ -284,6 +287,7 @@ namespace Zalnevan.Core.Connectors
                 }
                 catch (Exception ex)
                 {
+                    SentryManager.CaptureException(ex);
                 }
             }
             return null;
@@ -602,6 +606,7 @@ namespace Zalnevan.Core.Connectors
                 }
                 catch (Exception ex)
                 {
+                    SentryManager.CaptureException(ex);
                 }
             }
             return null;

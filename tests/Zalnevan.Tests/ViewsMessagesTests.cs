@@ -72,7 +72,13 @@ namespace Zalnevan.Tests
                 ["date"] = start + i * 1000, ["updated_at"] = start + i * 1000
             })).ToArray());
 
-            Open(chat);
+            var messages = Open(chat).ViewModel.Messages;
+            var changedOffTheMainThread = 0;
+            messages.CollectionChanged += (sender, e) =>
+            {
+                if (Android.OS.Looper.MyLooper() == null)
+                    Interlocked.Increment(ref changedOffTheMainThread);
+            };
             DroidApp.WaitForText("text 81");
             Assert.DoesNotContain("text 31", Device.Texts());
             DroidApp.WaitForText(T("messages.load.more"));
@@ -81,6 +87,8 @@ namespace Zalnevan.Tests
             DroidApp.WaitForText(T("messages.load.more"));
             Tap("textLoadMore");
             DroidApp.WaitForText("text 0");
+            // The pages change the list on the main thread, as the live observer does, so never at the same time as it.
+            Assert.Equal(0, changedOffTheMainThread);
             Tap("pageTitle");
             DroidApp.WaitForScreen<ChannelDetailsView>();
             Device.Back();

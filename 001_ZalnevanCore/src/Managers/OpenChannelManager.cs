@@ -142,12 +142,15 @@ namespace Zalnevan.Core.Managers
                                 MemberChannel.Guid,
                                 success: (added, updates, removes) =>
                                 {
+                                    // Processed here, on the thread that delivers every snapshot,
+                                    // so a page never changes the list at the same time as the
+                                    // live observer or another page.
+                                    //Proccess data
+                                    ProccessMessageChanges(added, updates, removes);
                                     // CanLoadMore is restored only when this page returned at
                                     // least one message, so an empty page stops further paging.
                                     System.Threading.Tasks.Task taskLoadMore = System.Threading.Tasks.Task.Run(async () =>
                                     {
-                                        //Proccess data
-                                        ProccessMessageChanges(added, updates, removes);
                                         //Delay for Section and title sorting
                                         await System.Threading.Tasks.Task.Delay(50);
                                         //Can load more messages only if didnt load more and came more than 0

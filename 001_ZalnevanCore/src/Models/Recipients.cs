@@ -18,7 +18,8 @@ namespace Zalnevan.Core.Models
         {
             return new Dictionary<object, object> {
                 { "singleTarget", SingleTarget },
-                { "target", Target }
+                { "target", Target },
+                { "guidList", GuidList }
             };
         }
 

@@ -164,8 +164,8 @@ namespace Zalnevan.Core.Managers
 
                     // The channel and its name may be null. IsChannelOpen receives them as they
                     // are.
-                    string channel = additionalData.ContainsKey("channel") ? additionalData["channel"].ToString() : null;
-                    string channel_name = additionalData.ContainsKey("channel_name") ? additionalData["channel_name"].ToString() : null;
+                    string channel = additionalData != null && additionalData.ContainsKey("channel") ? additionalData["channel"].ToString() : null;
+                    string channel_name = additionalData != null && additionalData.ContainsKey("channel_name") ? additionalData["channel_name"].ToString() : null;
 
                     if (!OpenChannelsCaches.IsChannelOpen(channel, channel_name))
                     {
@@ -245,8 +245,9 @@ namespace Zalnevan.Core.Managers
                 WSConnector connector = new WSConnector();
                 await connector.SendStoryPushNotification(channelName, messageType, channelType, senderName, receiversData);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                SentryManager.CaptureException(ex);
             }
         }
 
@@ -257,8 +258,9 @@ namespace Zalnevan.Core.Managers
                 WSConnector connector = new WSConnector();
                 await connector.SendChatMessagePushNotification(channelKey, channelName, message, messageType, channelType, senderName, receiverGuids);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                SentryManager.CaptureException(ex);
             }
         }
 

@@ -331,8 +331,8 @@ namespace Zalnevan.Core.Models
 
         /// <summary>
         /// Shallow copy of the identity, text, owner and attachment fields; both messages share the
-        /// same Attachments and LocalAttachments lists, and the title, recipients, submission and
-        /// authorization fields are not copied.
+        /// same Attachments, AttachmentsOld and LocalAttachments, and the title, recipients,
+        /// submission and authorization fields are not copied.
         /// </summary>
         public static ChatMessage CopyFrom(ChatMessage chatMessage)
         {
@@ -345,7 +345,7 @@ namespace Zalnevan.Core.Models
                 UpdatedAtLong = chatMessage.UpdatedAtLong,
                 Owner = chatMessage.Owner,
                 OwnerName = chatMessage.OwnerName,
-                AttachmentsOld = null,
+                AttachmentsOld = chatMessage.AttachmentsOld,
                 LocalAttachments = chatMessage.LocalAttachments,
                 Attachments = chatMessage.Attachments,
             };

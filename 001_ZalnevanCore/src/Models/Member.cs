@@ -302,9 +302,9 @@ namespace Zalnevan.Core.Models
             {
                 if(string.IsNullOrWhiteSpace(Surname))
                 {
-                    // Substring(0, 2) would throw on a one-character name, so names of length 2 or
-                    // less take only the first letter.
-                    if(Name.Length <= 2)
+                    // Substring(0, 2) would throw on a one-character name, so only such a name takes
+                    // just the first letter.
+                    if(Name.Length < 2)
                     {
                         return Name.Substring(0, 1);
                     }

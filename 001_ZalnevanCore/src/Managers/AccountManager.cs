@@ -452,7 +452,11 @@ namespace Zalnevan.Core.Managers
                             fail.Invoke(response.GetString());
                         });
                     }
-                });                
+                }).ContinueWith(task =>
+                {
+                    SentryManager.CaptureException(task.Exception.InnerException);
+                    App.NavigationService.RunOnMainThread(() => fail.Invoke(WSConnectorResult.EXCEPTION.GetString()));
+                }, TaskContinuationOptions.OnlyOnFaulted);
             }
             catch (Exception e)
             {

@@ -39,8 +39,11 @@ namespace Android.Content
         public TypedArray ObtainStyledAttributes(IAttributeSet set, int[] attrs) => new TypedArray(set, attrs);
 
         // An intent naming an activity type starts it on the device; any other goes to another app and is recorded.
+        // Outside an activity, as on Android, the intent must ask for a new task.
         public void StartActivity(Intent intent)
         {
+            if (!(this is Android.App.Activity) && !intent.Flags.HasFlag(ActivityFlags.NewTask))
+                throw new AndroidRuntimeException("Calling startActivity() from outside of an Activity context requires the FLAG_ACTIVITY_NEW_TASK flag.");
             if (intent.ComponentType != null)
                 MainLooper.Post(() => Device.Launch(intent));
             else
@@ -99,6 +102,7 @@ namespace Android.Content
         public const string ExtraText = "android.intent.extra.TEXT";
         public const string ExtraIntent = "android.intent.extra.INTENT";
         public const string ExtraTitle = "android.intent.extra.TITLE";
+        public const string ExtraStream = "android.intent.extra.STREAM";
 
         private readonly Dictionary<string, object> _extras = new Dictionary<string, object>();
 
@@ -122,6 +126,7 @@ namespace Android.Content
         public Intent SetDataAndType(Android.Net.Uri data, string type) { Data = data; Type = type; return this; }
         public Intent PutExtra(string name, string value) { _extras[name] = value; return this; }
         public Intent PutExtra(string name, string[] value) { _extras[name] = value; return this; }
+        public Intent PutExtra(string name, Android.OS.IParcelable value) { _extras[name] = value; return this; }
 
         public string GetStringExtra(string name) => _extras.TryGetValue(name, out var value) ? value as string : null;
         public string[] GetStringArrayExtra(string name) => _extras.TryGetValue(name, out var value) ? value as string[] : null;
@@ -219,7 +224,7 @@ namespace Android.Content.PM
 
 namespace Android.Net
 {
-    public class Uri : Java.Lang.Object
+    public class Uri : Java.Lang.Object, Android.OS.IParcelable
     {
         private readonly string _text;
 

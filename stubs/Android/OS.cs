@@ -47,6 +47,10 @@ namespace Android
 
 namespace Android.OS
 {
+    public interface IParcelable
+    {
+    }
+
     public enum BuildVersionCodes
     {
         Lollipop = 21,
@@ -126,6 +130,11 @@ namespace Android.Util
     public interface IAttributeSet
     {
         string GetAttributeValue(string namespaceUri, string name);
+    }
+
+    public class AndroidRuntimeException : Java.Lang.Exception
+    {
+        public AndroidRuntimeException(string message) : base(message) { }
     }
 
     public enum ComplexUnitType

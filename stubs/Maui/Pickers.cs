@@ -15,6 +15,9 @@ namespace Microsoft.Maui.Storage
 
         public static void Hand(string path) => Paths.Enqueue(path);
 
+        // Whether the device has a camera to capture with (MediaPicker.IsCaptureSupported).
+        public static bool CaptureSupported { get; set; } = true;
+
         internal static FileResult Take() => Paths.TryDequeue(out var path) ? new FileResult(path) : null;
     }
 
@@ -88,7 +91,7 @@ namespace Microsoft.Maui.Media
 
         private sealed class DeviceMediaPicker : IMediaPicker
         {
-            public bool IsCaptureSupported => true;
+            public bool IsCaptureSupported => DevicePicks.CaptureSupported;
             public Task<FileResult> PickPhotoAsync(MediaPickerOptions options = null) => Task.FromResult(DevicePicks.Take());
             public Task<FileResult> CapturePhotoAsync(MediaPickerOptions options = null) => Task.FromResult(DevicePicks.Take());
         }

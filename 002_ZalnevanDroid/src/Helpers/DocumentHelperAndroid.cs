@@ -31,6 +31,7 @@ namespace Zalnevan.Droid.Helpers
                 || fileType == 3)
             {
                 Mvx.IoCProvider.Resolve<IDocumentService>().OpenDocument(documentURL, documentName, fileType, null);
+                model.IsLoading = false;
             }
             else
             {
@@ -40,6 +41,7 @@ namespace Zalnevan.Droid.Helpers
                     (fileUrl, needReload) =>
                     {
                         _documentURL = fileUrl;
+                        _fileInBytes = null;
                         _documentName = documentName;
                         _fileType = fileType;
                         _baseModel = model;
@@ -53,7 +55,7 @@ namespace Zalnevan.Droid.Helpers
                     (fileString, fileName) =>
                     {
                         // A non-empty _fileInBytes makes OpenAfterPermission open a receipt
-                        // instead of a URL; it is not reset by the URL callback.
+                        // instead of a URL; the URL callback clears it.
                         _fileInBytes = fileString;
                         _documentName = fileName;
                         PermissionsHelper.RequestPermissionIfNecessary(activity, 6, () =>

@@ -259,11 +259,15 @@ namespace Zalnevan.Droid.Services
                                         var intentMimeType = MimeTypeMap.Singleton.GetMimeTypeFromExtension(localFileNameExtension);
                                         var intent = new Intent(Intent.ActionSend);
                                         intent.SetFlags(ActivityFlags.NewTask | ActivityFlags.NewDocument);
-                                        intent.SetDataAndType(fileUri, intentMimeType);
+                                        // A share carries its file in the stream extra, not as data.
+                                        intent.SetType(intentMimeType);
+                                        intent.PutExtra(Intent.ExtraStream, fileUri);
                                         intent.AddFlags(ActivityFlags.GrantReadUriPermission);
                                         try
                                         {
-                                            Application.Context.StartActivity(Intent.CreateChooser(intent, "Share"));
+                                            // The chooser is started from the application context, so it
+                                            // needs NewTask too.
+                                            Application.Context.StartActivity(Intent.CreateChooser(intent, "Share").AddFlags(ActivityFlags.NewTask));
                                         }
                                         catch (ActivityNotFoundException)
                                         {

@@ -29,8 +29,8 @@ namespace Zalnevan.Droid.Services
         string fileName = null;
         string fileGuid = null;
 
-        private TimerExampleState timeout;
-        private TimerExampleState minTime;
+        private TimerExampleState timeout = new TimerExampleState();
+        private TimerExampleState minTime = new TimerExampleState();
 
         private bool _validRecord = false;
 
@@ -64,6 +64,7 @@ namespace Zalnevan.Droid.Services
                 {
                     Directory.Delete(directoryPath, true);
                 }
+                Directory.CreateDirectory(directoryPath);
             }
             catch (System.Exception)
             {

@@ -21,6 +21,7 @@ namespace Zalnevan.Droid.Helpers
         public const int RequestRecordAudioId = 444;
         public const int RequestNotificationsId = 555;
         public const int RequestStorageDocumentExternalId = 666;
+        private const string PermissionAskedKey = "PermissionAsked.";
 
         /// <summary>
         /// Permission codes taken by RequestPermissionIfNecessary.
@@ -114,10 +115,12 @@ namespace Zalnevan.Droid.Helpers
             else
             {
                 // If no rationale should be shown, the app goes to the settings dialog instead of
-                // asking again. That includes the very first request, when no rationale is shown
-                // yet.
-                if (permissionsToReq.IsEmpty() || CanRequestPermission(activity, permissionsToReq[0]))
+                // asking again. Before the very first request no rationale is shown either, so a
+                // permission never asked for is requested.
+                if (permissionsToReq.IsEmpty() || CanRequestPermission(activity, permissionsToReq[0])
+                    || !Microsoft.Maui.Storage.Preferences.Get(PermissionAskedKey + permissionsToReq[0], false))
                 {
+                    Microsoft.Maui.Storage.Preferences.Set(PermissionAskedKey + permissionsToReq[0], true);
                     activity.RequestPermissions(permissionsToReq.ToArray(), requestCode);
                 }
                 else

@@ -38,18 +38,17 @@ namespace Zalnevan.Droid.Services
                 stream.Position = 0;
                 var originalBitmap = await BitmapFactory.DecodeStreamAsync(stream);
                 var matrix = new Matrix();
-                // Only rotations are applied; flip and 180-degree cases leave the matrix
-                // unchanged.
+                // Only rotations are applied; the flip cases leave the matrix unchanged.
                 switch (orientation)
                 {
-                    case ImageOrientation.FlipVertical: matrix.PreRotate(180); break;
+                    case ImageOrientation.Rotate180: matrix.PreRotate(180); break;
                     case ImageOrientation.Transpose: matrix.PreRotate(90); break;
                     case ImageOrientation.Rotate90: matrix.PreRotate(90); break;
                     case ImageOrientation.Transverse: matrix.PreRotate(-90); break;
                     case ImageOrientation.Rotate270: matrix.PreRotate(-90); break;
                     case ImageOrientation.Normal:
                     case ImageOrientation.FlipHorizontal:
-                    case ImageOrientation.Rotate180:
+                    case ImageOrientation.FlipVertical:
                     default: break;
 
                 }
@@ -61,6 +60,8 @@ namespace Zalnevan.Droid.Services
                 // Quality 100 keeps the re-encoded JPEG as close to the capture as the format
                 // allows.
                 await outBitmap.CompressAsync(Bitmap.CompressFormat.Jpeg, 100, outStream);
+                originalBitmap.Recycle();
+                outBitmap.Recycle();
                 outStream.Position = 0;
                 return outStream.ToArray();
             }

@@ -26,13 +26,13 @@ namespace Zalnevan.Droid.Services
                 }
                 else
                 {
-                    // Exceptions from the camera are swallowed, so on failure neither callback
-                    // runs.
                     onPictureCancelled(PictureCancelledValues.Cancelled);
                 }
             }
             catch (Exception)
             {
+                // A camera failure is reported as Error, not Cancelled.
+                onPictureCancelled(PictureCancelledValues.Error);
             }
         }
 
@@ -42,8 +42,7 @@ namespace Zalnevan.Droid.Services
             FileResult photo = await MediaPicker.Default.PickPhotoAsync();
             if (photo != null)
             {
-                // The source stream is never disposed here.
-                Stream sourceStream = await photo.OpenReadAsync();
+                using Stream sourceStream = await photo.OpenReadAsync();
                 if (sourceStream != null)
                 {
                     // The whole image is buffered in memory before the Document is created.
@@ -65,11 +64,12 @@ namespace Zalnevan.Droid.Services
         }
 
         /// <summary>
-        /// When capture is not supported, nothing runs and no callback fires, even for the gallery.
+        /// When capture is not supported, the camera does nothing and no callback fires; the gallery
+        /// still opens.
         /// </summary>
         public static void GetPicture(PictureSelectorValues selector, Action<Document> onSuccess, Action<PictureCancelledValues> onCancelled)
         {
-            if (MediaPicker.Default.IsCaptureSupported)
+            if (MediaPicker.Default.IsCaptureSupported || selector != PictureSelectorValues.Camera)
             {
                 // The picker and camera UI must run on the main thread.
                 Core.App.NavigationService.RunOnMainThread(async () =>

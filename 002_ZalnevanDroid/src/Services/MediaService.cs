@@ -24,7 +24,7 @@ namespace Zalnevan.Droid.Services
 			{
 var fileTypes = UriHelper.GetMimeTypes();
 
-				loading(true);
+				Core.App.NavigationService.RunOnMainThread(() => loading(true));
 
 				var fileData = await FilePicker.PickAsync(new PickOptions
 				{
@@ -34,7 +34,7 @@ var fileTypes = UriHelper.GetMimeTypes();
 				if (fileData is not null)
 				{
 					await Task.Delay(1000);
-					var sourceStream = await fileData.OpenReadAsync();
+					using var sourceStream = await fileData.OpenReadAsync();
 
 					// 26214400 bytes is 25 × 1024 × 1024, the 25 MB limit shown in the error text.
 					if(sourceStream.Length < 26214400)
@@ -46,8 +46,8 @@ var fileTypes = UriHelper.GetMimeTypes();
 						// The extension is the text after the last dot; a name without a dot gives
 						// the whole name as extension.
 						var fileExtension = splitzadoArray[^1];
-						// Replace removes every occurrence of ".ext", not only the final one.
-						fileName = fileName.Replace("."+fileExtension, "");
+						// Only the final ".ext" is removed.
+						fileName = Path.GetFileNameWithoutExtension(fileName);
 
 						var document = Document.CreateDocument(
 							fileName,
@@ -77,7 +77,11 @@ var fileTypes = UriHelper.GetMimeTypes();
 						loading(false);
 					});
 				}
-			});
+			}).ContinueWith(t => Core.App.NavigationService.RunOnMainThread(() =>
+			{
+				loading(false);
+				error(TranslationManager.Translate("settings.file.failed"));
+			}), TaskContinuationOptions.OnlyOnFaulted);
 		}
 	}
 }

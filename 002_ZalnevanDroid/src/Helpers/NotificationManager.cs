@@ -17,9 +17,9 @@ namespace Zalnevan.Droid.Helpers
 
         public bool PushNotificationGranted()
         {
-            // Needs a current activity. PostNotifications is granted automatically below API 33,
-            // so the check matters only from API 33.
-            return Zalnevan.AppInstance.CurrentActivity.CheckSelfPermission(Android.Manifest.Permission.PostNotifications) == Android.Content.PM.Permission.Granted;
+            // Below API 33 notifications need no permission (PostNotifications is unknown there and
+            // reads as denied), so only from API 33 is it checked, on the current activity.
+            return !ZalnevanUtils.IsTriamisu() || Zalnevan.AppInstance.CurrentActivity.CheckSelfPermission(Android.Manifest.Permission.PostNotifications) == Android.Content.PM.Permission.Granted;
         }
     }
 }

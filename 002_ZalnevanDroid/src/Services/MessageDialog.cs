@@ -14,11 +14,6 @@ namespace Zalnevan.Droid.Services
     /// </summary>
     public class MessageDialog : IMessageDialog
     {
-        /// <summary>
-        /// Static so the show listener, a nested class, can read which dialog type was shown last.
-        /// </summary>
-        static DialogTypeValues _dialogTypeValue = DialogTypeValues.AlertOk;
-
         #region Private methods
         string textConfirmYes;
         string textConfirmNo;
@@ -30,7 +25,6 @@ namespace Zalnevan.Droid.Services
         {
             if (!AppInstance.ActivityIsAlive()) return;
 
-            _dialogTypeValue = dialogTypeValue;
             AlertDialog d;
             // Only the three-button dialog uses the custom alert theme.
             if (dialogTypeValue == DialogTypeValues.ConfirmYesNoNeutral)
@@ -78,15 +72,23 @@ namespace Zalnevan.Droid.Services
             }
 
             // Button colours can only be set after showing, since buttons do not exist until then.
-            d.SetOnShowListener(new DialogInterfaceOnShowListener());
+            d.SetOnShowListener(new DialogInterfaceOnShowListener(dialogTypeValue));
 
             d.Show();
         }
         /// <summary>
-        /// Colours the buttons present for the dialog type recorded in the static field.
+        /// Colours the buttons present for the type of its own dialog, since another dialog may be
+        /// requested before this one's show callback runs.
         /// </summary>
-        internal class DialogInterfaceOnShowListener : Java.Lang.Object, IDialogInterfaceOnShowListener
+        private class DialogInterfaceOnShowListener : Java.Lang.Object, IDialogInterfaceOnShowListener
         {
+            readonly DialogTypeValues _dialogTypeValue;
+
+            public DialogInterfaceOnShowListener(DialogTypeValues dialogTypeValue)
+            {
+                _dialogTypeValue = dialogTypeValue;
+            }
+
             public void OnShow(IDialogInterface dialog)
             {
                 var color = CustomColors.BlueBlackColor;

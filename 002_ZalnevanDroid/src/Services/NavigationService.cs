@@ -37,24 +37,27 @@ namespace Zalnevan.Droid.Services
 			System.Threading.Tasks.Task.Run(() =>
 			{
 				List<Action> actionsToPerformThisTime;
-				// At most 8 queued actions are dispatched per tick, about 20 per second at 0.4 s.
-				if (_actionsToPerform.Count > 8)
+				lock (_actionsToPerform)
 				{
-					actionsToPerformThisTime = _actionsToPerform.GetRange(0, 8);
-				}else
-				{
-					actionsToPerformThisTime = _actionsToPerform.ToList();
-				}
-				
-				if (actionsToPerformThisTime.Count > 0)
-				{
-					foreach (var item in actionsToPerformThisTime)
+					// At most 8 queued actions are dispatched per tick, about 20 per second at 0.4 s.
+					if (_actionsToPerform.Count > 8)
 					{
-						RunOnMainThread(item);
+						actionsToPerformThisTime = _actionsToPerform.GetRange(0, 8);
+					}else
+					{
+						actionsToPerformThisTime = _actionsToPerform.ToList();
 					}
-					// Removes exactly the dispatched count from the front, so actions added
-					// meanwhile stay queued.
-					_actionsToPerform.RemoveRange(0, actionsToPerformThisTime.Count);
+				
+					if (actionsToPerformThisTime.Count > 0)
+					{
+						foreach (var item in actionsToPerformThisTime)
+						{
+							RunOnMainThread(item);
+						}
+						// Removes exactly the dispatched count from the front; actions added by
+						// other threads wait for the lock and stay queued.
+						_actionsToPerform.RemoveRange(0, actionsToPerformThisTime.Count);
+					}
 				}
 				_timer.Start();
 			});
@@ -94,7 +97,8 @@ namespace Zalnevan.Droid.Services
 
 		public void RunOnMainThreadControlled(Action action)
 		{
-			_actionsToPerform.Add(action);
+			lock (_actionsToPerform)
+				_actionsToPerform.Add(action);
 		}
 
 		public System.Threading.Tasks.Task<bool> EnsureCurrentController()

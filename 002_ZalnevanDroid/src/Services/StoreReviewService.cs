@@ -177,9 +177,6 @@ namespace Zalnevan.Droid.Services
                                        emailIntent.PutExtra(Android.Content.Intent.ExtraText, Core.TranslationManager.Translate("ratting.email").Replace("{{appname}}", "Zalnevan") + Core.Managers.AccountManager.SharedInstance().CurrentAccount().Email + Core.TranslationManager.Translate("ratting.email2"));
 
                                        emailIntent.SetType("message/rfc822");
-                                       // The second SetType replaces the first, so the intent goes
-                                       // out as text/plain.
-                                       emailIntent.SetType("text/plain");
                                        try
                                        {
                                            mContext.StartActivity(emailIntent);

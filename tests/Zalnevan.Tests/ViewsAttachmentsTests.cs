@@ -131,7 +131,7 @@ namespace Zalnevan.Tests
             DroidApp.WaitFor(() => Device.ExternalIntents.Any(i => i.Action == Intent.ActionChooser), "the share chooser");
             var shared = (Intent)Device.ExternalIntents.Last(i => i.Action == Intent.ActionChooser).GetParcelableExtra(Intent.ExtraIntent);
             Assert.Equal(Intent.ActionSend, shared.Action);
-            Assert.Equal(first, File.ReadAllBytes(shared.Data.Path));
+            Assert.Equal(first, File.ReadAllBytes(((Android.Net.Uri)shared.GetParcelableExtra(Intent.ExtraStream)).Path));
         }
 
         /// <summary>A message with two documents opens their list; a tap opens one in the viewer, whose download

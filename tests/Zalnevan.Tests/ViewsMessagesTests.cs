@@ -130,14 +130,37 @@ namespace Zalnevan.Tests
             Tap("buttonTarget");
             Assert.Equal(T("message.sendTo.Students"), Device.Find<Button>("buttonTarget").Text);
 
+            // Asked for the first time, the camera permission goes to the system's prompt (refused here), not to the settings.
+            Device.Deny(Android.Manifest.Permission.Camera);
+            Tap("buttonCamera");
+            DroidApp.WaitForText(T("dialog_message_permission_camera_denied"));
+            Device.Tap(T("dialog.action.ok"));
+            Device.Grant(Android.Manifest.Permission.Camera);
+            // A capture the camera can't deliver as a picture is reported.
+            var broken = Path.Combine(Path.GetTempPath(), "photo-" + Guid.NewGuid().ToString("N") + ".png");
+            File.WriteAllText(broken, "no picture");
+            DevicePicks.Hand(broken);
+            Tap("buttonCamera");
+            DroidApp.WaitForText(T("settings.file.failed"));
+            Device.Tap(T("dialog.action.ok"));
+
             var photo = Picture(40);
             Tap("buttonCamera");
             DroidApp.WaitForScreen<SendImageView>();
             Assert.Equal("1/1", Device.Find<TextView>("textImageCount").Text);
             Assert.Equal(T("message.sendTo.Students"), Device.Find<Button>("buttonTarget").Text);
             Picture(80);
-            Tap("buttonLibrary");
-            DroidApp.WaitFor(() => Device.Find<TextView>("textImageCount").Text == "2/2", "the second picture");
+            // A device without a camera still picks from its library.
+            DevicePicks.CaptureSupported = false;
+            try
+            {
+                Tap("buttonLibrary");
+                DroidApp.WaitFor(() => Device.Find<TextView>("textImageCount").Text == "2/2", "the second picture");
+            }
+            finally
+            {
+                DevicePicks.CaptureSupported = true;
+            }
             Tap("buttonRemove");
             Assert.Equal("1/1", Device.Find<TextView>("textImageCount").Text);
             Type("editMessage", "Mural de tardor");
@@ -169,6 +192,9 @@ namespace Zalnevan.Tests
             Device.Tap(T("yes"));
             DroidApp.WaitFor(() => Attachments(chat).Any(a => (int)a["type"] == (int)AttachmentType.Document && (string)a["extension"] == "pdf"), "the stored document");
 
+            // Stopping before anything was recorded does nothing; recording after the clips were erased works.
+            Device.Run(() => view.ViewModel.StopRecordCommand.Execute());
+            Device.Run(() => App.AudioRecorderService.EraseAudios());
             Tap("buttonRecord");
             Assert.False(Device.Find<View>("buttonRecord").IsShown);
             Thread.Sleep(1500);
@@ -203,8 +229,20 @@ namespace Zalnevan.Tests
             {
                 ["guid"] = Guid.NewGuid().ToString(), ["type"] = (int)AttachmentType.Document, ["position"] = 0, ["date"] = date, ["name"] = "Butlletí", ["file_url"] = "https://marks.example/1a"
             }));
-            Open("story-1a-2");
+            await Post(ChatMessageTypeEnum.Media, "", date, m => m["attachmentsList"] = new JArray(new JObject
+            {
+                ["guid"] = Guid.NewGuid().ToString(), ["type"] = (int)AttachmentType.Document, ["position"] = 0, ["date"] = date, ["name"] = "Horari del curs",
+                ["file_type"] = (int)DocumentType.U, ["file_url"] = TestServer.Url + "files/horari-del-curs"
+            }));
+            var view = Open("story-1a-2");
             DroidApp.WaitForText("Colònies de primavera");
+
+            // A linked document opens straight from its address, and the messages stop loading.
+            var toasts = Device.Toasts.Count;
+            Device.Tap("Horari del curs");
+            DroidApp.WaitFor(() => Device.Toasts.Count > toasts, "the document's answer");
+            Assert.False(Device.Run(() => view.ViewModel.IsLoading));
+            Assert.False(Device.Find<View>("progressBar").IsShown);
 
             Device.Tap(Row("Autorització de la sortida").FindViewById<Button>(Resource.Id.submit_button));
             Assert.EndsWith($"&r=authorizations&guid={authorization}&channel=story-1a-2", Page());

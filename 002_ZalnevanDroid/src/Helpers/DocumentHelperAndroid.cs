@@ -58,6 +58,7 @@ namespace Zalnevan.Droid.Helpers
                         // instead of a URL; the URL callback clears it.
                         _fileInBytes = fileString;
                         _documentName = fileName;
+                        model.IsLoading = false;
                         PermissionsHelper.RequestPermissionIfNecessary(activity, 6, () =>
                         {
                             Mvx.IoCProvider.Resolve<IDocumentService>().OpenPaymentReciptPDF(fileString, _documentName);

@@ -422,9 +422,9 @@ public class ChannelsViewModel : BaseViewModel
     }
 
     /// <summary>
-    /// Runs at most one fetch at a time, guarded by _loadingStudents. The pending queue is always
-    /// cleared afterwards, whether the fetch succeeds or fails, so channels still without a student
-    /// after a failure stay without a section.
+    /// Runs at most one fetch at a time, guarded by _loadingStudents. After a fetch its students
+    /// leave the queue and the stories queued meanwhile are fetched next; a failed fetch clears the
+    /// queue, so channels still without a student after a failure stay without a section.
     /// </summary>
     private void LoadPendingStudents()
     {
@@ -444,46 +444,51 @@ public class ChannelsViewModel : BaseViewModel
                     {
                         WSConnector conn = new WSConnector(CurrentUser());
                         var wsResult = await conn.RefreshStudentsCache(members);
-                        if (!wsResult.IsSuccess())
+                        // The queue and the sections are read and changed on the main thread, where
+                        // the observer's batches change them too.
+                        App.NavigationService.RunOnMainThread(() =>
                         {
-                            ResetPendingStudents();
-                        }
-                        else
-                        {
-                            // New sections are collected here and added in one resort on the main
-                            // thread, because this code runs on a background thread.
-                            var newParts = new List<MemberChannel>();
-                            foreach (var studentGuid in _needLoadStudentGuids.Keys)
+                            if (!wsResult.IsSuccess())
                             {
-                                var student = StudentCache.GetStudent(studentGuid);
-                                if (student != null)
+                                ResetPendingStudents();
+                            }
+                            else
+                            {
+                                // New sections are collected here and added in one resort.
+                                var newParts = new List<MemberChannel>();
+                                foreach (var studentGuid in members.Select(member => member.guid))
                                 {
-                                    if (_channelsForEachStudent.ContainsKey(student.GetCustomGuid()))
+                                    var student = StudentCache.GetStudent(studentGuid);
+                                    if (student != null)
                                     {
-                                        _channelsForEachStudent[student.GetCustomGuid()].AddChannel(studentGuid);
-                                    }
-                                    else
-                                    {
-                                        var section = new MemberChannelWildcardStudentSection(student.GetCustomGuid(), student.Guid, student.GetFullName());
-                                        newParts.Add(section);
-                                        _channelsForEachStudent.Add(student.GetCustomGuid(), section);
-                                    }
-                                    var channels = _needLoadStudentGuids[studentGuid];
-                                    if (channels != null)
-                                    {
-                                        foreach (var pendingChannel in channels)
+                                        if (_channelsForEachStudent.ContainsKey(student.GetCustomGuid()))
                                         {
-                                            pendingChannel.SetCustomStudentGuid(student.GetCustomGuid());
+                                            _channelsForEachStudent[student.GetCustomGuid()].AddChannel(studentGuid);
+                                        }
+                                        else
+                                        {
+                                            var section = new MemberChannelWildcardStudentSection(student.GetCustomGuid(), student.Guid, student.GetFullName());
+                                            newParts.Add(section);
+                                            _channelsForEachStudent.Add(student.GetCustomGuid(), section);
+                                        }
+                                        var channels = _needLoadStudentGuids[studentGuid];
+                                        if (channels != null)
+                                        {
+                                            foreach (var pendingChannel in channels)
+                                            {
+                                                pendingChannel.SetCustomStudentGuid(student.GetCustomGuid());
+                                            }
                                         }
                                     }
                                 }
-                            }
-                            App.NavigationService.RunOnMainThread(() =>
-                            {
                                 AllStories.ResortWithExtra(newParts, Comparer);
-                            });
-                            ResetPendingStudents();
-                        }
+                                // Only the fetched students leave the queue; stories queued during the
+                                // fetch get a fetch of their own.
+                                members.ForEach(member => _needLoadStudentGuids.Remove(member.guid));
+                                _loadingStudents = false;
+                                LoadPendingStudents();
+                            }
+                        });
                     });
                     return;
                 }

@@ -254,6 +254,18 @@ namespace Android.Host
             });
         }
 
+        /// <summary>The home key, then the app brought back from the recent apps: the activity on top stops, then starts and resumes again.</summary>
+        public static void HomeAndBack()
+        {
+            Run(() =>
+            {
+                var top = Stack.LastOrDefault();
+                top?.Pause();
+                top?.Stop();
+            });
+            Run(() => Stack.LastOrDefault()?.Restart());
+        }
+
         /// <summary>The texts shown: those of the dialog on top if one is shown, else those of the current activity.</summary>
         public static List<string> Texts() => Run(() => ShownViews().OfType<TextView>().Select(v => v.Text).Where(t => !string.IsNullOrEmpty(t)).ToList());
 

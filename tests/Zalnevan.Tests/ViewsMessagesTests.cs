@@ -95,10 +95,18 @@ namespace Zalnevan.Tests
 
             Device.Tap("Reunió a les cinc");
             Device.Tap(T("info.text"));
-            DroidApp.WaitForScreen<MessageDetailsView>();
+            var details = DroidApp.WaitForScreen<MessageDetailsView>().ViewModel;
             DroidApp.WaitForText("Joan Puig");
             Assert.Equal(new[] { T("message.detail"), "Reunió a les cinc" }, Device.Texts().Take(2));
             Assert.Contains(T("message.delivered"), Device.Texts());
+            // Shown again after the home screen, the details list each member once.
+            var members = details.MemberList;
+            var count = members.Count;
+            Device.HomeAndBack();
+            DroidApp.WaitFor(() => details.MemberList != members || members.Count != count, "the details loaded again");
+            DroidApp.WaitFor(() => !details.IsLoading, "the details shown again");
+            Assert.Single(Device.Texts(), t => t == "Joan Puig");
+            Assert.Single(Device.Texts(), t => t == T("message.delivered"));
             Device.Back();
 
             DroidApp.WaitForScreen<MessagesView>();

@@ -86,7 +86,8 @@ namespace Zalnevan.Core.ViewModels
                 ObservableCollection<Member> deliverdMembers = MatrixMembers[1];
                 // Each non-empty group gets a header entry in front of its members, so one flat
                 // list can show both sections. For example, 2 read and 3 delivered members give 7
-                // entries.
+                // entries. The list is made anew on each appearance.
+                MemberList = new List<Member>();
                 if (readMembers.Any())
                 {
                     MemberList.Add(new MemberWildcardReadDelivered(true));
@@ -109,6 +110,7 @@ namespace Zalnevan.Core.ViewModels
             catch (System.Exception)
             {
                 IsLoading = false;
+                App.NavigationService.RunOnMainThread(() => App.MessageDialog.SendAlert(Enums.WSConnectorResult.EXCEPTION.GetString()));
             }
         }
     }

@@ -98,9 +98,17 @@ namespace Zalnevan.Core.ViewModels
                 var newGuid = System.Guid.NewGuid().ToString();
                 var dictionary = MemberChannel.CreateGroupChatChannel(_selectedMembers , newGuid , Title);
                 var connector = new WSConnector(CurrentUser());
-                var wsResult = await connector.CreateChatChannel(dictionary);
-                // Reset before the result is handled, including on failure; an exception in the
-                // request leaves it set.
+                Enums.WSConnectorResult wsResult;
+                try
+                {
+                    wsResult = await connector.CreateChatChannel(dictionary);
+                }
+                catch (System.Exception)
+                {
+                    // A request that throws is reported as a failed one.
+                    wsResult = Enums.WSConnectorResult.EXCEPTION;
+                }
+                // Reset before the result is handled, including on failure.
                 IsLoading = false;
 
                 App.NavigationService.RunOnMainThread(() =>

@@ -150,9 +150,14 @@ namespace Zalnevan.Core.ViewModels
                     }
                     catch (Exception)
                     {
-                        // A failed request only clears the loading flag; no message is shown and
-                        // success is not called.
+                        // A request that throws is reported as a failed one, and success is still
+                        // called so the caller can end its refresh state.
                         IsLoading = false;
+                        App.NavigationService.RunOnMainThread(() =>
+                        {
+                            App.MessageDialog.SendAlert(Enums.WSConnectorResult.EXCEPTION.GetString());
+                            success();
+                        });
                     }
 
                 });
@@ -197,7 +202,16 @@ namespace Zalnevan.Core.ViewModels
                         var newGuid = System.Guid.NewGuid().ToString();
                         var dictionary = MemberChannel.CreateIndividualChatChannel(member , newGuid);
                         var connector = new WSConnector(CurrentUser());
-                        var wsResult = await connector.CreateChatChannel(dictionary);
+                        Enums.WSConnectorResult wsResult;
+                        try
+                        {
+                            wsResult = await connector.CreateChatChannel(dictionary);
+                        }
+                        catch (Exception)
+                        {
+                            // A request that throws is reported as a failed one.
+                            wsResult = Enums.WSConnectorResult.EXCEPTION;
+                        }
                         IsLoading = false;
 
                         App.NavigationService.RunOnMainThread(() =>

@@ -120,8 +120,8 @@ namespace Zalnevan.Core.ViewModels.Modals
             {
                 IsLoading = true;
 
-                // The fetch runs on a background task. An exception there only clears IsLoading
-                // and shows nothing.
+                // The fetch runs on a background task. An exception there clears IsLoading and is
+                // reported as a failed request.
                 Task.Run(async () =>
                 {
                     try
@@ -149,6 +149,7 @@ namespace Zalnevan.Core.ViewModels.Modals
                     catch (Exception)
                     {
                         IsLoading = false;
+                        App.NavigationService.RunOnMainThread(() => App.MessageDialog.SendAlert(Enums.WSConnectorResult.EXCEPTION.GetString()));
                     }
                 });
             }
@@ -216,7 +217,16 @@ namespace Zalnevan.Core.ViewModels.Modals
                 Task.Run(async () =>
                 {
                     WSConnector connector = new(CurrentUser());
-                    var wsResult = await connector.AddUsersToChannel(ChannelManager.MemberChannel.Guid, SelectedMembers().ToList());
+                    Enums.WSConnectorResult wsResult;
+                    try
+                    {
+                        wsResult = await connector.AddUsersToChannel(ChannelManager.MemberChannel.Guid, SelectedMembers().ToList());
+                    }
+                    catch (Exception)
+                    {
+                        // A request that throws is reported as a failed one.
+                        wsResult = Enums.WSConnectorResult.EXCEPTION;
+                    }
                     IsLoading = false;
 
                     App.NavigationService.RunOnMainThread(() =>

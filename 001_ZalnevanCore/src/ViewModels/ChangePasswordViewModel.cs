@@ -92,6 +92,7 @@ namespace Zalnevan.Core.ViewModels
             }
             catch (System.Exception exception)
             {
+                IsLoading = false;
                 // Exceptions thrown synchronously show the error description followed by the stack
                 // trace.
                 App.MessageDialog.SendMessage(System.String.Format("{0}{1}{2}" ,

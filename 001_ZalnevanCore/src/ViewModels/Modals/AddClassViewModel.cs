@@ -215,6 +215,7 @@ namespace Zalnevan.Core.ViewModels.Modals
 				}
 				catch (Exception ex)
 				{
+					IsLoading = false;
 					_addingUserToClass = false;
 					App.MessageDialog.SendMessage($"{ex.Message}{Environment.NewLine}{ex.StackTrace.ToString()}");
 				}

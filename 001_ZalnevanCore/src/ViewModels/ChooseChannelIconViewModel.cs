@@ -75,9 +75,8 @@ namespace Zalnevan.Core.ViewModels
                 Task.Run(async () =>
                 {
                     WSConnector conn = new WSConnector(CurrentUser());
-                    // Uses _openChannelManager directly rather than OpenChannelManagerInstance, so
-                    // it relies on Prepare having found the manager.
-                    var serverResponse = await conn.ChangeStoryIcon(_openChannelManager.GetChannelGuid(), _openChannelManager.MemberChannel.IsBroadcast(), imagePosition);
+                    // OpenChannelManagerInstance looks the manager up again when Prepare found none.
+                    var serverResponse = await conn.ChangeStoryIcon(OpenChannelManagerInstance.GetChannelGuid(), OpenChannelManagerInstance.MemberChannel.IsBroadcast(), imagePosition);
                     App.NavigationService.RunOnMainThread(() =>
                     {
                         IsLoading = false;

@@ -111,9 +111,9 @@ namespace Zalnevan.Core.ViewModels
         {
             if (MyImages != null && position >= 0 && position < MyImages.Count)
             {
-                // Steps the selection back when it would point past the end; e.g. 3 images with
-                // SelectedImage 3 becomes 2.
-                if (SelectedImage > 0 && SelectedImage >= MyImages.Count)
+                // Steps the selection back when it would point past the end after the removal; e.g.
+                // 3 images with SelectedImage 2 leave 2 images with SelectedImage 1.
+                if (SelectedImage > 0 && SelectedImage >= MyImages.Count - 1)
                     SelectedImage--;
                 MyImages.RemoveAt(position);
                 if (MyImages.Count == 0)

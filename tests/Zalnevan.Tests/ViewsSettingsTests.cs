@@ -98,6 +98,12 @@ namespace Zalnevan.Tests
             Device.Tap(T("yes"));
             DroidApp.WaitFor(() => Shown("linearLayoutNotificationsTestReceived"), "the test push received");
             Assert.Equal(new[] { "user_chat_guid_teacher-ana" }, OneSignal.User.GetTags().Keys);
+
+            // Toggling off and on again re-subscribes: the earlier test's result is no longer shown.
+            Tap("switchEnableNotifications");
+            Tap("switchEnableNotifications");
+            Assert.True(SwitchOn && Shown("linearLayoutNotificationsTest"));
+            Assert.False(Shown("linearLayoutNotificationsTestReceived") || Shown("viewTestSeparator"));
         }
 
         /// <summary>Android shows no row for it: the settings' view model asks twice, then the account is gone.</summary>

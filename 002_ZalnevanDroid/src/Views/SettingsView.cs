@@ -235,8 +235,8 @@ namespace Zalnevan.Droid.Views
                             break;
                         case (int)SettingsItemType.TestNotificationReceived:
 
-                            _llayoutNotificationsTestReceived.Visibility = notificacionState;
-                            _viewTestSeparator.Visibility = notificacionState;
+                            _llayoutNotificationsTestReceived.Visibility = ViewModel.NotificationReceived ? notificacionState : ViewStates.Gone;
+                            _viewTestSeparator.Visibility = ViewModel.NotificationReceived ? notificacionState : ViewStates.Gone;
 
                             FindViewById<TextView>(Resource.Id.textNotificationsTestReceived).Text = item.Title;
                             FindViewById<ImageView>(Resource.Id.imageViewTestReceived).SetColorFilter(CustomColors.MainColor);
@@ -386,8 +386,9 @@ namespace Zalnevan.Droid.Views
 
         /// <summary>
         /// Switching notifications on or off always hides the "test received" row and its
-        /// separator. A result from an earlier test is not shown after a toggle. UpdateViews then
-        /// rebuilds the rows from the new switch state.
+        /// separator. A result from an earlier test is not shown after a toggle: the view model's
+        /// received flag is cleared too, since UpdateViews then rebuilds the rows from the new
+        /// switch state and that flag.
         /// </summary>
         private void UpdateVsibilitiesNotifications(bool isChecked)
         {
@@ -399,6 +400,7 @@ namespace Zalnevan.Droid.Views
             _llayoutOneSignalPlayerId.Visibility = notificacionState;
             _llayoutNotificationsTestReceived.Visibility = ViewStates.Gone;
             _viewTestSeparator.Visibility = ViewStates.Gone;
+            ViewModel.NotificationReceived = false;
             _oneSignalPlayerIdSeparator.Visibility = notificacionState;
             _viewEnableNotificationsSeparator.Visibility = notificacionState;
 

@@ -55,6 +55,8 @@ namespace Zalnevan.Tests
 
             Device.Tap(Row("Festa de tardor").FindViewById<Button>(Resource.Id.messages_reply_survey_positive_button));
             DroidApp.WaitFor(() => Texts(Row("Festa de tardor")).Contains(T("event.confirmation")), "the answer on the event");
+            var answered = Row("Festa de tardor");
+            Assert.False(Device.Run(() => answered.FindViewById<Button>(Resource.Id.messages_reply_survey_positive_button).IsShown));
             Assert.Equal(1, (int)(await OtherDevice.Get($"channels/story-1a-2/messages/{guid}"))["attachmentsList"][0]["answered"]);
         }
 

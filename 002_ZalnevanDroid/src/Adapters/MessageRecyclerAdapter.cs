@@ -802,10 +802,10 @@ namespace Zalnevan.Droid.Adapters
 
             if (SetVisibility(holder.ItemView.FindViewById<LinearLayout>(Resource.Id.event_question_options_container), showConfirmOptions))
             {
-                // The accept and decline buttons are shown only when attachment.IsAnswered() is
-                // true.
-                SetVisibility(holder.ItemView.FindViewById<Button>(Resource.Id.messages_reply_survey_positive_button), attachment.IsAnswered());
-                SetVisibility(holder.ItemView.FindViewById<Button>(Resource.Id.messages_reply_survey_negative_button), attachment.IsAnswered());
+                // The accept and decline buttons are shown only while attachment.IsAnswered() is
+                // false.
+                SetVisibility(holder.ItemView.FindViewById<Button>(Resource.Id.messages_reply_survey_positive_button), !attachment.IsAnswered());
+                SetVisibility(holder.ItemView.FindViewById<Button>(Resource.Id.messages_reply_survey_negative_button), !attachment.IsAnswered());
             }
         }
 

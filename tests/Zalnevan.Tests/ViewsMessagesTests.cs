@@ -185,6 +185,23 @@ namespace Zalnevan.Tests
             Assert.False(Device.Find<View>("audio_message_download_progress").IsShown);
             Tap("audio_play_button");
             DroidApp.WaitFor(() => Device.Find<TextView>("audio_file_name_field").Text?.StartsWith("00:0") == true, "the audio's length");
+
+            // Paused, its row bound again as the document's message changes, played again: dragging the bar back to
+            // the start pauses it and then plays it on from there.
+            Tap("audio_play_button");
+            var document = (await OtherDevice.List($"channels/{chat}/messages")).First(m => m["attachmentsList"] is JArray list && (int)list[0]["type"] == (int)AttachmentType.Document);
+            await OtherDevice.Commit(OtherDevice.Update($"channels/{chat}/messages/{document["guid"]}", new JObject { ["text"] = "Acta revisada" }));
+            DroidApp.WaitForText("Acta revisada");
+            Tap("audio_play_button");
+            Device.Run(() => Device.Find<SeekBar>("audio_seek_bar").Drag(0));
+            Assert.Equal(Resource.Drawable.pause_18, Device.Run(() => Device.Find<ImageView>("audio_play_button").Drawable.ResourceId));
+
+            // Paused again, its file then gone from the storage: a tap starts nothing and the app goes on.
+            Tap("audio_play_button");
+            var audio = Attachments(chat).First(a => (int)a["type"] == (int)AttachmentType.Audio);
+            ((Zalnevan.Server.FileStorage)TestServer.Services.GetService(typeof(Zalnevan.Server.FileStorage))).Remove((string)audio["file_url"]);
+            Tap("audio_play_button");
+            Assert.Equal(Resource.Drawable.play_18, Device.Run(() => Device.Find<ImageView>("audio_play_button").Drawable.ResourceId));
         }
 
         /// <summary>The family taps the authorization's answer button, the rubric, the payment's pay button and the

@@ -134,6 +134,10 @@ namespace Zalnevan.Droid.Services
 				}
 				catch (Java.IO.IOException)
 				{
+					// The file could not be read: the player is released, and PlayAudio tries again
+					// and starts nothing while it still fails.
+					_needReset = true;
+					mp.Release();
 				}
 			}
 
@@ -142,6 +146,10 @@ namespace Zalnevan.Droid.Services
 				if (_needReset)
 				{
 					InitializeMediaPlayer();
+				}
+				if (_needReset)
+				{
+					return;
 				}
 				if (canIPlay)
 				{
@@ -361,6 +369,10 @@ namespace Zalnevan.Droid.Services
 				if (IsPlaying())
 				{
 					imageView.SetImageResource(ImageHelper.GetDrawableIcon(AppInstance.CurrentActivity, "pause_18"));
+					if (timerState.tmr != null)
+					{
+						timerState.tmr.Dispose();
+					}
 					System.Threading.Timer tmr = new System.Threading.Timer(timerDelegate, timerState, 20, 20);
 					timerState.tmr = tmr;
 				}
@@ -370,25 +382,38 @@ namespace Zalnevan.Droid.Services
 				}
 			}
 
+			static readonly System.Runtime.CompilerServices.ConditionalWeakTable<SeekBar, AudioPlayerController> seekBarOwners = new();
+
+			void ProgressBar_StartTrackingTouch(object sender, StartTrackingTouchEventArgs e)
+			{
+				// Dragging pauses playback. Whether the clip was playing is remembered so that
+				// releasing the thumb resumes it at the new position.
+				_willRestart = IsPlaying();
+				PauseAudio();
+			}
+
+			void ProgressBar_StopTrackingTouch(object sender, StopTrackingTouchEventArgs e)
+			{
+				if (_willRestart)
+					PlayAudio();
+				_willRestart = false;
+			}
+
 			void InitializeComponents()
 			{
 				((ProgressBar)progressBar).Max = _duration != 0 ? _duration : 0;
 				progressBar.Enabled = true;
 				((ProgressBar)progressBar).Progress = _currentPos;
-				progressBar.StartTrackingTouch += (sender, e) =>
+				// A seek bar keeps the drag handlers of one player only: a rebind removes the ones
+				// it held, this player's or another clip's.
+				if (seekBarOwners.TryGetValue(progressBar, out AudioPlayerController owner))
 				{
-					// Dragging pauses playback. Whether the clip was playing is remembered so that
-					// releasing the thumb resumes it at the new position.
-					_willRestart = IsPlaying();
-					PauseAudio();
-				};
-
-				progressBar.StopTrackingTouch += (sender, e) =>
-				{
-					if (_willRestart)
-						PlayAudio();
-					_willRestart = false;
-				};
+					progressBar.StartTrackingTouch -= owner.ProgressBar_StartTrackingTouch;
+					progressBar.StopTrackingTouch -= owner.ProgressBar_StopTrackingTouch;
+				}
+				seekBarOwners.AddOrUpdate(progressBar, this);
+				progressBar.StartTrackingTouch += ProgressBar_StartTrackingTouch;
+				progressBar.StopTrackingTouch += ProgressBar_StopTrackingTouch;
 
 
 

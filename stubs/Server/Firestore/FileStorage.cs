@@ -22,6 +22,13 @@ namespace Zalnevan.Server
                 _files[bucket + "/" + path] = new StoredFile(bytes, contentType ?? "application/octet-stream");
         }
 
+        /// <summary>Deletes the file at "bucket/path" (or "gs://bucket/path"), as a storage client may.</summary>
+        public void Remove(string file)
+        {
+            lock (_lock)
+                _files.Remove(Location(file));
+        }
+
         /// <summary>The file at "bucket/path" (or "gs://bucket/path"), or null when there is none.</summary>
         public StoredFile Get(string file)
         {

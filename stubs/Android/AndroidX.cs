@@ -161,8 +161,10 @@ namespace AndroidX.RecyclerView.Widget
         public ViewHolder GetChildViewHolder(View child) => _holders.FirstOrDefault(h => h.ItemView == child);
         public ViewHolder FindViewHolderForAdapterPosition(int position) => _holders.FirstOrDefault(h => h.Position == position);
 
-        internal void ScheduleRebuild()
+        internal void ScheduleRebuild(bool unknownPositions = false)
         {
+            if (unknownPositions)
+                foreach (var holder in _holders) holder.Position = NoPosition;
             if (_rebuildScheduled) return;
             _rebuildScheduled = true;
             MainLooper.Post(Rebuild);
@@ -208,16 +210,22 @@ namespace AndroidX.RecyclerView.Widget
             public abstract void OnBindViewHolder(ViewHolder holder, int position);
             public virtual int GetItemViewType(int position) => 0;
 
-            // Every change lays the list out again.
+            // Every change lays the list out again. After a change of the whole data set the holders' positions are
+            // unknown (NoPosition) until then, as on a device.
             public void NotifyDataSetChanged()
+            {
+                foreach (var view in Views.ToList()) view.ScheduleRebuild(unknownPositions: true);
+            }
+
+            public void NotifyItemChanged(int position) => Relayout();
+            public void NotifyItemInserted(int position) => Relayout();
+            public void NotifyItemRemoved(int position) => Relayout();
+            public void NotifyItemRangeChanged(int positionStart, int itemCount) => Relayout();
+
+            private void Relayout()
             {
                 foreach (var view in Views.ToList()) view.ScheduleRebuild();
             }
-
-            public void NotifyItemChanged(int position) => NotifyDataSetChanged();
-            public void NotifyItemInserted(int position) => NotifyDataSetChanged();
-            public void NotifyItemRemoved(int position) => NotifyDataSetChanged();
-            public void NotifyItemRangeChanged(int positionStart, int itemCount) => NotifyDataSetChanged();
         }
 
         public abstract class ViewHolder : Java.Lang.Object

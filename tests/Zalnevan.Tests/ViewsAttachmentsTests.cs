@@ -192,6 +192,18 @@ namespace Zalnevan.Tests
             Device.Tap(T("channel_multimedia_images"));
             DroidApp.WaitFor(() => !Device.Texts().Contains("menu.pdf"), "the pictures again");
 
+            // The documents tab and then the picture tapped before the list is laid out again: the picture's tap is
+            // let go.
+            Device.Run(() =>
+            {
+                Device.Find<View>("textDocuments").PerformClick();
+                list.GetChildAt(0).PerformClick();
+            });
+            DroidApp.WaitForText("menu.pdf");
+            Assert.IsType<MultimediaView>(Device.CurrentActivity);
+            Device.Tap(T("channel_multimedia_images"));
+            DroidApp.WaitFor(() => !Device.Texts().Contains("menu.pdf"), "the pictures again");
+
             Device.Tap(Device.Run(() => list.GetChildAt(0)));
             DroidApp.WaitForScreen<ImageDetailView>();
             Assert.False(Shown("recyclerImages"));

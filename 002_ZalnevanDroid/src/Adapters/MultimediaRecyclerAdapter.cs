@@ -53,7 +53,9 @@ namespace Zalnevan.Droid.Adapters
 			MultimediaViewHolder holder = (MultimediaViewHolder)((AndroidX.RecyclerView.Widget.RecyclerView)_parent).GetChildViewHolder(v);
 
 			// The position is read at click time, so it reflects moves made after the item was
-			// bound.
+			// bound. While a data change is pending it is unknown, and the tap is let go.
+			if (holder.BindingAdapterPosition == AndroidX.RecyclerView.Widget.RecyclerView.NoPosition)
+				return;
 			OnItemClick?.Invoke(this, new AttachmentEventArgs(holder.BindingAdapterPosition, _attachments[holder.BindingAdapterPosition]));
 		}
 

@@ -49,10 +49,10 @@ namespace Zalnevan.Droid.Adapters
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
         {
             if (holder is MessageViewHolder messageHolder) {
-                // The message is read at the holder's absolute adapter position rather than at the
-                // position argument. The position argument is what gets stored on the holder below
-                // and used to tag seek bars and media adapters.
-                var chatMessage = _messagesViewModel.GetMessage(holder.AbsoluteAdapterPosition);
+                // The message is read at the position argument, the one GetItemViewType chose the
+                // layout for. It is also stored on the holder below and used to tag seek bars and
+                // media adapters.
+                var chatMessage = _messagesViewModel.GetMessage(position);
                 if (chatMessage != null)
                 {
                     var isWelcomeMessage = chatMessage.IsWelcomeMessage();
@@ -1181,11 +1181,11 @@ namespace Zalnevan.Droid.Adapters
 
             ProgressBar downloadProgress = container.FindViewById<ProgressBar>(Resource.Id.audio_message_download_progress);
 
-            // Play is only wired for file media. For other media the button keeps whatever
-            // listener the recycled view had.
+            // Play is only wired for file media. The recycled view's listener is cleared first, so
+            // for other media the button does nothing.
+            playButton.SetOnClickListener(null);
             if (existsMedia && mediaType == MediaType.File)
             {
-                playButton.SetOnClickListener(null);
                 playButton.SetOnClickListener(new AudioClickListener(chatMessage, playButton, seek, downloadProgress, label));
             }
 
@@ -1220,9 +1220,9 @@ namespace Zalnevan.Droid.Adapters
 
             ProgressBar downloadProgress = container.FindViewById<ProgressBar>(Resource.Id.audio_message_download_progress);
 
+            playButton.SetOnClickListener(null);
             if (existsMedia && mediaType == MediaType.File)
             {
-                playButton.SetOnClickListener(null);
                 playButton.SetOnClickListener(new AudioClickListener(chatMessage, playButton, seek, downloadProgress, label));
             }
 

@@ -72,6 +72,8 @@ namespace Android.Views
         public void SetMinimumHeight(int minHeight) => MinimumHeight = minHeight;
         public void SetOnClickListener(IOnClickListener l) => _onClickListener = l;
         public void Invalidate() { }
+        // A layout pass (measure included) once the main thread gets to it.
+        public void RequestLayout() => Android.Host.Device.ScheduleLayout();
 
         // The window of the activity it is shown in.
         public Android.OS.IBinder WindowToken => RootView == (Context as Android.App.Activity)?.ContentView ? (Android.App.Activity)Context : null;

@@ -68,10 +68,11 @@ namespace Zalnevan.Droid.Extensions
         {
             base.OnMeasure(widthSpec, heightSpec);
 
-            if (_columnWidth > 0)
+            if (_columnWidth > 0 || _fixedSpanCount != -1)
             {
-                // A fixed count wins over the width rule. For example, 1080 px wide with 300 px
-                // columns gives 3 columns; a width narrower than one column still gives 1.
+                // A fixed count wins over the width rule, also without a column width. For example,
+                // 1080 px wide with 300 px columns gives 3 columns; a width narrower than one column
+                // still gives 1.
                 _gridLayoutManager.SpanCount =
                     _fixedSpanCount != -1 ? _fixedSpanCount : Math.Max(1, MeasuredWidth / _columnWidth);
             }
@@ -137,20 +138,20 @@ namespace Zalnevan.Droid.Extensions
         public void ResetFixedSpanCount()
         {
             _fixedSpanCount = -1;
-            Invalidate();
+            RequestLayout();
         }
 
         public void SetFixedSpanCount(int value)
         {
             // Zero or negative clears the fixed count; it takes effect at the next measure.
             _fixedSpanCount = value > 0 ? value : -1;
-            Invalidate();
+            RequestLayout();
         }
 
         public void SetColumnWidth(int value)
         {
             _columnWidth = value > 0 ? value : -1;
-            Invalidate();
+            RequestLayout();
         }
 
         public void SetSpanCount(int value)

@@ -79,10 +79,10 @@ namespace Zalnevan.Droid.Extensions
             // In list mode the column settings are kept but not applied.
             if (_setLayoutManagerMode == LayoutManagerMode.Grid)
             {
-                if (_columnWidth > 0)
+                if (_columnWidth > 0 || _fixedSpanCount != -1)
                 {
                     // For example, 720 px wide with 200 px columns gives 3 columns. A fixed count
-                    // overrides this, and the result is never below 1.
+                    // overrides this, also without a column width, and the result is never below 1.
                     _gridLayoutManager.SpanCount =
                         _fixedSpanCount != -1 ? _fixedSpanCount : Math.Max(1, MeasuredWidth / _columnWidth);
                 }
@@ -156,7 +156,7 @@ namespace Zalnevan.Droid.Extensions
             if (_setLayoutManagerMode == LayoutManagerMode.Grid)
             {
                 _fixedSpanCount = -1;
-                Invalidate();
+                RequestLayout();
             }
         }
 
@@ -166,7 +166,7 @@ namespace Zalnevan.Droid.Extensions
             {
                 // Zero or negative clears the fixed count instead of storing it.
                 _fixedSpanCount = value > 0 ? value : -1;
-                Invalidate();
+                RequestLayout();
             }
         }
 
@@ -175,7 +175,7 @@ namespace Zalnevan.Droid.Extensions
             if (_setLayoutManagerMode == LayoutManagerMode.Grid)
             {
                 _columnWidth = value > 0 ? value : -1;
-                Invalidate();
+                RequestLayout();
             }
         }
 

@@ -345,9 +345,9 @@ namespace Zalnevan.Core.Models
 
 		public bool IsAnswered()
 		{
-			// Relies on the numeric order of EventNotificationAnswered: every value at or below
-			// Unknowed counts as answered.
-			return Answered <= (int)EventNotificationAnswered.Unknowed;
+			// Relies on the numeric order of EventNotificationAnswered: every value above Unknowed
+			// (Confirmed, Rejected) counts as answered.
+			return Answered > (int)EventNotificationAnswered.Unknowed;
 		}
 
 		public bool IsConfirmed()

@@ -80,7 +80,7 @@ namespace Zalnevan.Droid.Services
         /// Colours the buttons present for the type of its own dialog, since another dialog may be
         /// requested before this one's show callback runs.
         /// </summary>
-        internal class DialogInterfaceOnShowListener : Java.Lang.Object, IDialogInterfaceOnShowListener
+        private class DialogInterfaceOnShowListener : Java.Lang.Object, IDialogInterfaceOnShowListener
         {
             readonly DialogTypeValues _dialogTypeValue;
 

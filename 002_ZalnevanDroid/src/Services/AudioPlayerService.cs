@@ -146,10 +146,9 @@ namespace Zalnevan.Droid.Services
 				if (_needReset)
 				{
 					InitializeMediaPlayer();
-				}
-				if (_needReset)
-				{
-					return;
+					// The file still could not be read: nothing to start.
+					if (_needReset)
+						return;
 				}
 				if (canIPlay)
 				{

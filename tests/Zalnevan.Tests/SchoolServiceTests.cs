@@ -11,6 +11,7 @@ using Zalnevan.Core.Connectors;
 using Zalnevan.Core.Helpers;
 using Zalnevan.Core.Managers;
 using Zalnevan.Core.ViewModels;
+using Zalnevan.Core.ViewModels.Modals;
 using Zalnevan.Core.ViewModels.ParametersModels;
 using Zalnevan.Server;
 using static Zalnevan.Core.Enums;
@@ -71,6 +72,7 @@ namespace Zalnevan.Tests
             var email = $"temporal.{Guid.NewGuid():N}@casa.example";
             var (gone, _) = await new WSConnector().SignupUser("Ada", "Font", email, "Temps-2025", UserProfileType.Parent);
             await Enrolled.As(email, "Temps-2025", UserProfileType.Parent);
+            await TestApp.Show<AddClassViewModel>();
             await new WSConnector(gone).DeleteUserAccount();
             check.Invoke(AccountManager.SharedInstance(), new object[] { null, EventArgs.Empty });
             await TestApp.Until(() => TestApp.Navigation.Calls.Contains("ShowChooseUserViewModelAndClear"), "the profile chooser");

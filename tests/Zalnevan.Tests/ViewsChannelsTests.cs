@@ -135,8 +135,8 @@ namespace Zalnevan.Tests
         public async Task A22_AddClass_FromTheAddRow_UnknownCodeRefused_ConfirmedCodeAddsTheStory()
         {
             var code = "V" + Guid.NewGuid().ToString("N").Substring(0, 6).ToUpper();
-            School.Invitations.Add(new SchoolData.Invitation { Code = code, Target = "class-2b", Invitee = "student-laia", UserType = 1 });
             await Channels("pere.soler@casa.example", "Esmorzar-2024", UserProfileType.Parent);
+            School.Invitations.Add(new SchoolData.Invitation { Code = code, Target = "class-2b", Invitee = "student-laia", UserType = 1 });
             DroidApp.WaitForText("+");
             Device.Tap("+");
             DroidApp.WaitForScreen<AddClassView>();

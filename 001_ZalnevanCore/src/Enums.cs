@@ -49,10 +49,7 @@ namespace Zalnevan.Core
             Event,
             Audio,
             Quizz,
-            Payment,
-            Image = Picture,
-            File = Audio,
-            SurveyQuestion = Event
+            Payment
         }
 
         public enum MessageMediaValues
@@ -60,10 +57,7 @@ namespace Zalnevan.Core
             Group = 0,
             LeftChat = 1,
             RightChat = 2,
-            Single = 3,
-            Title = Group,
-            LeftMessageBubble = LeftChat,
-            RightMessageBubble = RightChat
+            Single = 3
         }
 
         public enum MessageTypeValues
@@ -72,10 +66,7 @@ namespace Zalnevan.Core
             Date = 1,
             Group = 2,
             LeftChat = 3,
-            RightChat = 4,
-            WallChannel = Group,
-            MessageBubble = LeftChat,
-            Mario = RightChat
+            RightChat = 4
         }
 
         public enum MultimediaTabValues

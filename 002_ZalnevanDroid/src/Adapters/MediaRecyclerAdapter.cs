@@ -39,7 +39,7 @@ public class MediaRecyclerAdapter : RecyclerView.Adapter, View.IOnClickListener
             {
                 var mediaMetadata = new MediaMetadata
                 {
-                    MediaType = MediaType.Image,
+                    MediaType = MediaType.Picture,
                     Document = document,
                     Position = position++
                 };
@@ -86,7 +86,7 @@ public class MediaRecyclerAdapter : RecyclerView.Adapter, View.IOnClickListener
         var mediaType = MetadataCollection[holder.BindingAdapterPosition].MediaType;
         switch (mediaType)
         {
-            case MediaType.Image:
+            case MediaType.Picture:
                 _viewModel.ShowImages(_chatMessage, holder.BindingAdapterPosition);
                 break;
             case MediaType.Document:
@@ -155,7 +155,7 @@ public class MediaRecyclerAdapter : RecyclerView.Adapter, View.IOnClickListener
         var mediaType = mediaMetadata.MediaType;
         switch (mediaType)
         {
-            case MediaType.Image:
+            case MediaType.Picture:
                 SetVisibility(holder.Picture, !onlyOne);
                 SetVisibility(holder.Picture2x, onlyOne);
                 if (mediaMetadata.IsLocalMedia())

@@ -42,7 +42,7 @@ namespace Zalnevan.Droid.Adapters
             // The bubble style chosen here is only a starting value for a fresh holder.
             // OnBindViewHolder recomputes it per message, because a holder can later be bound to a
             // different sender.
-            MessageTypeValues messageType = _messagesViewModel.IsWallChannel() ? MessageTypeValues.WallChannel : MessageTypeValues.MessageBubble;
+            MessageTypeValues messageType = _messagesViewModel.IsWallChannel() ? MessageTypeValues.Group : MessageTypeValues.LeftChat;
             return new MessageViewHolder(GetLayoutFromSpecificMessageType(viewType, parent, _messagesViewModel.IsWallChannel()), viewType, messageType, this);
         }
 
@@ -64,7 +64,7 @@ namespace Zalnevan.Droid.Adapters
                     // stays Image. Callers must not read the type as meaningful unless existsMedia
                     // is true.
                     var attachmentsCount = 0;
-                    MediaType mediaType = MediaType.Image;
+                    MediaType mediaType = MediaType.Picture;
                     // Server attachments take priority over local ones. Local attachments are only
                     // counted when the message has no server attachments at all.
                     if (chatMessage.HasAttachments()) {
@@ -75,11 +75,11 @@ namespace Zalnevan.Droid.Adapters
                         mediaType = chatMessage.GetFirstLocalAttachment().MediaType;
                     }
 
-                    var messageType = MessageTypeValues.MessageBubble;
+                    var messageType = MessageTypeValues.LeftChat;
                     if (isWall){
-                        messageType = MessageTypeValues.WallChannel;
+                        messageType = MessageTypeValues.Group;
                     } else if (chatMessage.ItsAMeMario()){
-                        messageType = MessageTypeValues.Mario;
+                        messageType = MessageTypeValues.RightChat;
                     }
                     
                     // Holders are recycled across messages, so the bubble container is looked up
@@ -385,12 +385,12 @@ namespace Zalnevan.Droid.Adapters
                 }
                 set {
                     // Assigning a message to a holder also rewires the event reply buttons. This
-                    // only happens for survey-question media; other media types leave any previous
+                    // only happens for event media; other media types leave any previous
                     // listeners in place.
                     _chatMessage = value;
                     try
                     {
-                        if (_chatMessage != null && MediaType == MediaType.SurveyQuestion)
+                        if (_chatMessage != null && MediaType == MediaType.Event)
                         {
                             // The accept and decline buttons are found lazily on first need. For
                             // wall event holders the constructor has already looked them up.
@@ -440,7 +440,7 @@ namespace Zalnevan.Droid.Adapters
 
                 // Only wall event layouts contain the survey reply buttons. Looking them up
                 // eagerly for other types would find nothing.
-                if (messageType == MessageTypeValues.WallChannel && SpecificMessageType == ChatMessage.WALL_EVENT_MESSAGES)
+                if (messageType == MessageTypeValues.Group && SpecificMessageType == ChatMessage.WALL_EVENT_MESSAGES)
                 {
                     DefineTextAccept();
                     DefineTextDecline();
@@ -452,8 +452,8 @@ namespace Zalnevan.Droid.Adapters
             /// and SetMediaBubbleMinWidth only acts when a bubble was found.
             /// </summary>
             public void SetBubbleFromType(MessageTypeValues messageType) {
-                if (messageType == MessageTypeValues.MessageBubble || messageType == MessageTypeValues.Mario) {
-                    _bubble = ItemView.FindViewById<LinearLayout>(messageType == MessageTypeValues.MessageBubble ? Resource.Id.messages_story_container: Resource.Id.messages_story_mario_container);
+                if (messageType == MessageTypeValues.LeftChat || messageType == MessageTypeValues.RightChat) {
+                    _bubble = ItemView.FindViewById<LinearLayout>(messageType == MessageTypeValues.LeftChat ? Resource.Id.messages_story_container: Resource.Id.messages_story_mario_container);
                 }
             }
 
@@ -974,7 +974,7 @@ namespace Zalnevan.Droid.Adapters
             AutofitRecyclerView imageLayout = holder.ItemView.FindViewById<AutofitRecyclerView>(Resource.Id.messages_photo_list);
             // Each bind gives the grid a new adapter for this message, so recycled rows never show
             // the previous message's images.
-            imageLayout.SetAdapter(new MediaRecyclerAdapter(_messagesViewModel, MessageMediaValues.Title, chatMessage, holder.Position));
+            imageLayout.SetAdapter(new MediaRecyclerAdapter(_messagesViewModel, MessageMediaValues.Group, chatMessage, holder.Position));
             imageLayout.HasFixedSize = true;
             imageLayout.SetAutoMeasure(true);
             imageLayout.NestedScrollingEnabled = false;
@@ -1107,7 +1107,7 @@ namespace Zalnevan.Droid.Adapters
             }
 
             AutofitRecyclerView imageLayout = container.FindViewById<AutofitRecyclerView>(Resource.Id.media_left_list);
-            imageLayout.SetAdapter(new MediaRecyclerAdapter(_messagesViewModel, MessageMediaValues.LeftMessageBubble, chatMessage, holder.Position));
+            imageLayout.SetAdapter(new MediaRecyclerAdapter(_messagesViewModel, MessageMediaValues.LeftChat, chatMessage, holder.Position));
             imageLayout.HasFixedSize = true;
             imageLayout.VerticalScrollBarEnabled = false;
             imageLayout.SetAutoMeasure(true);
@@ -1137,7 +1137,7 @@ namespace Zalnevan.Droid.Adapters
             AddOrRemoveTopMargin(!string.IsNullOrWhiteSpace(chatMessage.Title), container);
 			
             AutofitRecyclerView imageLayout = container.FindViewById<AutofitRecyclerView>(Resource.Id.media_right_list);
-            imageLayout.SetAdapter(new MediaRecyclerAdapter(_messagesViewModel, MessageMediaValues.RightMessageBubble, chatMessage, holder.Position));
+            imageLayout.SetAdapter(new MediaRecyclerAdapter(_messagesViewModel, MessageMediaValues.RightChat, chatMessage, holder.Position));
             imageLayout.HasFixedSize = true;
             imageLayout.VerticalScrollBarEnabled = false;
             imageLayout.SetAutoMeasure(true);
@@ -1181,10 +1181,10 @@ namespace Zalnevan.Droid.Adapters
 
             ProgressBar downloadProgress = container.FindViewById<ProgressBar>(Resource.Id.audio_message_download_progress);
 
-            // Play is only wired for file media. The recycled view's listener is cleared first, so
+            // Play is only wired for audio media. The recycled view's listener is cleared first, so
             // for other media the button does nothing.
             playButton.SetOnClickListener(null);
-            if (existsMedia && mediaType == MediaType.File)
+            if (existsMedia && mediaType == MediaType.Audio)
             {
                 playButton.SetOnClickListener(new AudioClickListener(chatMessage, playButton, seek, downloadProgress, label));
             }
@@ -1221,7 +1221,7 @@ namespace Zalnevan.Droid.Adapters
             ProgressBar downloadProgress = container.FindViewById<ProgressBar>(Resource.Id.audio_message_download_progress);
 
             playButton.SetOnClickListener(null);
-            if (existsMedia && mediaType == MediaType.File)
+            if (existsMedia && mediaType == MediaType.Audio)
             {
                 playButton.SetOnClickListener(new AudioClickListener(chatMessage, playButton, seek, downloadProgress, label));
             }

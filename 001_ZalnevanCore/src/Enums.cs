@@ -16,11 +16,6 @@ namespace Zalnevan.Core
             public const int INDIVIDUAL = 1;
             public const int GROUPAL = 2;
             public const int BROADCAST = 3;
-
-            public const int FTYPE_ANNOUNCEMENT = STORY;
-            public const int FTYPE_INDIVIDUAL = INDIVIDUAL;
-            public const int FTYPE_GROUP = GROUPAL;
-            public const int FTYPE_BROADCAST = BROADCAST;
         }
 
         public enum CollectionSort

@@ -42,7 +42,7 @@ namespace Zalnevan.Tests
         }
 
         private static Task PushFromJoan(string chatGuid, string text)
-            => OneSignalManager.SendChatMessagePushNotificationAsync(chatGuid, text, 0, "Tutoria", ChannelType.FTYPE_GROUP, "Joan Puig", new List<string> { "teacher-ana" });
+            => OneSignalManager.SendChatMessagePushNotificationAsync(chatGuid, text, 0, "Tutoria", ChannelType.GROUPAL, "Joan Puig", new List<string> { "teacher-ana" });
 
         private static ChannelsView ChatsTab()
         {

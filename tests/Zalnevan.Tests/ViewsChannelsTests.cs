@@ -70,7 +70,7 @@ namespace Zalnevan.Tests
             var now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
             await OtherDevice.Commit(OtherDevice.Set($"members_channels/teacher-berta/channels/{chat}", new JObject
             {
-                ["guid"] = chat, ["type"] = ChannelType.FTYPE_INDIVIDUAL, ["title"] = "", ["disabled"] = false, ["adminList"] = new JArray("teacher-joan", "teacher-berta")
+                ["guid"] = chat, ["type"] = ChannelType.INDIVIDUAL, ["title"] = "", ["disabled"] = false, ["adminList"] = new JArray("teacher-joan", "teacher-berta")
             }));
             await OtherDevice.Commit(OtherDevice.Set($"channels/{chat}/messages/{Guid.NewGuid()}", new JObject
             {

@@ -16,19 +16,19 @@ namespace Zalnevan.Core.Managers
             
             switch (channelType)
             {
-                case 1:
+                case Enums.ChannelType.INDIVIDUAL:
                      paramsDict.Add("code", "CHAT_MESSAGE");
                      paramsDict.Add("channel_guid", key);
                     break;
                     
-                case 0:
-                case 3:
+                case Enums.ChannelType.STORY:
+                case Enums.ChannelType.BROADCAST:
                     //story
                          paramsDict.Add("code", "STORY_GENERAL_MESSAGE");
                          paramsDict.Add("group_guid", key);
                     break;
                     
-                case 2:
+                case Enums.ChannelType.GROUPAL:
                          paramsDict.Add("code", "GROUP_CHAT_MESSAGE");
                          paramsDict.Add("channel_guid", key);
                     break;

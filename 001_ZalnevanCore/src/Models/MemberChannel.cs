@@ -158,26 +158,26 @@ namespace Zalnevan.Core.Models
         /// </summary>
         public bool IsWall()
         {
-            return Type == Enums.ChannelType.FTYPE_ANNOUNCEMENT || Type == Enums.ChannelType.FTYPE_BROADCAST;
+            return Type == Enums.ChannelType.STORY || Type == Enums.ChannelType.BROADCAST;
         }
         public bool IsStory()
         {
-            return Type == Enums.ChannelType.FTYPE_ANNOUNCEMENT;
+            return Type == Enums.ChannelType.STORY;
         }
 
         public bool IsBroadcast()
         {
-            return Type == Enums.ChannelType.FTYPE_BROADCAST;
+            return Type == Enums.ChannelType.BROADCAST;
         }
 
         public bool IsGroupChat()
         {
-            return Type == Enums.ChannelType.FTYPE_GROUP;
+            return Type == Enums.ChannelType.GROUPAL;
         }
 
         public bool IsIndividualChat()
         {
-            return Type == Enums.ChannelType.FTYPE_INDIVIDUAL;
+            return Type == Enums.ChannelType.INDIVIDUAL;
         }
 
         /// <summary>
@@ -299,7 +299,7 @@ namespace Zalnevan.Core.Models
                 { "title", string.Empty },
                 { "disabled", false },
                 { "adminList", adminList },
-                { "type", Enums.ChannelType.FTYPE_INDIVIDUAL }
+                { "type", Enums.ChannelType.INDIVIDUAL }
             };
             List<Dictionary<string, object>> members = new List<Dictionary<string, object>> { member.ToDict(), account.ToDict() };
             return new Dictionary<string, object> { { "channel", channel }, { "members", members } };
@@ -332,7 +332,7 @@ namespace Zalnevan.Core.Models
                 { "title", title },
                 { "disabled", false },
                 { "adminList", adminGuids },
-                { "type", Enums.ChannelType.FTYPE_GROUP }
+                { "type", Enums.ChannelType.GROUPAL }
             };
             return new Dictionary<string, object> { { "channel", channel }, { "members", membersList } };
         }

@@ -268,16 +268,6 @@ namespace Zalnevan.Core
         }
 
         /// <summary>
-        /// Message audience; the numbers are ModelConstants' targets.
-        /// </summary>
-        public static class RecipientTypeEnum
-        {
-            public const int STUDENTS = Models.ModelConstants.TARGET_STUDENT;
-            public const int PARENTS = Models.ModelConstants.TARGET_PARENT;
-            public const int EVERYONE = Models.ModelConstants.TARGET_ALL;
-        }
-
-        /// <summary>
         /// Message list row layouts; the numbers are SpecificMessageType's.
         /// </summary>
         public static class ChatMessageTypeOut

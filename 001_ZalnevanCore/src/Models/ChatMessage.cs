@@ -622,11 +622,11 @@ namespace Zalnevan.Core.Models
             {
                 switch (Recipients.Target)
                 {
-                    case RecipientTypeEnum.EVERYONE:
+                    case ModelConstants.TARGET_ALL:
                         return "ALL";
-                    case RecipientTypeEnum.PARENTS:
+                    case ModelConstants.TARGET_PARENT:
                         return "PARENTS";
-                    case RecipientTypeEnum.STUDENTS:
+                    case ModelConstants.TARGET_STUDENT:
                         return "STUDENTS";
                 }
             }

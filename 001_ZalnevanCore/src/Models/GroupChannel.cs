@@ -15,11 +15,11 @@ namespace Zalnevan.Core.Models
         {
             switch (target)
             {
-                case 3:
+                case ModelConstants.TARGET_ALL:
                     return true;
-                case 1:
+                case ModelConstants.TARGET_STUDENT:
                     return Guid.Last().Equals('1');
-                case 2:
+                case ModelConstants.TARGET_PARENT:
                     return Guid.Last().Equals('2');
             }
             return false;

@@ -99,7 +99,7 @@ namespace Zalnevan.Core.ViewModels
         /// Cycles through 1, 2 and 3 via IncreaseTarget, starting at 3. Each send captures the
         /// value current at that moment.
         /// </summary>
-        public int CurrentTarget { get; private set; } = 3;
+        public int CurrentTarget { get; private set; } = ModelConstants.TARGET_ALL;
         
         // Commands
         public IMvxCommand ShowChannelDetailsCommand { get; private set; }
@@ -427,9 +427,9 @@ namespace Zalnevan.Core.ViewModels
 
         public void IncreaseTarget()
         {
-            if (CurrentTarget == 3)
+            if (CurrentTarget == ModelConstants.TARGET_ALL)
             {
-                CurrentTarget = 1;
+                CurrentTarget = ModelConstants.TARGET_STUDENT;
             }
             else
             {

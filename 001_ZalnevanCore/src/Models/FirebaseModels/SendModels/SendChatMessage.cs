@@ -84,13 +84,13 @@ namespace Zalnevan.Core.Models.FirebaseModels.SendModels
             {
                 switch (Recipients.Target)
                 {
-                    case 1:
+                    case ModelConstants.TARGET_STUDENT:
                         to = TranslationManager.Translate("zalnevan.story.send.students");
                         break;
-                    case 2:
+                    case ModelConstants.TARGET_PARENT:
                         to = TranslationManager.Translate("zalnevan.story.send.families");
                         break;
-                    case 3:
+                    case ModelConstants.TARGET_ALL:
                         to = TranslationManager.Translate("zalnevan.story.send.allGroup");
                         break;
                 }

@@ -304,14 +304,6 @@ namespace Zalnevan.Core
     }
 
     /// <summary>
-    /// Attachment sources as the send models write them.
-    /// </summary>
-    public enum AttachmentSource
-    {
-        Storage = (int)Enums.AttachmentSourceType.UserFirebaseStorage
-    }
-
-    /// <summary>
     /// Attachment types as int constants, for switches on the stored int.
     /// </summary>
     public static class AttachmentTypeCode

@@ -502,7 +502,7 @@ namespace Zalnevan.Core.ViewModels
             popOverItems.Add(new PopoverItem(TranslationManager.Translate("copy.text"), "ic-copy-24", 2));
             bool canBeDeleted;
 
-            // Sandbox users can never delete. On a wall only teachers can delete, and not type 13
+            // Sandbox users can never delete. On a wall only teachers can delete, and not payments
             // or messages that ask for a submission. Elsewhere only the owner can delete.
             if (UserIsSandbox())
             {
@@ -512,7 +512,7 @@ namespace Zalnevan.Core.ViewModels
             {
                 if (isWall)
                 {
-                    canBeDeleted = (user.IsTeacher() && message.Type != 13 && !message.SubmissionRequested);
+                    canBeDeleted = (user.IsTeacher() && message.Type != (int)Enums.ChatMessageTypeEnum.Payment && !message.SubmissionRequested);
                 }
                 else
                 {

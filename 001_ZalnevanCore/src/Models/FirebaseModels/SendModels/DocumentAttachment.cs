@@ -36,7 +36,7 @@ namespace Zalnevan.Core.Models.FirebaseModels.SendModels
         {
             Type = doc.GetAttachmentType();
             Guid = doc.GUID;
-            Source = 2;
+            Source = (int) Enums.AttachmentSourceType.UserFirebaseStorage;
             Position = doc.Position;
             DateLong = System.DateTime.UtcNow.GetTimestampFirebase();
             FileUrl = fileUrl;

@@ -31,7 +31,7 @@ namespace Zalnevan.Core.Models.FirebaseModels.SendModels
         {
             Type = doc.GetAttachmentType();
             Guid = doc.GUID;
-            Source = (int) AttachmentSource.Storage;
+            Source = (int) Enums.AttachmentSourceType.UserFirebaseStorage;
             Position = doc.Position;
             // Stamped at construction in UTC, so it records when this payload was built rather
             // than when the source document was made.

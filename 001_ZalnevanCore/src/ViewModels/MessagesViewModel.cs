@@ -497,9 +497,9 @@ namespace Zalnevan.Core.ViewModels
             // argument of each item is its action id: 0 info, 1 delete, 2 copy.
             if ((user.IsTeacher() && isWall) || (!isWall && message.ItsAMeMario()))
             {
-                popOverItems.Add(new PopoverItem(TranslationManager.Translate("info.text"), "ic-info-24", 0));
+                popOverItems.Add(new PopoverItem(TranslationManager.Translate("info.text"), "ic-info-24", (int)PopoverItemEnum.Info));
             }
-            popOverItems.Add(new PopoverItem(TranslationManager.Translate("copy.text"), "ic-copy-24", 2));
+            popOverItems.Add(new PopoverItem(TranslationManager.Translate("copy.text"), "ic-copy-24", (int)PopoverItemEnum.Copy));
             bool canBeDeleted;
 
             // Sandbox users can never delete. On a wall only teachers can delete, and not payments
@@ -522,7 +522,7 @@ namespace Zalnevan.Core.ViewModels
 
             if (canBeDeleted)
             {
-                popOverItems.Add(new PopoverItem(TranslationManager.Translate("delete.message"), "erase-24", 1));
+                popOverItems.Add(new PopoverItem(TranslationManager.Translate("delete.message"), "erase-24", (int)PopoverItemEnum.Delete));
             }
 
             ObservableCollection<PopoverItem> oItems = new ObservableCollection<PopoverItem>();

@@ -10,6 +10,7 @@ using Android.Widget;
 using AndroidX.RecyclerView.Widget;
 using Zalnevan.Core;
 using Zalnevan.Core.Models;
+using Zalnevan.Core.Models.NonFirebaseModels;
 using Zalnevan.Core.ViewModels;
 using Zalnevan.Droid.Adapters;
 using Zalnevan.Droid.Helpers;
@@ -195,7 +196,7 @@ namespace Zalnevan.Droid.Views
                 return;
             }
 
-            // One button per action of the message: 0 info, 1 delete, 2 copy.
+            // One button per action of the message: info, copy or delete.
             ViewModel.GeneratePopoverItems(message);
             var items = new LinearLayout(this) { Orientation = Orientation.Vertical };
             AlertDialog dialog = new AlertDialog.Builder(this).SetView(items).SetNegativeButton(TranslationManager.Translate("cancel"), null).Create();
@@ -205,11 +206,11 @@ namespace Zalnevan.Droid.Views
                 button.Click += (s, args) =>
                 {
                     dialog.Dismiss();
-                    if (item.Type == 0)
+                    if (item.Type == (int)PopoverItemEnum.Info)
                     {
                         ViewModel.OpenMessageDetails(message);
                     }
-                    else if (item.Type == 2)
+                    else if (item.Type == (int)PopoverItemEnum.Copy)
                     {
                         var clipboard = (ClipboardManager)GetSystemService(ClipboardService);
                         clipboard.PrimaryClip = ClipData.NewPlainText(item.Text, message.GetClippboardText(ViewModel.MessageManagerInstance.MemberChannel));

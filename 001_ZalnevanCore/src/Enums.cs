@@ -179,20 +179,6 @@ namespace Zalnevan.Core
         }
 
         /// <summary>
-        /// Settings rows; the numbers are those of Models.SettingsItemType.
-        /// </summary>
-        public enum enumSettingsItemType
-        {
-            Notifications = (int)Models.SettingsItemType.Switch,
-            ChooseLanguage = (int)Models.SettingsItemType.LanguageSelector,
-            PushTester = (int)Models.SettingsItemType.PushTester,
-            PushReceived = (int)Models.SettingsItemType.PushReceived,
-            PushID = (int)Models.SettingsItemType.OneSignalPlayerId,
-            Profile = (int)Models.SettingsItemType.Profile,
-            DeleteUser = (int)Models.SettingsItemType.DeleteUser
-        }
-
-        /// <summary>
         /// Stored message type. 13 is the payment type, which teachers cannot delete from a wall.
         /// </summary>
         public enum ChatMessageTypeEnum

@@ -36,12 +36,6 @@ namespace Zalnevan.Core.Models
 		PushReceived,
         OneSignalPlayerId,
 		Profile,
-        DeleteUser,
-        // The names the settings view uses.
-        Notifications = Switch,
-        Language = LanguageSelector,
-        TestNotification = PushTester,
-        TestNotificationReceived = PushReceived,
-        IdOneSignalPlayer = OneSignalPlayerId
+        DeleteUser
 	}
 }

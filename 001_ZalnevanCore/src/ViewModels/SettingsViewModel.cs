@@ -255,39 +255,39 @@ namespace Zalnevan.Core.ViewModels
             ObservableCollection<SettingsItem> profileSection = new ObservableCollection<SettingsItem>();
             _profileItem = new SettingsItem();
             _profileItem.Title = TranslationManager.Translate("menuItem.profile");
-            _profileItem.type = (int)enumSettingsItemType.Profile;
+            _profileItem.type = (int)SettingsItemType.Profile;
             profileSection.Add(_profileItem);
             ObservableCollection<SettingsItem> languageSection = new ObservableCollection<SettingsItem>();
             _languageItem = new SettingsItem();
             _languageItem.Title = TranslationManager.Translate("settingsItem.language");
             _languageItem.language = CurrentLanguage.languageName;
-            _languageItem.type = (int)enumSettingsItemType.ChooseLanguage;
+            _languageItem.type = (int)SettingsItemType.LanguageSelector;
             languageSection.Add(_languageItem);
             ObservableCollection<SettingsItem> notificationsSection = new ObservableCollection<SettingsItem>();
             _notificationsSwitch = new SettingsItem();
             _notificationsSwitch.Title = TranslationManager.Translate("settingsItem.enableNotifications");
 
-            _notificationsSwitch.type = (int)enumSettingsItemType.Notifications;
+            _notificationsSwitch.type = (int)SettingsItemType.Switch;
             _notificationsSwitch.notificationsON = _notificationsON;
             notificationsSection.Add(_notificationsSwitch);
             ObservableCollection<SettingsItem> deleteUserSection = new ObservableCollection<SettingsItem>();
             _deleteUserItem = new SettingsItem();
             _deleteUserItem.Title = TranslationManager.Translate("settingsItem.deleteUser");
-            _deleteUserItem.type = (int)enumSettingsItemType.DeleteUser;
+            _deleteUserItem.type = (int)SettingsItemType.DeleteUser;
             deleteUserSection.Add(_deleteUserItem);
             ObservableCollection<SettingsItem> pushTesterSection = new ObservableCollection<SettingsItem>();
             SettingsItem pushIdItem = new SettingsItem();
-            pushIdItem.type = (int)enumSettingsItemType.PushID;
+            pushIdItem.type = (int)SettingsItemType.OneSignalPlayerId;
             pushTesterSection.Add(pushIdItem);
             // The first row of the tester section shows the OneSignal id as its title, so that row
             // is never removed by the reload methods.
             pushIdItem.Title = OneSignalManager.GetOneSignalId();
             _pushTesterItem = new SettingsItem();
             _pushTesterItem.Title = TranslationManager.Translate("notifications.test.title");
-            _pushTesterItem.type = (int)enumSettingsItemType.PushTester;
+            _pushTesterItem.type = (int)SettingsItemType.PushTester;
             _pushReceivedItem = new SettingsItem();
             _pushReceivedItem.Title = TranslationManager.Translate("notifications.test.received");
-            _pushReceivedItem.type = (int)enumSettingsItemType.PushReceived;
+            _pushReceivedItem.type = (int)SettingsItemType.PushReceived;
 
             if (_notificationsON)
             {

@@ -29,7 +29,6 @@ using Zalnevan.Core.Managers;
 using AndroidX.RecyclerView.Widget;
 using AndroidX.AppCompat.Content.Res;
 using static Android.App.ActionBar;
-using static Zalnevan.Core.Models.EvDictionary;
 
 namespace Zalnevan.Droid.Views
 {
@@ -210,7 +209,7 @@ namespace Zalnevan.Droid.Views
                 {
                     switch (item.type)
                     {
-                        case (int)SettingsItemType.Notifications:
+                        case (int)SettingsItemType.Switch:
 
                             _switchEnableNotifications = FindViewById<SwitchCompat>(Resource.Id.switchEnableNotifications);
                             _switchEnableNotifications.Checked = ViewModel.GetNotificationsOn();
@@ -221,11 +220,11 @@ namespace Zalnevan.Droid.Views
                             _viewEnableNotificationsSeparator.SetBackgroundColor(CustomColors.GetSolidColor(0xbbbbbb));
                             _viewEnableNotificationsSeparator.Visibility = notificacionState;
                             break;
-                        case (int)SettingsItemType.Language:
+                        case (int)SettingsItemType.LanguageSelector:
                             SettingsItemLanguage(item);
 
                             break;
-                        case (int)SettingsItemType.TestNotification:
+                        case (int)SettingsItemType.PushTester:
 
                             _llayoutNotificationsTest.Visibility = notificacionState;
                             _llayoutOneSignalPlayerId.Visibility = notificacionState;
@@ -233,7 +232,7 @@ namespace Zalnevan.Droid.Views
 
                             FindViewById<TextView>(Resource.Id.textNotificationsTest1).Text = item.Title;
                             break;
-                        case (int)SettingsItemType.TestNotificationReceived:
+                        case (int)SettingsItemType.PushReceived:
 
                             _llayoutNotificationsTestReceived.Visibility = ViewModel.NotificationReceived ? notificacionState : ViewStates.Gone;
                             _viewTestSeparator.Visibility = ViewModel.NotificationReceived ? notificacionState : ViewStates.Gone;
@@ -242,8 +241,8 @@ namespace Zalnevan.Droid.Views
                             FindViewById<ImageView>(Resource.Id.imageViewTestReceived).SetColorFilter(CustomColors.MainColor);
 
                             break;
-                        case (int)SettingsItemType.IdOneSignalPlayer:
-                            // Reads the switch directly, so it relies on the Notifications case
+                        case (int)SettingsItemType.OneSignalPlayerId:
+                            // Reads the switch directly, so it relies on the Switch case
                             // having already assigned _switchEnableNotifications.
                             _oneSignalPlayerIdSeparator.Visibility = _switchEnableNotifications.Checked ? ViewStates.Visible : ViewStates.Gone;
 
@@ -332,7 +331,7 @@ namespace Zalnevan.Droid.Views
             // The Tag is assigned in SettingsItemLanguage. It identifies this spinner as the
             // language selector.
             int forType = (int)view.Tag;
-            if (forType == (int)SettingsItemType.Language && _initialLanguagePosition != -1 && _initialLanguagePosition != e.Position)
+            if (forType == (int)SettingsItemType.LanguageSelector && _initialLanguagePosition != -1 && _initialLanguagePosition != e.Position)
             {
                 _initialLanguagePosition = e.Position;
                 ViewModel.SetCurrentLanguage(ViewModel.LanguageItems[e.Position]);

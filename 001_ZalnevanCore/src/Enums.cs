@@ -253,29 +253,6 @@ namespace Zalnevan.Core
             Paid = 1
         }
 
-        /// <summary>
-        /// Message list row layouts; the numbers are SpecificMessageType's.
-        /// </summary>
-        public static class ChatMessageTypeOut
-        {
-            public const int WallWelcomeMessageOut = (int)SpecificMessageType.Welcome;
-            public const int WallTextOut = (int)SpecificMessageType.StoryText;
-            public const int WallDocumentOut = (int)SpecificMessageType.StoryDocument;
-            public const int WallAudioOut = (int)SpecificMessageType.StoryAudio;
-            public const int WallEventOut = (int)SpecificMessageType.StoryEvent;
-            public const int WallSubmissionOut = (int)SpecificMessageType.StorySubmit;
-            public const int WallPaymentOut = (int)SpecificMessageType.StoryPayment;
-            public const int WallMediaOut = (int)SpecificMessageType.StoryImage;
-            public const int MessageInTextIn = (int)SpecificMessageType.ChatLeftText;
-            public const int MessageTextOut = (int)SpecificMessageType.ChatRightText;
-            public const int MessageInMediaIn = (int)SpecificMessageType.ChatLeftMedia;
-            public const int MessageMediaOut = (int)SpecificMessageType.ChatRightMedia;
-            public const int MessageInAudioIn = (int)SpecificMessageType.ChatLeftAudio;
-            public const int MessageAudioOut = (int)SpecificMessageType.ChatRightAudio;
-            public const int MessageInDocumentIn = (int)SpecificMessageType.ChatLeftDocument;
-            public const int MessageDocumentOut = (int)SpecificMessageType.ChatRightDocument;
-        }
-
         public static class DeviceInfo
         {
             /// <summary>

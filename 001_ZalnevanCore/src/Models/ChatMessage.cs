@@ -18,23 +18,23 @@ namespace Zalnevan.Core.Models
     public class ChatMessage : BaseFirebaseObject
     {
         // List row layouts as the platform adapters name them (values of GetSpecificMessageType).
-        public const int WELCOME_MESAGES = ChatMessageTypeOut.WallWelcomeMessageOut;
+        public const int WELCOME_MESAGES = (int)SpecificMessageType.Welcome;
         public const int DATE_MESSAGES = (int)SpecificMessageType.Date;
-        public const int WALL_MESSAGES = ChatMessageTypeOut.WallTextOut;
-        public const int WALL_DOCUMENT_MESSAGES = ChatMessageTypeOut.WallDocumentOut;
-        public const int WALL_AUDIO_MESSAGES = ChatMessageTypeOut.WallAudioOut;
-        public const int WALL_EVENT_MESSAGES = ChatMessageTypeOut.WallEventOut;
-        public const int WALL_SUBMIT_MESSAGES = ChatMessageTypeOut.WallSubmissionOut;
-        public const int WALL_PAYMENT_MESSAGES = ChatMessageTypeOut.WallPaymentOut;
-        public const int WALL_IMAGE_MESSAGES = ChatMessageTypeOut.WallMediaOut;
-        public const int BUBBLE_MESSAGES = ChatMessageTypeOut.MessageInTextIn;
-        public const int DIRECT_MESSAGES = ChatMessageTypeOut.MessageTextOut;
-        public const int BUBBLE_IMAGE_MESSAGES = ChatMessageTypeOut.MessageInMediaIn;
-        public const int DIRECT_IMAGE_MESSAGES = ChatMessageTypeOut.MessageMediaOut;
-        public const int BUBBLE_AUDIO_MESSAGES = ChatMessageTypeOut.MessageInAudioIn;
-        public const int DIRECT_AUDIO_MESSAGES = ChatMessageTypeOut.MessageAudioOut;
-        public const int BUBBLE_DOCUMENT_MESSAGES = ChatMessageTypeOut.MessageInDocumentIn;
-        public const int DIRECT_DOCUMENT_MESSAGES = ChatMessageTypeOut.MessageDocumentOut;
+        public const int WALL_MESSAGES = (int)SpecificMessageType.StoryText;
+        public const int WALL_DOCUMENT_MESSAGES = (int)SpecificMessageType.StoryDocument;
+        public const int WALL_AUDIO_MESSAGES = (int)SpecificMessageType.StoryAudio;
+        public const int WALL_EVENT_MESSAGES = (int)SpecificMessageType.StoryEvent;
+        public const int WALL_SUBMIT_MESSAGES = (int)SpecificMessageType.StorySubmit;
+        public const int WALL_PAYMENT_MESSAGES = (int)SpecificMessageType.StoryPayment;
+        public const int WALL_IMAGE_MESSAGES = (int)SpecificMessageType.StoryImage;
+        public const int BUBBLE_MESSAGES = (int)SpecificMessageType.ChatLeftText;
+        public const int DIRECT_MESSAGES = (int)SpecificMessageType.ChatRightText;
+        public const int BUBBLE_IMAGE_MESSAGES = (int)SpecificMessageType.ChatLeftMedia;
+        public const int DIRECT_IMAGE_MESSAGES = (int)SpecificMessageType.ChatRightMedia;
+        public const int BUBBLE_AUDIO_MESSAGES = (int)SpecificMessageType.ChatLeftAudio;
+        public const int DIRECT_AUDIO_MESSAGES = (int)SpecificMessageType.ChatRightAudio;
+        public const int BUBBLE_DOCUMENT_MESSAGES = (int)SpecificMessageType.ChatLeftDocument;
+        public const int DIRECT_DOCUMENT_MESSAGES = (int)SpecificMessageType.ChatRightDocument;
 
         [FirestoreProperty("type")]
         public int Type { get; private set; }
@@ -445,39 +445,39 @@ namespace Zalnevan.Core.Models
                 if ((hasAttachment && mediaTypeIn == MediaType.Document)
                     || ((IsRubric() || IsQuizz()) && !AccountManager.SharedInstance().CurrentAccount().IsTeacher()))
                 {
-                    typeOut = ChatMessageTypeOut.WallDocumentOut;
+                    typeOut = WALL_DOCUMENT_MESSAGES;
                 }
                 else if (IsAudio())
                 {
-                    typeOut = ChatMessageTypeOut.WallAudioOut;
+                    typeOut = WALL_AUDIO_MESSAGES;
                 }
                 else if (hasAttachment && mediaTypeIn == MediaType.Event)
                 {
-                    typeOut = ChatMessageTypeOut.WallEventOut;
+                    typeOut = WALL_EVENT_MESSAGES;
                 }
                 else if (SubmissionRequested && !AccountManager.SharedInstance().CurrentAccount().IsTeacher())
                 {
-                    typeOut = ChatMessageTypeOut.WallSubmissionOut;
+                    typeOut = WALL_SUBMIT_MESSAGES;
                 }
                 else if (IsAuthorization())
                 {
-                    typeOut = ChatMessageTypeOut.WallSubmissionOut; //Treat the same as submission, need to just modify place of icon
+                    typeOut = WALL_SUBMIT_MESSAGES; //Treat the same as submission, need to just modify place of icon
                 }
                 else if (IsPayment() && !AccountManager.SharedInstance().CurrentAccount().IsTeacher())
                 {
-                    typeOut = ChatMessageTypeOut.WallPaymentOut;
+                    typeOut = WALL_PAYMENT_MESSAGES;
                 }
                 else if (hasAttachment && mediaTypeIn == MediaType.Picture)
                 {
-                    typeOut = ChatMessageTypeOut.WallMediaOut;
+                    typeOut = WALL_IMAGE_MESSAGES;
                 }
                 else if (IsWelcomeMessage())
                 {
-                    typeOut = ChatMessageTypeOut.WallWelcomeMessageOut;
+                    typeOut = WELCOME_MESAGES;
                 }
                 else
                 {
-                    typeOut = ChatMessageTypeOut.WallTextOut;
+                    typeOut = WALL_MESSAGES;
                 }
             }
             else
@@ -488,43 +488,43 @@ namespace Zalnevan.Core.Models
                 // as text.
                 if (!isMarioMessage && !hasAttachment && !IsAudio() && !IsDocument())
                 {
-                    typeOut = ChatMessageTypeOut.MessageInTextIn;
+                    typeOut = BUBBLE_MESSAGES;
                 }
                 else if (isMarioMessage && !hasAttachment && !IsAudio() && !IsDocument())
                 {
-                    typeOut = ChatMessageTypeOut.MessageTextOut;
+                    typeOut = DIRECT_MESSAGES;
                 }
                 else if (!isMarioMessage && hasAttachment && mediaTypeIn == MediaType.Picture)
                 {
-                    typeOut = ChatMessageTypeOut.MessageInMediaIn;
+                    typeOut = BUBBLE_IMAGE_MESSAGES;
                 }
                 else if (isMarioMessage && hasAttachment && mediaTypeIn == MediaType.Picture)
                 {
-                    typeOut = ChatMessageTypeOut.MessageMediaOut;
+                    typeOut = DIRECT_IMAGE_MESSAGES;
                 }
                 else if (!isMarioMessage && (IsAudio() || (hasAttachment && mediaTypeIn == MediaType.Audio)))
                 {
-                    typeOut = ChatMessageTypeOut.MessageInAudioIn;
+                    typeOut = BUBBLE_AUDIO_MESSAGES;
                 }
                 else if (isMarioMessage && (IsAudio() || (hasAttachment && mediaTypeIn == MediaType.Audio)))
                 {
-                    typeOut = ChatMessageTypeOut.MessageAudioOut;
+                    typeOut = DIRECT_AUDIO_MESSAGES;
                 }
                 else if (!isMarioMessage && IsDocument())
                 {
-                    typeOut = ChatMessageTypeOut.MessageInDocumentIn;
+                    typeOut = BUBBLE_DOCUMENT_MESSAGES;
                 }
                 else if (isMarioMessage && IsDocument())
                 {
-                    typeOut = ChatMessageTypeOut.MessageDocumentOut;
+                    typeOut = DIRECT_DOCUMENT_MESSAGES;
                 }
                 else if (isMarioMessage)
                 {
-                    typeOut = ChatMessageTypeOut.MessageTextOut;
+                    typeOut = DIRECT_MESSAGES;
                 }
                 else
                 {
-                    typeOut = ChatMessageTypeOut.MessageInTextIn;
+                    typeOut = BUBBLE_MESSAGES;
                 }
             }
             return typeOut;

@@ -24,7 +24,7 @@ namespace Zalnevan.Core.Models
 
         public override int GetSpecificMessageType(bool isWallChannel)
         {
-            return 1;
+            return DATE_MESSAGES;
         }
 
         #endregion
@@ -54,7 +54,7 @@ namespace Zalnevan.Core.Models
 
         public override int GetSpecificMessageType(bool isWallChannel)
         {
-            return 0;
+            return WELCOME_MESAGES;
         }
 
         #endregion

@@ -6,22 +6,19 @@ namespace Zalnevan.Core.Helpers
         #region AUTHORIZATIONS
         public static string GetAuthorizationWSUrl(string channelGuid, string messageGuid)
         {
-            var url = GetAccesDevicesUrlForOption(Constants.OPTION_1003_AUTHORIZATION) + "&guid=" + messageGuid + "&channel=" + channelGuid;
-            return url;
+            return GetAccesDevicesUrlForOption(Constants.OPTION_1003_AUTHORIZATION) + "&guid=" + messageGuid + "&channel=" + channelGuid;
         }
         #endregion
 
         #region PAYMENTS
         public static string GetPaymentPayWSUrl(string paymentId)
         {
-            var url = GetAccesDevicesUrlForOption(Constants.OPTION_1001_PAY_PAYMENT) + "&id=" + paymentId;
-            return url;
+            return GetAccesDevicesUrlForOption(Constants.OPTION_1001_PAY_PAYMENT) + "&id=" + paymentId;
         }
 
         public static string GetPaymentRefuseWSUrl(string paymentId)
         {
-            var url = GetAccesDevicesUrlForOption(Constants.OPTION_1002_REFUSE_PAYMENT) + "&id=" + paymentId;
-            return url;
+            return GetAccesDevicesUrlForOption(Constants.OPTION_1002_REFUSE_PAYMENT) + "&id=" + paymentId;
         }
 
         #endregion

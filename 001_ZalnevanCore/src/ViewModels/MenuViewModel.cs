@@ -32,7 +32,7 @@ namespace Zalnevan.Core.ViewModels
             get => _schoolImageGuid;
         }
 
-        readonly ChannelsViewModel _channelsViewModel = (ChannelsViewModel)App.ChannelsViewModel;
+        readonly ChannelsViewModel _channelsViewModel = App.ChannelsViewModel;
 
         /// <summary>
         /// "Hide" is the sentinel meaning no school logo is available.

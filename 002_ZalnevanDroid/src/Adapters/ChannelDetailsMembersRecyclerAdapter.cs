@@ -27,7 +27,7 @@ namespace Zalnevan.Droid.Adapters
 
 		public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
 		{
-			return new ChannelDetailsMemberViewHolder(LayoutInflater.From(parent.Context).Inflate(2131427411, parent, attachToRoot: false));
+			return new ChannelDetailsMemberViewHolder(LayoutInflater.From(parent.Context).Inflate(Resource.Layout.item_channel_details_member, parent, attachToRoot: false));
 		}
 
 		public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
@@ -104,15 +104,15 @@ namespace Zalnevan.Droid.Adapters
 			{
 				ItemViewEd = itemView;
 
-				this.linearLayoutMember = ItemViewEd.FindViewById<LinearLayout>(2131231167);
-				this.viewCircle = ItemViewEd.FindViewById<CircleView>(2131231687);
-				this.textInitials = ItemViewEd.FindViewById<TextView>(2131231578);
-				this.textFullName = ItemViewEd.FindViewById<TextView>(2131231600);
-				this.textRelatedNames = ItemViewEd.FindViewById<TextView>(2131231615);
-				this.relativeLayoutTypeImage = ItemViewEd.FindViewById<RelativeLayout>(2131231398);
-				this.imageMemberType = ItemViewEd.FindViewById<ImageView>(2131231063);
-				this.viewMemberSeparator = ItemViewEd.FindViewById<View>(2131231696);
-				this.linearLayoutWildCard = ItemViewEd.FindViewById<LinearLayout>(2131231204);
+				this.linearLayoutMember = ItemViewEd.FindViewById<LinearLayout>(Resource.Id.linearLayout_Member);
+				this.viewCircle = ItemViewEd.FindViewById<CircleView>(Resource.Id.view_Circle);
+				this.textInitials = ItemViewEd.FindViewById<TextView>(Resource.Id.text_Initials);
+				this.textFullName = ItemViewEd.FindViewById<TextView>(Resource.Id.text_Member_Name);
+				this.textRelatedNames = ItemViewEd.FindViewById<TextView>(Resource.Id.text_Related_Members);
+				this.relativeLayoutTypeImage = ItemViewEd.FindViewById<RelativeLayout>(Resource.Id.relativeLayout_Member_Type);
+				this.imageMemberType = ItemViewEd.FindViewById<ImageView>(Resource.Id.image_Member_Type);
+				this.viewMemberSeparator = ItemViewEd.FindViewById<View>(Resource.Id.view_Member_Separator);
+				this.linearLayoutWildCard = ItemViewEd.FindViewById<LinearLayout>(Resource.Id.linearLayout_WildCard);
 			}
 		}
 	}

@@ -83,12 +83,12 @@ namespace Zalnevan.Droid.Adapters
 
 			public ChannelMemberViewHolder(View itemView, IMvxAndroidBindingContext context) : base(itemView, context)
 			{
-				this.linearLayoutMember = itemView.FindViewById<LinearLayout>(2131231167);
-				this.textMemberName = itemView.FindViewById<TextView>(2131231600);
-				this.textRelatedMembers = itemView.FindViewById<TextView>(2131231615);
-				this.imageMemberType = itemView.FindViewById<ImageView>(2131231063);
-				this.checkMember = itemView.FindViewById<CheckBox>(2131230876);
-				this.viewMemberSeparator = itemView.FindViewById<View>(2131231696);
+				this.linearLayoutMember = itemView.FindViewById<LinearLayout>(Resource.Id.linearLayout_Member);
+				this.textMemberName = itemView.FindViewById<TextView>(Resource.Id.text_Member_Name);
+				this.textRelatedMembers = itemView.FindViewById<TextView>(Resource.Id.text_Related_Members);
+				this.imageMemberType = itemView.FindViewById<ImageView>(Resource.Id.image_Member_Type);
+				this.checkMember = itemView.FindViewById<CheckBox>(Resource.Id.checkBox_Member);
+				this.viewMemberSeparator = itemView.FindViewById<View>(Resource.Id.view_Member_Separator);
 			}
 		}
 	}

@@ -22,31 +22,31 @@ namespace Zalnevan.Droid.AndroidConverters
             switch (value)
             {
                 case 1:
-                    return 2131165560;
+                    return Resource.Drawable.ic_message_type_1;
                 case 3:
-                    return 2131165557;
+                    return Resource.Drawable.ic_message_type_3;
                 case 4:
-                    return 2131165558;
+                    return Resource.Drawable.ic_message_type_4;
                 case 2:
                 case 15:
-                    return 2131165553;
+                    return Resource.Drawable.ic_message_type_2;
                 case 5:
-                    return 2131165559;
+                    return Resource.Drawable.ic_message_type_5;
                 case 7:
-                    return 2131165571;
+                    return Resource.Drawable.ic_message_type_7;
                 case 9:
-                    return 2131165554;
+                    return Resource.Drawable.ic_message_type_9;
                 case 10:
                 case 11:
-                    return 2131165574;
+                    return Resource.Drawable.ic_message_type_10;
                 case 12:
-                    return 2131165570;
+                    return Resource.Drawable.ic_message_type_12;
                 case 16:
-                    return 2131165555;
+                    return Resource.Drawable.ic_message_type_16;
                 case 14:
-                    return 2131165569;
+                    return Resource.Drawable.ic_message_type_14;
                 default:
-                    return 2131165574;
+                    return Resource.Drawable.ic_message_type_10;
             }
         }
     }

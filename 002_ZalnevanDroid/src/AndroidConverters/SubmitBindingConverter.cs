@@ -12,8 +12,8 @@ namespace Zalnevan.Droid.AndroidConverters
         protected override int Convert(bool value, Type targetType, object parameter, CultureInfo culture)
         {
             return value
-				? 2131165367
-				: 2131165352;
+				? Resource.Drawable.ic_submission_done
+				: Resource.Drawable.ic_submission_pending;
         }
     }
 }

@@ -81,17 +81,16 @@ namespace Zalnevan.Droid.Helpers
         }
 
         /// <summary>
-        /// Returns a fixed resource id as a raw integer; it must match the generated resource table
-        /// of this build.
+        /// Returns the resource id of the tab background drawable without a shadow.
         /// </summary>
         public static int GetTabBackgroundNoShadow()
         {
-            return 2131165645;
+            return Resource.Drawable.tab_background_no_shadow;
         }
 
         public static int GetTabBackgroundShadow()
         {
-            return 2131165669;
+            return Resource.Drawable.tab_background_shadow;
         }
 
         public static Color GetTitleColor()

@@ -73,7 +73,7 @@ namespace Zalnevan.Droid.Views
         protected override void OnResume()
         {
             base.OnResume();
-            if ((int)Build.VERSION.SdkInt >= 33)
+            if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.Tiramisu)
             {
                 // From Android 13 (API 33) posting notifications needs a runtime permission. The
                 // stored flag marks that the user was sent away to grant it. When they come back

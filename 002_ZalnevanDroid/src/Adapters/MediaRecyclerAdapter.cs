@@ -117,7 +117,7 @@ public class MediaRecyclerAdapter : RecyclerView.Adapter, View.IOnClickListener
         // The parent is kept for OnClick and for the width checks in OnBindViewHolder, which cast
         // it to AutofitRecyclerView.
         _parent = parent;
-        var itemView = ((Activity)(Zalnevan.AppInstance.CurrentActivity)).LayoutInflater
+        var itemView = Zalnevan.AppInstance.CurrentActivity.LayoutInflater
             .Inflate(_messageMediaValues == MessageMediaValues.Single
                     ? Resource.Layout.row_chat_message_single_picture
                     : Resource.Layout.row_chat_message_media_picture,

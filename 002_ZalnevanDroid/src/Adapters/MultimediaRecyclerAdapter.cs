@@ -117,7 +117,7 @@ namespace Zalnevan.Droid.Adapters
 		{
 			_parent = parent;
 
-			var itemView = ((Android.App.Activity)AppInstance.CurrentActivity).LayoutInflater.Inflate(Resource.Layout.item_media, parent, false);
+			var itemView = AppInstance.CurrentActivity.LayoutInflater.Inflate(Resource.Layout.item_media, parent, false);
 			itemView.SetOnClickListener(this);
 
 			return new MultimediaViewHolder(itemView);

@@ -87,7 +87,7 @@ namespace Zalnevan.Droid.Extensions
             if (oldw == 0 || oldh == 0)
             {
                 DisplayMetrics displaymetrics = new DisplayMetrics();
-                ((Activity)AppInstance.CurrentActivity).WindowManager.DefaultDisplay.GetMetrics(displaymetrics);
+                AppInstance.CurrentActivity.WindowManager.DefaultDisplay.GetMetrics(displaymetrics);
                 // This fills the same object again, so the values kept are those of this view's
                 // display.
                 Display.GetMetrics(displaymetrics);

@@ -99,7 +99,7 @@ namespace Zalnevan.Droid.Extensions
                 if (oldw == 0 || oldh == 0)
                 {
                     DisplayMetrics displaymetrics = new DisplayMetrics();
-                    ((Activity)AppInstance.CurrentActivity).WindowManager.DefaultDisplay.GetMetrics(displaymetrics);
+                    AppInstance.CurrentActivity.WindowManager.DefaultDisplay.GetMetrics(displaymetrics);
                     // This overwrites the metrics just read, so this view's display supplies the
                     // stored values.
                     Display.GetMetrics(displaymetrics);

@@ -109,7 +109,7 @@ namespace Zalnevan.Droid.Services
 					mp.Prepare();
 					_duration = mp.Duration;
 
-					((ProgressBar)progressBar).Max = _duration != 0 ? _duration : 0;
+					progressBar.Max = _duration != 0 ? _duration : 0;
 
 					//On completion del mismo
 					mp.Completion += (sender, e) =>
@@ -400,9 +400,9 @@ namespace Zalnevan.Droid.Services
 
 			void InitializeComponents()
 			{
-				((ProgressBar)progressBar).Max = _duration != 0 ? _duration : 0;
+				progressBar.Max = _duration != 0 ? _duration : 0;
 				progressBar.Enabled = true;
-				((ProgressBar)progressBar).Progress = _currentPos;
+				progressBar.Progress = _currentPos;
 				// A seek bar keeps the drag handlers of one player only: a rebind removes the ones
 				// it held, this player's or another clip's.
 				if (seekBarOwners.TryGetValue(progressBar, out AudioPlayerController owner))

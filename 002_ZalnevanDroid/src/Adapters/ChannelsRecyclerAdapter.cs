@@ -163,8 +163,7 @@ namespace Zalnevan.Droid.Adapters
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
             var view = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.channels_detail, parent, false);
-            var viewHolder = new ChannelViewHolder(view, OnClick);
-            return viewHolder;
+            return new ChannelViewHolder(view, OnClick);
         }
 
         /// <summary>

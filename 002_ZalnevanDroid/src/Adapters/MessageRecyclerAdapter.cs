@@ -1348,8 +1348,7 @@ namespace Zalnevan.Droid.Adapters
         /// </summary>
         static int ConvertDpToPx(Android.Content.Context context, int dp) {
             var scale = context.Resources.DisplayMetrics.Density;
-            var pixels = (int)(dp * scale + 0.5f);
-            return pixels;
+            return (int)(dp * scale + 0.5f);
         }
     }
 }

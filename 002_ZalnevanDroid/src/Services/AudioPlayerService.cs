@@ -164,9 +164,7 @@ namespace Zalnevan.Droid.Services
 					mp.Start();
 
 					//Timer
-					var tmr = new System.Threading.Timer(timerDelegate, timerState, 20, 20);
-
-					timerState.tmr = tmr;
+					timerState.tmr = new System.Threading.Timer(timerDelegate, timerState, 20, 20);
 					_imPreparing = false;
 				}
 				else
@@ -372,8 +370,7 @@ namespace Zalnevan.Droid.Services
 					{
 						timerState.tmr.Dispose();
 					}
-					System.Threading.Timer tmr = new System.Threading.Timer(timerDelegate, timerState, 20, 20);
-					timerState.tmr = tmr;
+					timerState.tmr = new System.Threading.Timer(timerDelegate, timerState, 20, 20);
 				}
 				else
 				{

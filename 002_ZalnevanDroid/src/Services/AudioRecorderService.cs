@@ -136,12 +136,10 @@ namespace Zalnevan.Droid.Services
 
                 // The timeout is 120000 ms, which is two minutes. The callback calls EndRecord,
                 // and EndRecord disposes both timers, so the recording stops only once.
-                System.Threading.Timer rtimeout = new System.Threading.Timer(timeoutDelegate, timeout, 120000, 120000);
-                timeout.Timer = rtimeout;
+                timeout.Timer = new System.Threading.Timer(timeoutDelegate, timeout, 120000, 120000);
                 // After 1200 ms the clip counts as valid. If the recording is ended sooner,
                 // ObtainRecord returns null.
-                System.Threading.Timer rminTime = new System.Threading.Timer(minTimeDelegate, minTime, 1200, 1200);
-                minTime.Timer = rminTime;
+                minTime.Timer = new System.Threading.Timer(minTimeDelegate, minTime, 1200, 1200);
             }
         }
 

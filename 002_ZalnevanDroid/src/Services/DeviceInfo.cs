@@ -13,8 +13,7 @@ namespace Zalnevan.Droid.Services
         {
             var _packageInfo = AppInstance.ApplicationContext.PackageManager.GetPackageInfo(AppInstance.ApplicationContext.PackageName, default(PackageInfoFlags));
             // Combines the version name with the numeric version code, as in "2.3.1 (45)".
-            var _version = _packageInfo.VersionName + " (" + _packageInfo.VersionCode + ")";
-            return _version;
+            return _packageInfo.VersionName + " (" + _packageInfo.VersionCode + ")";
         }
 
         public string DeviceName()

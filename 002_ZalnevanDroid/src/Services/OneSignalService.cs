@@ -13,16 +13,14 @@ namespace Zalnevan.Droid.Services
         {
             // The OneSignal id may not be assigned yet right after start-up, so callers should
             // expect it can be empty or null.
-            string idOneSignal = OneSignalSDK.DotNet.OneSignal.User.OneSignalId;
-            return idOneSignal;
+            return OneSignalSDK.DotNet.OneSignal.User.OneSignalId;
         }
 
         public System.Collections.Generic.IDictionary<string, string> GetTags()
         {
             // The tags come straight from the SDK's current user, so callers receive whatever the
             // SDK returns without a copy or filter here.
-            var arrayTags = OneSignalSDK.DotNet.OneSignal.User.GetTags();
-            return arrayTags;
+            return OneSignalSDK.DotNet.OneSignal.User.GetTags();
         }
 
         /// <summary>

@@ -83,7 +83,7 @@ namespace Zalnevan.Droid.Adapters
 
 		private sealed class ChannelDetailsMemberViewHolder : RecyclerView.ViewHolder
 		{
-			public View ItemViewEd { get; set; }
+			public View ItemView { get; set; }
 
 
 			public LinearLayout linearLayoutMember;
@@ -102,17 +102,17 @@ namespace Zalnevan.Droid.Adapters
 			/// </summary>
 			public ChannelDetailsMemberViewHolder(View itemView) : base(itemView)
 			{
-				ItemViewEd = itemView;
+				ItemView = itemView;
 
-				this.linearLayoutMember = ItemViewEd.FindViewById<LinearLayout>(Resource.Id.linearLayout_Member);
-				this.viewCircle = ItemViewEd.FindViewById<CircleView>(Resource.Id.view_Circle);
-				this.textInitials = ItemViewEd.FindViewById<TextView>(Resource.Id.text_Initials);
-				this.textFullName = ItemViewEd.FindViewById<TextView>(Resource.Id.text_Member_Name);
-				this.textRelatedNames = ItemViewEd.FindViewById<TextView>(Resource.Id.text_Related_Members);
-				this.relativeLayoutTypeImage = ItemViewEd.FindViewById<RelativeLayout>(Resource.Id.relativeLayout_Member_Type);
-				this.imageMemberType = ItemViewEd.FindViewById<ImageView>(Resource.Id.image_Member_Type);
-				this.viewMemberSeparator = ItemViewEd.FindViewById<View>(Resource.Id.view_Member_Separator);
-				this.linearLayoutWildCard = ItemViewEd.FindViewById<LinearLayout>(Resource.Id.linearLayout_WildCard);
+				this.linearLayoutMember = ItemView.FindViewById<LinearLayout>(Resource.Id.linearLayout_Member);
+				this.viewCircle = ItemView.FindViewById<CircleView>(Resource.Id.view_Circle);
+				this.textInitials = ItemView.FindViewById<TextView>(Resource.Id.text_Initials);
+				this.textFullName = ItemView.FindViewById<TextView>(Resource.Id.text_Member_Name);
+				this.textRelatedNames = ItemView.FindViewById<TextView>(Resource.Id.text_Related_Members);
+				this.relativeLayoutTypeImage = ItemView.FindViewById<RelativeLayout>(Resource.Id.relativeLayout_Member_Type);
+				this.imageMemberType = ItemView.FindViewById<ImageView>(Resource.Id.image_Member_Type);
+				this.viewMemberSeparator = ItemView.FindViewById<View>(Resource.Id.view_Member_Separator);
+				this.linearLayoutWildCard = ItemView.FindViewById<LinearLayout>(Resource.Id.linearLayout_WildCard);
 			}
 		}
 	}

@@ -27,7 +27,7 @@ namespace Zalnevan.Droid.Adapters
 
 		public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
 		{
-			return new ChannelDetailsMemberViewHolder(LayoutInflater.From(parent.Context).Inflate(2131427411, parent, attachToRoot: false));
+			return new ChannelDetailsMemberViewHolder(LayoutInflater.From(parent.Context).Inflate(Resource.Layout.item_channel_details_member, parent, attachToRoot: false));
 		}
 
 		public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
@@ -83,7 +83,7 @@ namespace Zalnevan.Droid.Adapters
 
 		private sealed class ChannelDetailsMemberViewHolder : RecyclerView.ViewHolder
 		{
-			public View ItemViewEd { get; set; }
+			public View ItemView { get; set; }
 
 
 			public LinearLayout linearLayoutMember;
@@ -102,17 +102,17 @@ namespace Zalnevan.Droid.Adapters
 			/// </summary>
 			public ChannelDetailsMemberViewHolder(View itemView) : base(itemView)
 			{
-				ItemViewEd = itemView;
+				ItemView = itemView;
 
-				this.linearLayoutMember = ItemViewEd.FindViewById<LinearLayout>(2131231167);
-				this.viewCircle = ItemViewEd.FindViewById<CircleView>(2131231687);
-				this.textInitials = ItemViewEd.FindViewById<TextView>(2131231578);
-				this.textFullName = ItemViewEd.FindViewById<TextView>(2131231600);
-				this.textRelatedNames = ItemViewEd.FindViewById<TextView>(2131231615);
-				this.relativeLayoutTypeImage = ItemViewEd.FindViewById<RelativeLayout>(2131231398);
-				this.imageMemberType = ItemViewEd.FindViewById<ImageView>(2131231063);
-				this.viewMemberSeparator = ItemViewEd.FindViewById<View>(2131231696);
-				this.linearLayoutWildCard = ItemViewEd.FindViewById<LinearLayout>(2131231204);
+				this.linearLayoutMember = ItemView.FindViewById<LinearLayout>(Resource.Id.linearLayout_Member);
+				this.viewCircle = ItemView.FindViewById<CircleView>(Resource.Id.view_Circle);
+				this.textInitials = ItemView.FindViewById<TextView>(Resource.Id.text_Initials);
+				this.textFullName = ItemView.FindViewById<TextView>(Resource.Id.text_Member_Name);
+				this.textRelatedNames = ItemView.FindViewById<TextView>(Resource.Id.text_Related_Members);
+				this.relativeLayoutTypeImage = ItemView.FindViewById<RelativeLayout>(Resource.Id.relativeLayout_Member_Type);
+				this.imageMemberType = ItemView.FindViewById<ImageView>(Resource.Id.image_Member_Type);
+				this.viewMemberSeparator = ItemView.FindViewById<View>(Resource.Id.view_Member_Separator);
+				this.linearLayoutWildCard = ItemView.FindViewById<LinearLayout>(Resource.Id.linearLayout_WildCard);
 			}
 		}
 	}

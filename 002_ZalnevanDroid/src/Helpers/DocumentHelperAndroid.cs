@@ -46,7 +46,7 @@ namespace Zalnevan.Droid.Helpers
                         _fileType = fileType;
                         _baseModel = model;
                         model.IsLoading = false;
-                        PermissionsHelper.RequestPermissionIfNecessary(activity, 6, () =>
+                        PermissionsHelper.RequestPermissionIfNecessary(activity, (int)Enums.PermissionsList.ExternalDocument, () =>
                         {
                             Mvx.IoCProvider.Resolve<IDocumentService>().OpenDocument(fileUrl, documentName, fileType,
                                     (downloading, cancel) => { model.CancelDownloadAction = cancel; model.IsDownloadingDocument = downloading; });
@@ -59,7 +59,7 @@ namespace Zalnevan.Droid.Helpers
                         _fileInBytes = fileString;
                         _documentName = fileName;
                         model.IsLoading = false;
-                        PermissionsHelper.RequestPermissionIfNecessary(activity, 6, () =>
+                        PermissionsHelper.RequestPermissionIfNecessary(activity, (int)Enums.PermissionsList.ExternalDocument, () =>
                         {
                             Mvx.IoCProvider.Resolve<IDocumentService>().OpenPaymentReciptPDF(fileString, _documentName);
                             model.IsLoading = false;

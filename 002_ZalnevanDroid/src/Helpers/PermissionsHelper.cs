@@ -24,16 +24,8 @@ namespace Zalnevan.Droid.Helpers
         private const string PermissionAskedKey = "PermissionAsked.";
 
         /// <summary>
-        /// Permission codes taken by RequestPermissionIfNecessary.
-        /// </summary>
-        public static class RequestPermission
-        {
-            public const int RequestPostNotifications = 5;
-        }
-
-        /// <summary>
-        /// permission codes: 1 camera, 2 library, 3 open document, 4 audio, 5 notifications, 6
-        /// external document. Unknown codes count as granted and run alreadyGranted at once.
+        /// permission is a PermissionsList code. Unknown codes count as granted and run
+        /// alreadyGranted at once.
         /// </summary>
         public static void RequestPermissionIfNecessary(Activity activity, int permission, Action alreadyGranted = null)
         {
@@ -43,7 +35,7 @@ namespace Zalnevan.Droid.Helpers
 
             switch (permission)
             {
-                case 1:
+                case (int)Enums.PermissionsList.Camera:
                     if (activity.CheckSelfPermission(Manifest.Permission.Camera) != Permission.Granted)
                     {
                         alreadyGrantedPermissions = false;
@@ -59,7 +51,7 @@ namespace Zalnevan.Droid.Helpers
                         requestCode = RequestStorageCameraId;
                     }
                     break;
-                case 2: // Storage library
+                case (int)Enums.PermissionsList.Library: // Storage library
                     if (!ZalnevanUtils.IsTriamisu() && activity.CheckSelfPermission(Manifest.Permission.ReadExternalStorage) != Permission.Granted)
                     {
                         alreadyGrantedPermissions = false;
@@ -67,7 +59,7 @@ namespace Zalnevan.Droid.Helpers
                         requestCode = RequestStorageLibraryId;
                     }
                     break;
-                case 3: // Open Document
+                case (int)Enums.PermissionsList.Document: // Open Document
                     if (!ZalnevanUtils.IsTriamisu() && activity.CheckSelfPermission(Manifest.Permission.ReadExternalStorage) != Permission.Granted)
                     {
                         alreadyGrantedPermissions = false;
@@ -75,7 +67,7 @@ namespace Zalnevan.Droid.Helpers
                         requestCode = RequestStorageDocumentId;
                     }
                     break;
-                case 4: // Record Audio
+                case (int)Enums.PermissionsList.RecordAudio: // Record Audio
                     if (activity.CheckSelfPermission(Manifest.Permission.RecordAudio) != Permission.Granted)
                     {
                         alreadyGrantedPermissions = false;
@@ -83,7 +75,7 @@ namespace Zalnevan.Droid.Helpers
                         requestCode = RequestRecordAudioId;
                     }
                     break;
-                case 5: // Notifications
+                case (int)Enums.PermissionsList.Notifications: // Notifications
                     // Notification permission exists only from API 33; on older versions this case
                     // always counts as granted.
                     if (ZalnevanUtils.IsTriamisu() && activity.CheckSelfPermission(Manifest.Permission.PostNotifications) != Permission.Granted)
@@ -93,7 +85,7 @@ namespace Zalnevan.Droid.Helpers
                         requestCode = RequestNotificationsId;
                     }
                     break;
-                case 6: // Open Document External
+                case (int)Enums.PermissionsList.ExternalDocument: // Open Document External
                     // Write access is needed only below API 29; on newer devices this case always
                     // counts as granted.
                     if(!ZalnevanUtils.IsQ() && activity.CheckSelfPermission(Manifest.Permission.WriteExternalStorage) != Permission.Granted)

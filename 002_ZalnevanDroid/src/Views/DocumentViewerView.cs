@@ -92,7 +92,7 @@ namespace Zalnevan.Droid.Views
         private void OpenDocument(string pathOrUrl)
         {
             _pendingOpen = pathOrUrl;
-            PermissionsHelper.RequestPermissionIfNecessary(this, 6, OpenPendingDocument);
+            PermissionsHelper.RequestPermissionIfNecessary(this, (int)Enums.PermissionsList.ExternalDocument, OpenPendingDocument);
         }
 
         private void OpenPendingDocument()

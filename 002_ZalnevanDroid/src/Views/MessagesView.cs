@@ -113,11 +113,11 @@ namespace Zalnevan.Droid.Views
             FindViewById<Button>(Resource.Id.buttonSend).Click += (sender, e) => ViewModel.NewMessageCommand.Execute();
             _buttonTarget.Click += (sender, e) => ViewModel.IncreaseTarget();
             FindViewById<Button>(Resource.Id.buttonCamera).Click += (sender, e) =>
-                PermissionsHelper.RequestPermissionIfNecessary(this, 1, () => GetPicture(PictureSelectorValues.Camera));
+                PermissionsHelper.RequestPermissionIfNecessary(this, (int)PermissionsList.Camera, () => GetPicture(PictureSelectorValues.Camera));
             FindViewById<Button>(Resource.Id.buttonLibrary).Click += (sender, e) =>
-                PermissionsHelper.RequestPermissionIfNecessary(this, 2, () => GetPicture(PictureSelectorValues.Library));
-            FindViewById<Button>(Resource.Id.buttonDocument).Click += (sender, e) => PermissionsHelper.RequestPermissionIfNecessary(this, 3, PickDocument);
-            _buttonRecord.Click += (sender, e) => PermissionsHelper.RequestPermissionIfNecessary(this, 4, ViewModel.RecordAudioCommand.Execute);
+                PermissionsHelper.RequestPermissionIfNecessary(this, (int)PermissionsList.Library, () => GetPicture(PictureSelectorValues.Library));
+            FindViewById<Button>(Resource.Id.buttonDocument).Click += (sender, e) => PermissionsHelper.RequestPermissionIfNecessary(this, (int)PermissionsList.Document, PickDocument);
+            _buttonRecord.Click += (sender, e) => PermissionsHelper.RequestPermissionIfNecessary(this, (int)PermissionsList.RecordAudio, ViewModel.RecordAudioCommand.Execute);
             _buttonStopRecord.Click += StopRecord_OnClick;
 
             ViewModel.PropertyChanged += ViewModel_PropertyChanged;

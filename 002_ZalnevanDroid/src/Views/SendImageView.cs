@@ -65,9 +65,9 @@ namespace Zalnevan.Droid.Views
                 ShowSelectedImage();
             };
             FindViewById<Button>(Resource.Id.buttonCamera).Click += (sender, e) =>
-                PermissionsHelper.RequestPermissionIfNecessary(this, 1, () => GetPicture(PictureSelectorValues.Camera));
+                PermissionsHelper.RequestPermissionIfNecessary(this, (int)PermissionsList.Camera, () => GetPicture(PictureSelectorValues.Camera));
             FindViewById<Button>(Resource.Id.buttonLibrary).Click += (sender, e) =>
-                PermissionsHelper.RequestPermissionIfNecessary(this, 2, () => GetPicture(PictureSelectorValues.Library));
+                PermissionsHelper.RequestPermissionIfNecessary(this, (int)PermissionsList.Library, () => GetPicture(PictureSelectorValues.Library));
             FindViewById<Button>(Resource.Id.buttonRemove).Click += (sender, e) => ViewModel.RemoveImage(ViewModel.SelectedImage);
             _buttonTarget.Click += (sender, e) =>
             {

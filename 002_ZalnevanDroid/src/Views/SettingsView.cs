@@ -349,7 +349,7 @@ namespace Zalnevan.Droid.Views
             bool checkedValue = _switchEnableNotifications.Checked;
             _switchEnableNotifications.Checked = !checkedValue;
 
-            PermissionsHelper.RequestPermissionIfNecessary(this, PermissionsHelper.RequestPermission.RequestPostNotifications, () =>
+            PermissionsHelper.RequestPermissionIfNecessary(this, (int)Enums.PermissionsList.Notifications, () =>
             {
                 // The permission callback may arrive off the UI thread, so view changes are
                 // marshalled back to it.

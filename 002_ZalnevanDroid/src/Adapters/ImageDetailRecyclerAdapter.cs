@@ -7,7 +7,6 @@ using Zalnevan.Core.Helpers;
 using Zalnevan.Core.ViewModels;
 using Zalnevan.Droid.CustomEventArgs;
 using Zalnevan.Droid.Helpers;
-using Zalnevan.Droid.Resources.Strings;
 using Zalnevan.Droid.Views.Modals;
 using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MvvmCross.Binding.BindingContext;

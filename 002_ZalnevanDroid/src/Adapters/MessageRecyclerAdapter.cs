@@ -12,7 +12,6 @@ using static Zalnevan.Core.Enums;
 using Zalnevan.Core.Helpers;
 using Zalnevan.Core.Managers;
 using Zalnevan.Core.Models;
-using Zalnevan.Core.Services;
 using Zalnevan.Core.ViewModels;
 using Zalnevan.Core.Interfaces;
 using Zalnevan.Droid.AndroidConverters;

@@ -7,7 +7,6 @@ using Zalnevan.Droid.Views;
 using Zalnevan.Droid.Views.LoginSignup;
 using MvvmCross.ViewModels;
 using System;
-using Zalnevan.Droid.Activities;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;

@@ -22,8 +22,6 @@ using Android.Net;
 using Zalnevan.Core.Helpers;
 using Microsoft.Extensions.Logging;
 using Serilog;
-using Zalnevan.Droid.Translators;
-using Zalnevan.Droid.App;
 using static Zalnevan.Core.App;
 using Zalnevan.Core.Managers;
 using AndroidX.RecyclerView.Widget;

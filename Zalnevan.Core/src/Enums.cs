@@ -218,14 +218,6 @@ namespace Zalnevan.Core
         }
 
         /// <summary>
-        /// Attachment sources as int constants, for code that passes them as ints.
-        /// </summary>
-        public static class Source
-        {
-            public const int Payment = (int)AttachmentSourceType.Payment;
-        }
-
-        /// <summary>
         /// File types that are links rather than files.
         /// </summary>
         public enum DocumentType
@@ -264,15 +256,6 @@ namespace Zalnevan.Core
                 Android = 2
             }
         }
-    }
-
-    /// <summary>
-    /// Attachment types as int constants, for switches on the stored int.
-    /// </summary>
-    public static class AttachmentTypeCode
-    {
-        public const int Document = (int)Enums.AttachmentType.Document;
-        public const int Picture = (int)Enums.AttachmentType.Image;
     }
 
     /// <summary>

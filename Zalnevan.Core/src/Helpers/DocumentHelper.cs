@@ -26,7 +26,7 @@ namespace Zalnevan.Core.Helpers
             {
                 try
                 {
-                    if (source == Source.Payment)
+                    if (source == (int)AttachmentSourceType.Payment)
                     {
                         var data = Convert.ToBase64String(await DownloadReceipt(fileGuid));
                         App.NavigationService.RunOnMainThread(() => receipt(data, url));

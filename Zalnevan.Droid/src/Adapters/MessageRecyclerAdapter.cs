@@ -266,7 +266,7 @@ namespace Zalnevan.Droid.Adapters
             {
                 // A new helper replaces the shared static one for each receipt open.
                 Views.MessagesView.DocumentHelper = new DocumentHelperAndroid();
-                Views.MessagesView.DocumentHelper.TryOpenDocument(_viewModel, _view, _attachment.Concept, null,  Zalnevan.Core.Enums.Source.Payment, _attachment.PaymentId, 0);
+                Views.MessagesView.DocumentHelper.TryOpenDocument(_viewModel, _view, _attachment.Concept, null,  (int)Zalnevan.Core.Enums.AttachmentSourceType.Payment, _attachment.PaymentId, 0);
             }
         }
         

@@ -136,7 +136,7 @@ namespace Zalnevan.Droid.Adapters
 
 			switch (attachment.Type)
 			{
-				case AttachmentTypeCode.Document:
+				case (int)Enums.AttachmentType.Document:
 					SetVisibility(_llayoutDocuments, true, true);
 					SetVisibility(_llayoutThumbnails, false, true);
 
@@ -157,7 +157,7 @@ namespace Zalnevan.Droid.Adapters
 					
 					break;
 
-				case AttachmentTypeCode.Picture:
+				case (int)Enums.AttachmentType.Image:
 					SetVisibility(_llayoutThumbnails, true, true);
 					SetVisibility(_llayoutDocuments, false, true);
 					holder.Picture.SetColorFilter(CustomColors.GetSolidColor(12303291));
